@@ -16,5 +16,10 @@ namespace UnityEngine
         {
             lock (values) values[key] = value;
         }
+
+        public static void DeleteAll()
+        {
+            lock (values) values.Clear();
+        }
     }
 }

@@ -1,0 +1,565 @@
+// Stand-in for Unity's renderer: Camera (math only, draws nothing), Light, textures, Mesh, Material, Shader, renderers, settings.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum CameraClearFlags
+    {
+        Skybox = 1,
+        SolidColor = 2,
+        Depth = 3,
+        Nothing = 4
+    }
+
+    public enum FilterMode
+    {
+        Point,
+        Bilinear,
+        Trilinear
+    }
+
+    public enum TextureFormat
+    {
+        Alpha8 = 1,
+        RGB24 = 3,
+        RGBA32 = 4,
+        ARGB32 = 5,
+        BGRA32 = 14,
+        R8 = 63
+    }
+
+    public enum RenderTextureFormat
+    {
+        ARGB32 = 0,
+        Depth = 1,
+        Default = 7
+    }
+
+    public enum MotionVectorGenerationMode
+    {
+        Camera,
+        Object,
+        ForceNoMotion
+    }
+
+    public class Camera : Behaviour
+    {
+        public float fieldOfView { get; set; } = 60f;
+        public float nearClipPlane { get; set; } = 0.3f;
+        public float farClipPlane { get; set; } = 1000f;
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
+        public int cullingMask { get; set; } = -1;
+        public float depth { get; set; }
+        public RenderTexture targetTexture { get; set; }
+        /// <summary>The viewport in normalized coordinates.</summary>
+        public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
+
+        /// <summary>The first enabled camera in the scene tagged "MainCamera", or null.</summary>
+        public static Camera main
+        {
+            get
+            {
+                foreach (var c in Host.engineComponents)
+                {
+                    if (c is Camera cam && !cam.destroyed && cam.isActiveAndEnabled && cam.CompareTag("MainCamera")) return cam;
+                }
+                return null;
+            }
+        }
+
+        public Rect pixelRect
+        {
+            get
+            {
+                float w = targetTexture is null ? Screen.width : targetTexture.width, h = targetTexture is null ? Screen.height : targetTexture.height;
+                return new Rect(rect.x * w, rect.y * h, rect.width * w, rect.height * h);
+            }
+        }
+
+        public int pixelWidth => (int)pixelRect.width;
+        public int pixelHeight => (int)pixelRect.height;
+        public float aspect => pixelRect.width / pixelRect.height;
+
+        float TanHalfFov => Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+
+        /// <summary>A ray from the near plane through a screen pixel.</summary>
+        public Ray ScreenPointToRay(Vector3 pos)
+        {
+            Rect r = pixelRect;
+            float t = TanHalfFov;
+            var local = new Vector3(((pos.x - r.x) / r.width * 2f - 1f) * t * aspect, ((pos.y - r.y) / r.height * 2f - 1f) * t, 1f);
+            Vector3 dir = transform.rotation * local;
+            return new Ray(transform.position + dir * nearClipPlane, dir);
+        }
+
+        /// <summary>x, y in viewport space (0..1), z the distance in front of the camera.</summary>
+        public Vector3 ViewportToWorldPoint(Vector3 v)
+        {
+            float t = TanHalfFov;
+            var local = new Vector3((v.x * 2f - 1f) * t * aspect * v.z, (v.y * 2f - 1f) * t * v.z, v.z);
+            return transform.position + transform.rotation * local;
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 p)
+        {
+            Vector3 local = Quaternion.Inverse(transform.rotation) * (p - transform.position);
+            Rect r = pixelRect;
+            float t = TanHalfFov;
+            return new Vector3(r.x + (local.x / (local.z * t * aspect) + 1f) / 2f * r.width, r.y + (local.y / (local.z * t) + 1f) / 2f * r.height, local.z);
+        }
+
+        public void Render()
+        {
+        }
+
+        public void RenderWithShader(Shader shader, string replacementTag)
+        {
+        }
+    }
+
+    public enum LightType
+    {
+        Spot,
+        Directional,
+        Point
+    }
+
+    public class Light : Behaviour
+    {
+        public LightType type { get; set; } = LightType.Directional;
+        public float intensity { get; set; } = 1f;
+        public Color color { get; set; } = Color.white;
+        public float shadowStrength { get; set; } = 1f;
+        public float shadowBias { get; set; } = 0.05f;
+        public float shadowNormalBias { get; set; } = 0.4f;
+    }
+
+    public static class RenderSettings
+    {
+        public static Material skybox { get; set; }
+        public static float ambientIntensity { get; set; } = 1f;
+        public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
+
+        internal static void Reset()
+        {
+            skybox = null;
+            ambientIntensity = 1f;
+            ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f);
+        }
+    }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; protected set; }
+        public virtual int height { get; protected set; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+    }
+
+    /// <summary>Keeps its pixels; raw data is in the texture's format (RGB24: 3 bytes a pixel, rows from the bottom).</summary>
+    public class Texture2D : Texture
+    {
+        Color32[] pixels;
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        {
+            this.width = width;
+            this.height = height;
+            format = textureFormat;
+            pixels = new Color32[width * height];
+        }
+
+        public TextureFormat format { get; }
+
+        public Color32[] GetPixels32() => (Color32[])pixels.Clone();
+
+        public void SetPixels32(Color32[] colors)
+        {
+            if (colors.Length != pixels.Length) throw new ArgumentException("Array size must be at least width*height");
+            colors.CopyTo(pixels, 0);
+        }
+
+        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
+        public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
+
+        public void Apply()
+        {
+        }
+
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false)
+        {
+        }
+
+        int BytesPerPixel => format == TextureFormat.RGB24 ? 3 : format == TextureFormat.Alpha8 || format == TextureFormat.R8 ? 1 : 4;
+
+        public byte[] GetRawTextureData()
+        {
+            int n = BytesPerPixel;
+            var data = new byte[pixels.Length * n];
+            for (int i = 0; i < pixels.Length; i++)
+            {
+                var p = pixels[i];
+                byte[] px = format switch
+                {
+                    TextureFormat.RGB24 => new[] { p.r, p.g, p.b },
+                    TextureFormat.Alpha8 => new[] { p.a },
+                    TextureFormat.R8 => new[] { p.r },
+                    TextureFormat.ARGB32 => new[] { p.a, p.r, p.g, p.b },
+                    TextureFormat.BGRA32 => new[] { p.b, p.g, p.r, p.a },
+                    _ => new[] { p.r, p.g, p.b, p.a }
+                };
+                px.CopyTo(data, i * n);
+            }
+            return data;
+        }
+
+        public void LoadRawTextureData(byte[] data)
+        {
+            int n = BytesPerPixel;
+            if (data.Length < pixels.Length * n) throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
+            for (int i = 0; i < pixels.Length; i++)
+            {
+                int o = i * n;
+                pixels[i] = format switch
+                {
+                    TextureFormat.RGB24 => new Color32(data[o], data[o + 1], data[o + 2], 255),
+                    TextureFormat.Alpha8 => new Color32(255, 255, 255, data[o]),
+                    TextureFormat.R8 => new Color32(data[o], 0, 0, 255),
+                    TextureFormat.ARGB32 => new Color32(data[o + 1], data[o + 2], data[o + 3], data[o]),
+                    TextureFormat.BGRA32 => new Color32(data[o + 2], data[o + 1], data[o], data[o + 3]),
+                    _ => new Color32(data[o], data[o + 1], data[o + 2], data[o + 3])
+                };
+            }
+        }
+
+        /// <summary>Reads from RenderTexture.active; nothing is drawn, so the pixels read are black.</summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            for (int y = 0; y < (int)source.height; y++)
+                for (int x = 0; x < (int)source.width; x++)
+                    if (destX + x < width && destY + y < height) pixels[(destY + y) * width + destX + x] = new Color32(0, 0, 0, 255);
+        }
+
+        internal override Object CloneAsset()
+        {
+            var t = (Texture2D)base.CloneAsset();
+            t.pixels = (Color32[])pixels.Clone();
+            return t;
+        }
+    }
+
+    public class Texture2DArray : Texture
+    {
+        readonly Color32[][] slices;
+
+        public Texture2DArray(int width, int height, int depth, TextureFormat textureFormat, bool mipChain)
+        {
+            this.width = width;
+            this.height = height;
+            this.depth = depth;
+            format = textureFormat;
+            slices = new Color32[depth][];
+            for (int i = 0; i < depth; i++) slices[i] = new Color32[width * height];
+        }
+
+        public int depth { get; }
+        public TextureFormat format { get; }
+        public Color32[] GetPixels32(int arrayElement) => (Color32[])slices[arrayElement].Clone();
+        public void SetPixels32(Color32[] colors, int arrayElement) => colors.CopyTo(slices[arrayElement], 0);
+
+        public void Apply()
+        {
+        }
+    }
+
+    public class RenderTexture : Texture
+    {
+        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
+
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+        {
+            this.width = width;
+            this.height = height;
+            this.depth = depth;
+            this.format = format;
+        }
+
+        public static RenderTexture active { get; set; }
+        public int depth { get; set; }
+        public RenderTextureFormat format { get; set; }
+        public bool useDynamicScale { get; set; }
+        public bool IsCreated() => created;
+        bool created;
+
+        public bool Create() => created = true;
+        public void Release() => created = false;
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Vector2 pivot { get; private set; }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
+            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height) };
+    }
+
+    public enum MeshTopology
+    {
+        Triangles = 0,
+        Quads = 2,
+        Lines = 3,
+        Points = 5
+    }
+
+    /// <summary>Keeps the arrays set on it.</summary>
+    public class Mesh : Object
+    {
+        int[] indices = new int[0];
+
+        public Vector3[] vertices { get; set; } = new Vector3[0];
+        public Vector3[] normals { get; set; } = new Vector3[0];
+        public Vector2[] uv { get; set; } = new Vector2[0];
+        public Color[] colors { get; set; } = new Color[0];
+        public Color32[] colors32 { get; set; } = new Color32[0];
+        public int[] triangles { get => (int[])indices.Clone(); set => indices = (int[])value.Clone(); }
+        public int vertexCount => vertices.Length;
+
+        public void SetTriangles(int[] triangles, int submesh) => this.triangles = triangles;
+        public void SetIndices(int[] indices, MeshTopology topology, int submesh) => triangles = indices;
+        public int[] GetIndices(int submesh) => triangles;
+
+        public void Clear()
+        {
+            vertices = normals = new Vector3[0];
+            uv = new Vector2[0];
+            colors = new Color[0];
+            colors32 = new Color32[0];
+            indices = new int[0];
+        }
+
+        public void RecalculateNormals()
+        {
+        }
+
+        public void RecalculateBounds()
+        {
+        }
+    }
+
+    public class Shader : Object
+    {
+        static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
+        static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
+        internal static readonly PropertySheet globals = new PropertySheet();
+
+        /// <summary>A shader object with this name (every name is found).</summary>
+        public static Shader Find(string name)
+        {
+            lock (shaders)
+            {
+                if (!shaders.TryGetValue(name, out var s)) shaders[name] = s = new Shader { name = name };
+                return s;
+            }
+        }
+
+        /// <summary>A stable id per property name, distinct for distinct names.</summary>
+        public static int PropertyToID(string name)
+        {
+            lock (ids)
+            {
+                if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1;
+                return id;
+            }
+        }
+
+        public static void SetGlobalFloat(string name, float value) => globals.Set(PropertyToID(name), value);
+        public static void SetGlobalFloat(int nameID, float value) => globals.Set(nameID, value);
+        public static void SetGlobalVector(string name, Vector4 value) => globals.Set(PropertyToID(name), value);
+        public static void SetGlobalVector(int nameID, Vector4 value) => globals.Set(nameID, value);
+        public static void SetGlobalTexture(int nameID, Texture value) => globals.Set(nameID, value);
+        public static float GetGlobalFloat(string name) => globals.Get<float>(PropertyToID(name));
+        public static float GetGlobalFloat(int nameID) => globals.Get<float>(nameID);
+        public static Vector4 GetGlobalVector(string name) => globals.Get<Vector4>(PropertyToID(name));
+        public static Vector4 GetGlobalVector(int nameID) => globals.Get<Vector4>(nameID);
+
+        internal static void ResetGlobals() => globals.Clear();
+    }
+
+    /// <summary>Property values by id, shared by Material, MaterialPropertyBlock and the shader globals.</summary>
+    public class PropertySheet
+    {
+        internal readonly Dictionary<int, object> values = new Dictionary<int, object>();
+
+        internal void Set(int id, object value)
+        {
+            lock (values) values[id] = value;
+        }
+
+        internal T Get<T>(int id)
+        {
+            lock (values) return values.TryGetValue(id, out var v) && v is T t ? t : default;
+        }
+
+        internal bool Has(int id)
+        {
+            lock (values) return values.ContainsKey(id);
+        }
+
+        internal void CopyTo(PropertySheet other)
+        {
+            lock (values)
+                lock (other.values)
+                {
+                    other.values.Clear();
+                    foreach (var p in values) other.values[p.Key] = p.Value;
+                }
+        }
+
+        public void Clear()
+        {
+            lock (values) values.Clear();
+        }
+
+        public bool isEmpty
+        {
+            get { lock (values) return values.Count == 0; }
+        }
+
+        public void SetFloat(string name, float value) => Set(Shader.PropertyToID(name), value);
+        public void SetFloat(int nameID, float value) => Set(nameID, value);
+        public void SetInt(string name, int value) => Set(Shader.PropertyToID(name), (float)value);
+        public void SetVector(string name, Vector4 value) => Set(Shader.PropertyToID(name), value);
+        public void SetVector(int nameID, Vector4 value) => Set(nameID, value);
+        public void SetColor(string name, Color value) => Set(Shader.PropertyToID(name), value);
+        public void SetColor(int nameID, Color value) => Set(nameID, value);
+        public void SetMatrix(string name, Matrix4x4 value) => Set(Shader.PropertyToID(name), value);
+        public void SetMatrix(int nameID, Matrix4x4 value) => Set(nameID, value);
+        public void SetTexture(string name, Texture value) => Set(Shader.PropertyToID(name), value);
+        public void SetTexture(int nameID, Texture value) => Set(nameID, value);
+        public float GetFloat(string name) => Get<float>(Shader.PropertyToID(name));
+        public float GetFloat(int nameID) => Get<float>(nameID);
+        public int GetInt(string name) => (int)GetFloat(name);
+        public Vector4 GetVector(string name) => Get<Vector4>(Shader.PropertyToID(name));
+        public Vector4 GetVector(int nameID) => Get<Vector4>(nameID);
+        public Color GetColor(string name) => Get<Color>(Shader.PropertyToID(name));
+        public Color GetColor(int nameID) => Get<Color>(nameID);
+        public Matrix4x4 GetMatrix(string name) => Get<Matrix4x4>(Shader.PropertyToID(name));
+        public Matrix4x4 GetMatrix(int nameID) => Get<Matrix4x4>(nameID);
+        public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name));
+        public Texture GetTexture(int nameID) => Get<Texture>(nameID);
+    }
+
+    public sealed class MaterialPropertyBlock : PropertySheet
+    {
+    }
+
+    /// <summary>Keeps the values set on it (read them back with the Get methods).</summary>
+    public class Material : Object
+    {
+        internal PropertySheet sheet = new PropertySheet();
+
+        public Material(Shader shader)
+        {
+            this.shader = shader;
+            name = shader?.name ?? "";
+        }
+
+        public Material(Material source)
+        {
+            shader = source.shader;
+            name = source.name;
+            enableInstancing = source.enableInstancing;
+            renderQueue = source.renderQueue;
+            source.sheet.CopyTo(sheet);
+        }
+
+        public Shader shader { get; set; }
+        public bool enableInstancing { get; set; }
+        public int renderQueue { get; set; } = -1;
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+
+        public bool HasProperty(string name) => sheet.Has(Shader.PropertyToID(name));
+        public void SetFloat(string name, float value) => sheet.SetFloat(name, value);
+        public void SetFloat(int nameID, float value) => sheet.SetFloat(nameID, value);
+        public void SetInt(string name, int value) => sheet.SetInt(name, value);
+        public void SetVector(string name, Vector4 value) => sheet.SetVector(name, value);
+        public void SetVector(int nameID, Vector4 value) => sheet.SetVector(nameID, value);
+        public void SetColor(string name, Color value) => sheet.SetColor(name, value);
+        public void SetColor(int nameID, Color value) => sheet.SetColor(nameID, value);
+        public void SetMatrix(int nameID, Matrix4x4 value) => sheet.SetMatrix(nameID, value);
+        public void SetTexture(string name, Texture value) => sheet.SetTexture(name, value);
+        public void SetTexture(int nameID, Texture value) => sheet.SetTexture(nameID, value);
+        public float GetFloat(string name) => sheet.GetFloat(name);
+        public float GetFloat(int nameID) => sheet.GetFloat(nameID);
+        public int GetInt(string name) => sheet.GetInt(name);
+        public Vector4 GetVector(string name) => sheet.GetVector(name);
+        public Vector4 GetVector(int nameID) => sheet.GetVector(nameID);
+        public Color GetColor(string name) => sheet.GetColor(name);
+        public Color GetColor(int nameID) => sheet.GetColor(nameID);
+        public Matrix4x4 GetMatrix(int nameID) => sheet.GetMatrix(nameID);
+        public Texture GetTexture(string name) => sheet.GetTexture(name);
+        public Texture GetTexture(int nameID) => sheet.GetTexture(nameID);
+
+        internal override Object CloneAsset() => new Material(this);
+    }
+
+    public class Renderer : Component
+    {
+        readonly MaterialPropertyBlock block = new MaterialPropertyBlock();
+        [NonSerialized] Material instance;
+
+        public bool enabled { get; set; } = true;
+        public Material sharedMaterial { get; set; }
+        public bool receiveShadows { get; set; } = true;
+        public UnityEngine.Rendering.ShadowCastingMode shadowCastingMode { get; set; } = UnityEngine.Rendering.ShadowCastingMode.On;
+        public MotionVectorGenerationMode motionVectorGenerationMode { get; set; } = MotionVectorGenerationMode.Object;
+        public bool isVisible => enabled && gameObject.activeInHierarchy;
+
+        /// <summary>This renderer's own copy of the shared material, made on first use.</summary>
+        public Material material
+        {
+            get
+            {
+                if (sharedMaterial is null) return null;
+                if (!ReferenceEquals(instance, sharedMaterial)) sharedMaterial = instance = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
+                return instance;
+            }
+            set => sharedMaterial = instance = value;
+        }
+
+        public void GetPropertyBlock(MaterialPropertyBlock properties) => block.CopyTo(properties);
+        public void SetPropertyBlock(MaterialPropertyBlock properties) => (properties ?? new MaterialPropertyBlock()).CopyTo(block);
+    }
+
+    public class MeshRenderer : Renderer
+    {
+    }
+
+    public class MeshFilter : Component
+    {
+        public Mesh sharedMesh { get; set; }
+        public Mesh mesh { get => sharedMesh ??= new Mesh(); set => sharedMesh = value; }
+    }
+
+    public class UnityException : Exception
+    {
+        public UnityException(string message) : base(message) { }
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode
+    {
+        Off,
+        On,
+        TwoSided,
+        ShadowsOnly
+    }
+}

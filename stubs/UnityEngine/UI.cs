@@ -1,0 +1,523 @@
+// Stand-in for UnityEngine.Events, UnityEngine.EventSystems and UnityEngine.UI: events, UI controls, raycasters, event data.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    /// <summary>Runtime listeners only; a clone made by Instantiate starts with none.</summary>
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        readonly List<Delegate> calls = new List<Delegate>();
+
+        protected void AddCall(Delegate call)
+        {
+            if (call != null) calls.Add(call);
+        }
+
+        protected void RemoveCall(Delegate call) => calls.RemoveAll(c => c.Equals(call));
+        protected Delegate[] Calls => calls.ToArray();
+        public void RemoveAllListeners() => calls.Clear();
+        public int GetPersistentEventCount() => 0;
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) => AddCall(call);
+        public void RemoveListener(UnityAction call) => RemoveCall(call);
+
+        public void Invoke()
+        {
+            foreach (UnityAction a in Calls) a();
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) => AddCall(call);
+        public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> a in Calls) a(arg0);
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0, T1> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
+        public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
+
+        public void Invoke(T0 arg0, T1 arg1)
+        {
+            foreach (UnityAction<T0, T1> a in Calls) a(arg0, arg1);
+        }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake()
+        {
+        }
+
+        protected virtual void OnEnable()
+        {
+        }
+
+        protected virtual void Start()
+        {
+        }
+
+        protected virtual void OnDisable()
+        {
+        }
+
+        protected virtual void OnDestroy()
+        {
+        }
+
+        public virtual bool IsActive() => isActiveAndEnabled;
+    }
+
+    public interface IEventSystemHandler
+    {
+    }
+
+    public interface IPointerClickHandler : IEventSystemHandler
+    {
+        void OnPointerClick(PointerEventData eventData);
+    }
+
+    public interface IPointerDownHandler : IEventSystemHandler
+    {
+        void OnPointerDown(PointerEventData eventData);
+    }
+
+    public interface IPointerUpHandler : IEventSystemHandler
+    {
+        void OnPointerUp(PointerEventData eventData);
+    }
+
+    public interface IPointerEnterHandler : IEventSystemHandler
+    {
+        void OnPointerEnter(PointerEventData eventData);
+    }
+
+    public interface IPointerExitHandler : IEventSystemHandler
+    {
+        void OnPointerExit(PointerEventData eventData);
+    }
+
+    public interface IBeginDragHandler : IEventSystemHandler
+    {
+        void OnBeginDrag(PointerEventData eventData);
+    }
+
+    public interface IDragHandler : IEventSystemHandler
+    {
+        void OnDrag(PointerEventData eventData);
+    }
+
+    public interface IEndDragHandler : IEventSystemHandler
+    {
+        void OnEndDrag(PointerEventData eventData);
+    }
+
+    public class BaseEventData
+    {
+        protected readonly EventSystem m_EventSystem;
+        GameObject selected;
+
+        public BaseEventData(EventSystem eventSystem) => m_EventSystem = eventSystem;
+
+        public GameObject selectedObject
+        {
+            get => m_EventSystem is null ? selected : m_EventSystem.currentSelectedGameObject;
+            set
+            {
+                if (m_EventSystem is null) selected = value;
+                else m_EventSystem.SetSelectedGameObject(value);
+            }
+        }
+
+        public bool used { get; private set; }
+        public void Use() => used = true;
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public enum InputButton
+        {
+            Left,
+            Right,
+            Middle
+        }
+
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+
+        public Vector2 position { get; set; }
+        public Vector2 delta { get; set; }
+        public Vector2 pressPosition { get; set; }
+        public InputButton button { get; set; }
+        public int clickCount { get; set; }
+        public bool dragging { get; set; }
+        public GameObject pointerEnter { get; set; }
+        public GameObject pointerPress { get; set; }
+        public GameObject pointerDrag { get; set; }
+        public RaycastResult pointerCurrentRaycast { get; set; }
+        public RaycastResult pointerPressRaycast { get; set; }
+        public Camera pressEventCamera => pointerPressRaycast.module?.eventCamera;
+        public Camera enterEventCamera => pointerCurrentRaycast.module?.eventCamera;
+    }
+
+    public struct RaycastResult
+    {
+        public GameObject gameObject { get; set; }
+        public BaseRaycaster module;
+        public float distance;
+        public int index;
+        public int depth;
+        public Vector2 screenPosition;
+        public Vector3 worldPosition;
+        public bool isValid => module != null && gameObject != null;
+    }
+
+    public abstract class BaseRaycaster : UIBehaviour
+    {
+        public abstract Camera eventCamera { get; }
+        public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        GameObject selected;
+
+        public static EventSystem current { get; set; }
+        public GameObject currentSelectedGameObject => selected;
+        public void SetSelectedGameObject(GameObject selected) => this.selected = selected;
+
+        /// <summary>Asks every active raycaster in the scene.</summary>
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            foreach (var r in FindObjectsOfType<BaseRaycaster>()) if (r.isActiveAndEnabled) r.Raycast(eventData, raycastResults);
+        }
+
+        /// <summary>True when the mouse is over a UI graphic that takes raycasts.</summary>
+        public bool IsPointerOverGameObject()
+        {
+            var results = new List<RaycastResult>();
+            RaycastAll(new PointerEventData(this) { position = Input.mousePosition }, results);
+            return results.Count > 0;
+        }
+
+        protected override void OnEnable()
+        {
+            if (current is null) current = this;
+        }
+
+        protected override void OnDisable()
+        {
+            if (current == (object)this) current = null;
+        }
+    }
+
+    public enum EventTriggerType
+    {
+        PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Drop, Scroll, UpdateSelected, Select,
+        Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag, Submit, Cancel
+    }
+
+    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler,
+        IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
+    {
+        [Serializable]
+        public class TriggerEvent : UnityEvent<BaseEventData>
+        {
+        }
+
+        [Serializable]
+        public class Entry
+        {
+            public EventTriggerType eventID = EventTriggerType.PointerClick;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+
+        List<Entry> delegates;
+
+        public List<Entry> triggers { get => delegates ??= new List<Entry>(); set => delegates = value; }
+
+        void Execute(EventTriggerType id, BaseEventData eventData)
+        {
+            foreach (var e in triggers.ToArray()) if (e.eventID == id) e.callback?.Invoke(eventData);
+        }
+
+        public virtual void OnPointerEnter(PointerEventData eventData) => Execute(EventTriggerType.PointerEnter, eventData);
+        public virtual void OnPointerExit(PointerEventData eventData) => Execute(EventTriggerType.PointerExit, eventData);
+        public virtual void OnPointerDown(PointerEventData eventData) => Execute(EventTriggerType.PointerDown, eventData);
+        public virtual void OnPointerUp(PointerEventData eventData) => Execute(EventTriggerType.PointerUp, eventData);
+        public virtual void OnPointerClick(PointerEventData eventData) => Execute(EventTriggerType.PointerClick, eventData);
+        public virtual void OnBeginDrag(PointerEventData eventData) => Execute(EventTriggerType.BeginDrag, eventData);
+        public virtual void OnDrag(PointerEventData eventData) => Execute(EventTriggerType.Drag, eventData);
+        public virtual void OnEndDrag(PointerEventData eventData) => Execute(EventTriggerType.EndDrag, eventData);
+    }
+}
+
+namespace UnityEngine.UI
+{
+    [RequireComponent(typeof(RectTransform))]
+    public abstract class Graphic : UIBehaviour
+    {
+        public virtual Color color { get; set; } = Color.white;
+        public bool raycastTarget { get; set; } = true;
+        public RectTransform rectTransform => transform as RectTransform;
+        public Canvas canvas => GetComponentInParent<Canvas>();
+    }
+
+    public class Image : Graphic
+    {
+        public Sprite sprite { get; set; }
+    }
+
+    public class RawImage : Graphic
+    {
+        public Texture texture { get; set; }
+        public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
+    }
+
+    public class Text : Graphic
+    {
+        public virtual string text { get; set; } = "";
+        public int fontSize { get; set; } = 14;
+    }
+
+    [RequireComponent(typeof(Canvas))]
+    public class GraphicRaycaster : BaseRaycaster
+    {
+        public override Camera eventCamera
+        {
+            get
+            {
+                var canvas = GetComponent<Canvas>();
+                return canvas is null || canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera;
+            }
+        }
+
+        /// <summary>Appends the graphics under this canvas that take raycasts and hold the point, topmost first.</summary>
+        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+        {
+            Camera cam = eventCamera;
+            var graphics = GetComponentsInChildren<Graphic>();
+            for (int i = graphics.Length - 1; i >= 0; i--)
+            {
+                var g = graphics[i];
+                if (!g.raycastTarget || !g.isActiveAndEnabled || g.rectTransform is null) continue;
+                if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position, cam)) continue;
+                resultAppendList.Add(new RaycastResult
+                {
+                    gameObject = g.gameObject, module = this, index = resultAppendList.Count, depth = i, screenPosition = eventData.position
+                });
+            }
+        }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable { get; set; } = true;
+        public Graphic targetGraphic { get; set; }
+        public virtual bool IsInteractable() => interactable;
+        public virtual void Select() => EventSystem.current?.SetSelectedGameObject(gameObject);
+    }
+
+    public class Button : Selectable, IPointerClickHandler
+    {
+        [Serializable]
+        public class ButtonClickedEvent : UnityEvent
+        {
+        }
+
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) onClick.Invoke();
+        }
+    }
+
+    public class Toggle : Selectable, IPointerClickHandler
+    {
+        [Serializable]
+        public class ToggleEvent : UnityEvent<bool>
+        {
+        }
+
+        public ToggleEvent onValueChanged = new ToggleEvent();
+        bool on;
+
+        /// <summary>Setting a new value fires onValueChanged.</summary>
+        public bool isOn { get => on; set => Set(value, true); }
+        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
+
+        void Set(bool value, bool notify)
+        {
+            if (on == value) return;
+            on = value;
+            if (notify) onValueChanged.Invoke(value);
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) isOn = !isOn;
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        [Serializable]
+        public class SliderEvent : UnityEvent<float>
+        {
+        }
+
+        float current;
+
+        public float minValue { get; set; }
+        public float maxValue { get; set; } = 1f;
+        public bool wholeNumbers { get; set; }
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+
+        /// <summary>Clamped to the range; setting a new value fires onValueChanged.</summary>
+        public virtual float value { get => current; set => Set(value, true); }
+        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+
+        public float normalizedValue
+        {
+            get => Mathf.Approximately(minValue, maxValue) ? 0f : (value - minValue) / (maxValue - minValue);
+            set => this.value = minValue + (maxValue - minValue) * Mathf.Clamp01(value);
+        }
+
+        void Set(float input, bool notify)
+        {
+            float v = Mathf.Clamp(input, minValue, maxValue);
+            if (wholeNumbers) v = Mathf.Round(v);
+            if (current == v) return;
+            current = v;
+            if (notify) onValueChanged.Invoke(v);
+        }
+    }
+
+    public class Dropdown : Selectable
+    {
+        [Serializable]
+        public class OptionData
+        {
+            public OptionData() { }
+            public OptionData(string text) => this.text = text;
+            public OptionData(Sprite image) => this.image = image;
+            public OptionData(string text, Sprite image) : this(text) => this.image = image;
+
+            public string text { get; set; }
+            public Sprite image { get; set; }
+        }
+
+        [Serializable]
+        public class DropdownEvent : UnityEvent<int>
+        {
+        }
+
+        List<OptionData> optionList = new List<OptionData>();
+        int current;
+
+        public List<OptionData> options
+        {
+            get => optionList;
+            set
+            {
+                optionList = value;
+                RefreshShownValue();
+            }
+        }
+
+        public Text captionText { get; set; }
+        public Image captionImage { get; set; }
+        public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
+
+        /// <summary>Clamped to the options; ignored with no options; setting a new value fires onValueChanged.</summary>
+        public int value { get => current; set => Set(value, true); }
+        public void SetValueWithoutNotify(int input) => Set(input, false);
+
+        void Set(int input, bool notify)
+        {
+            if (input == current || optionList.Count == 0) return;
+            current = Mathf.Clamp(input, 0, optionList.Count - 1);
+            RefreshShownValue();
+            if (notify) onValueChanged.Invoke(current);
+        }
+
+        public void RefreshShownValue()
+        {
+            var data = optionList.Count > 0 ? optionList[Mathf.Clamp(current, 0, optionList.Count - 1)] : null;
+            if (captionText != null) captionText.text = data?.text ?? "";
+            if (captionImage != null) captionImage.sprite = data?.image;
+        }
+
+        public void AddOptions(List<OptionData> options)
+        {
+            optionList.AddRange(options);
+            RefreshShownValue();
+        }
+
+        public void AddOptions(List<string> options) => AddOptions(options.ConvertAll(s => new OptionData(s)));
+
+        public void ClearOptions()
+        {
+            optionList.Clear();
+            current = 0;
+            RefreshShownValue();
+        }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class ScrollRect : UIBehaviour
+    {
+        [Serializable]
+        public class ScrollRectEvent : UnityEvent<Vector2>
+        {
+        }
+
+        Vector2 normalized = Vector2.one;
+
+        public RectTransform content { get; set; }
+        public RectTransform viewport { get; set; }
+        public bool horizontal { get; set; } = true;
+        public bool vertical { get; set; } = true;
+        public Vector2 velocity { get; set; }
+        public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
+
+        /// <summary>The scroll position, 0..1 on each axis (0,1 = top left); a change fires onValueChanged.</summary>
+        public Vector2 normalizedPosition
+        {
+            get => normalized;
+            set
+            {
+                if (value == normalized) return;
+                normalized = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+
+        public float horizontalNormalizedPosition { get => normalized.x; set => normalizedPosition = new Vector2(value, normalized.y); }
+        public float verticalNormalizedPosition { get => normalized.y; set => normalizedPosition = new Vector2(normalized.x, value); }
+    }
+}
