@@ -20,7 +20,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         AudioClip audioClip;
-        bool playing, paused;
+        [NonSerialized] bool playing, paused;
 
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
@@ -101,16 +101,12 @@ namespace UnityEngine
         internal override bool Raycast(Ray ray, float maxDistance, out float distance)
         {
             Matrix4x4 m = transform.localToWorldMatrix;
-            Vector3 min = Vector3.one * float.MaxValue, max = -min;
-            for (int i = 0; i < 8; i++)
+            Vector3 c = m.MultiplyPoint3x4(center), min = c, max = c;
+            for (int a = 0; a < 3; a++)
             {
-                var corner = center + Vector3.Scale(size, new Vector3((i & 1) - 0.5f, ((i >> 1) & 1) - 0.5f, ((i >> 2) & 1) - 0.5f));
-                Vector3 p = m.MultiplyPoint3x4(corner);
-                for (int a = 0; a < 3; a++)
-                {
-                    min[a] = Math.Min(min[a], p[a]);
-                    max[a] = Math.Max(max[a], p[a]);
-                }
+                float e = (Math.Abs(m[a, 0] * size.x) + Math.Abs(m[a, 1] * size.y) + Math.Abs(m[a, 2] * size.z)) * 0.5f;
+                min[a] -= e;
+                max[a] += e;
             }
             float near = 0f, far = maxDistance;
             for (int a = 0; a < 3; a++)

@@ -199,7 +199,6 @@ namespace UnityEngine
         public static int width { get; internal set; } = 1280;
         public static int height { get; internal set; } = 720;
         public static bool fullScreen { get; set; }
-        public static float dpi => 96f;
         /// <summary>The desktop's resolution.</summary>
         public static Resolution currentResolution { get; internal set; } = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
 

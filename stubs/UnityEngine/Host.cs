@@ -60,6 +60,7 @@ namespace UnityEngine
             pendingWakes.Clear();
             loading = inFrame = endOfFrame = quitRequested = HasQuit = false;
             AudioData = null;
+            UnityThreadHelper.Dispatcher.Clear();
             TimeStep = 1f / 60f;
             AudioBufferLength = 2048;
             XRDeviceName = "";
@@ -75,6 +76,10 @@ namespace UnityEngine
             Shader.ResetGlobals();
             UnityEngine.XR.InputTracking.Reset();
             UnityEngine.EventSystems.EventSystem.current = null;
+            HedgehogTeam.EasyTouch.EasyTouch.ResetEvents();
+            ETCInput.Reset();
+            OVRInput.Reset();
+            Valve.VR.SteamVR_Actions.Reset();
         }
 
         /// <summary>
@@ -148,11 +153,11 @@ namespace UnityEngine
             return HasQuit;
         }
 
-        /// <summary>Asks to quit: at the end of the current frame, or now outside a frame.</summary>
+        /// <summary>Asks to quit: at the end of the current frame, or now when called on the main thread outside a frame.</summary>
         public static void Quit()
         {
             quitRequested = true;
-            if (!inFrame) DoQuit();
+            if (!inFrame && UnityThreadHelper.IsMainThread()) DoQuit();
         }
 
         /// <summary>Sends OnApplicationPause(paused) as the player does when it loses or regains focus.</summary>

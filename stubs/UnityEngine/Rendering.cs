@@ -21,12 +21,8 @@ namespace UnityEngine
 
     public enum TextureFormat
     {
-        Alpha8 = 1,
         RGB24 = 3,
-        RGBA32 = 4,
-        ARGB32 = 5,
-        BGRA32 = 14,
-        R8 = 63
+        RGBA32 = 4
     }
 
     public enum RenderTextureFormat
@@ -51,7 +47,6 @@ namespace UnityEngine
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public int cullingMask { get; set; } = -1;
-        public float depth { get; set; }
         public RenderTexture targetTexture { get; set; }
         /// <summary>The viewport in normalized coordinates.</summary>
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
@@ -119,16 +114,8 @@ namespace UnityEngine
         }
     }
 
-    public enum LightType
-    {
-        Spot,
-        Directional,
-        Point
-    }
-
     public class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Directional;
         public float intensity { get; set; } = 1f;
         public Color color { get; set; } = Color.white;
         public float shadowStrength { get; set; } = 1f;
@@ -157,7 +144,7 @@ namespace UnityEngine
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
     }
 
-    /// <summary>Keeps its pixels; raw data is in the texture's format (RGB24: 3 bytes a pixel, rows from the bottom).</summary>
+    /// <summary>Keeps its pixels; raw data is RGB bytes for RGB24, else RGBA bytes, rows from the bottom.</summary>
     public class Texture2D : Texture
     {
         Color32[] pixels;
@@ -193,7 +180,7 @@ namespace UnityEngine
         {
         }
 
-        int BytesPerPixel => format == TextureFormat.RGB24 ? 3 : format == TextureFormat.Alpha8 || format == TextureFormat.R8 ? 1 : 4;
+        int BytesPerPixel => format == TextureFormat.RGB24 ? 3 : 4;
 
         public byte[] GetRawTextureData()
         {
@@ -202,16 +189,10 @@ namespace UnityEngine
             for (int i = 0; i < pixels.Length; i++)
             {
                 var p = pixels[i];
-                byte[] px = format switch
-                {
-                    TextureFormat.RGB24 => new[] { p.r, p.g, p.b },
-                    TextureFormat.Alpha8 => new[] { p.a },
-                    TextureFormat.R8 => new[] { p.r },
-                    TextureFormat.ARGB32 => new[] { p.a, p.r, p.g, p.b },
-                    TextureFormat.BGRA32 => new[] { p.b, p.g, p.r, p.a },
-                    _ => new[] { p.r, p.g, p.b, p.a }
-                };
-                px.CopyTo(data, i * n);
+                data[i * n] = p.r;
+                data[i * n + 1] = p.g;
+                data[i * n + 2] = p.b;
+                if (n == 4) data[i * n + 3] = p.a;
             }
             return data;
         }
@@ -223,15 +204,7 @@ namespace UnityEngine
             for (int i = 0; i < pixels.Length; i++)
             {
                 int o = i * n;
-                pixels[i] = format switch
-                {
-                    TextureFormat.RGB24 => new Color32(data[o], data[o + 1], data[o + 2], 255),
-                    TextureFormat.Alpha8 => new Color32(255, 255, 255, data[o]),
-                    TextureFormat.R8 => new Color32(data[o], 0, 0, 255),
-                    TextureFormat.ARGB32 => new Color32(data[o + 1], data[o + 2], data[o + 3], data[o]),
-                    TextureFormat.BGRA32 => new Color32(data[o + 2], data[o + 1], data[o], data[o + 3]),
-                    _ => new Color32(data[o], data[o + 1], data[o + 2], data[o + 3])
-                };
+                pixels[i] = new Color32(data[o], data[o + 1], data[o + 2], n == 4 ? data[o + 3] : (byte)255);
             }
         }
 
@@ -308,14 +281,6 @@ namespace UnityEngine
             new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height) };
     }
 
-    public enum MeshTopology
-    {
-        Triangles = 0,
-        Quads = 2,
-        Lines = 3,
-        Points = 5
-    }
-
     /// <summary>Keeps the arrays set on it.</summary>
     public class Mesh : Object
     {
@@ -330,8 +295,6 @@ namespace UnityEngine
         public int vertexCount => vertices.Length;
 
         public void SetTriangles(int[] triangles, int submesh) => this.triangles = triangles;
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh) => triangles = indices;
-        public int[] GetIndices(int submesh) => triangles;
 
         public void Clear()
         {
@@ -432,23 +395,19 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => Set(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => Set(nameID, value);
-        public void SetInt(string name, int value) => Set(Shader.PropertyToID(name), (float)value);
         public void SetVector(string name, Vector4 value) => Set(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) => Set(nameID, value);
         public void SetColor(string name, Color value) => Set(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => Set(nameID, value);
-        public void SetMatrix(string name, Matrix4x4 value) => Set(Shader.PropertyToID(name), value);
         public void SetMatrix(int nameID, Matrix4x4 value) => Set(nameID, value);
         public void SetTexture(string name, Texture value) => Set(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => Set(nameID, value);
         public float GetFloat(string name) => Get<float>(Shader.PropertyToID(name));
         public float GetFloat(int nameID) => Get<float>(nameID);
-        public int GetInt(string name) => (int)GetFloat(name);
         public Vector4 GetVector(string name) => Get<Vector4>(Shader.PropertyToID(name));
         public Vector4 GetVector(int nameID) => Get<Vector4>(nameID);
         public Color GetColor(string name) => Get<Color>(Shader.PropertyToID(name));
         public Color GetColor(int nameID) => Get<Color>(nameID);
-        public Matrix4x4 GetMatrix(string name) => Get<Matrix4x4>(Shader.PropertyToID(name));
         public Matrix4x4 GetMatrix(int nameID) => Get<Matrix4x4>(nameID);
         public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name));
         public Texture GetTexture(int nameID) => Get<Texture>(nameID);
@@ -487,7 +446,6 @@ namespace UnityEngine
         public bool HasProperty(string name) => sheet.Has(Shader.PropertyToID(name));
         public void SetFloat(string name, float value) => sheet.SetFloat(name, value);
         public void SetFloat(int nameID, float value) => sheet.SetFloat(nameID, value);
-        public void SetInt(string name, int value) => sheet.SetInt(name, value);
         public void SetVector(string name, Vector4 value) => sheet.SetVector(name, value);
         public void SetVector(int nameID, Vector4 value) => sheet.SetVector(nameID, value);
         public void SetColor(string name, Color value) => sheet.SetColor(name, value);
@@ -497,7 +455,6 @@ namespace UnityEngine
         public void SetTexture(int nameID, Texture value) => sheet.SetTexture(nameID, value);
         public float GetFloat(string name) => sheet.GetFloat(name);
         public float GetFloat(int nameID) => sheet.GetFloat(nameID);
-        public int GetInt(string name) => sheet.GetInt(name);
         public Vector4 GetVector(string name) => sheet.GetVector(name);
         public Vector4 GetVector(int nameID) => sheet.GetVector(nameID);
         public Color GetColor(string name) => sheet.GetColor(name);
@@ -519,7 +476,6 @@ namespace UnityEngine
         public bool receiveShadows { get; set; } = true;
         public UnityEngine.Rendering.ShadowCastingMode shadowCastingMode { get; set; } = UnityEngine.Rendering.ShadowCastingMode.On;
         public MotionVectorGenerationMode motionVectorGenerationMode { get; set; } = MotionVectorGenerationMode.Object;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
 
         /// <summary>This renderer's own copy of the shared material, made on first use.</summary>
         public Material material

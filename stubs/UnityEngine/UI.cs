@@ -24,7 +24,6 @@ namespace UnityEngine.Events
         protected void RemoveCall(Delegate call) => calls.RemoveAll(c => c.Equals(call));
         protected Delegate[] Calls => calls.ToArray();
         public void RemoveAllListeners() => calls.Clear();
-        public int GetPersistentEventCount() => 0;
     }
 
     [Serializable]
@@ -151,9 +150,6 @@ namespace UnityEngine.EventSystems
                 else m_EventSystem.SetSelectedGameObject(value);
             }
         }
-
-        public bool used { get; private set; }
-        public void Use() => used = true;
     }
 
     public class PointerEventData : BaseEventData
@@ -169,17 +165,10 @@ namespace UnityEngine.EventSystems
 
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
         public InputButton button { get; set; }
-        public int clickCount { get; set; }
-        public bool dragging { get; set; }
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
         public Camera pressEventCamera => pointerPressRaycast.module?.eventCamera;
-        public Camera enterEventCamera => pointerCurrentRaycast.module?.eventCamera;
     }
 
     public struct RaycastResult
@@ -190,8 +179,6 @@ namespace UnityEngine.EventSystems
         public int index;
         public int depth;
         public Vector2 screenPosition;
-        public Vector3 worldPosition;
-        public bool isValid => module != null && gameObject != null;
     }
 
     public abstract class BaseRaycaster : UIBehaviour
@@ -282,7 +269,6 @@ namespace UnityEngine.UI
         public virtual Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => transform as RectTransform;
-        public Canvas canvas => GetComponentInParent<Canvas>();
     }
 
     public class Image : Graphic
@@ -293,13 +279,11 @@ namespace UnityEngine.UI
     public class RawImage : Graphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
     }
 
     public class Text : Graphic
     {
         public virtual string text { get; set; } = "";
-        public int fontSize { get; set; } = 14;
     }
 
     [RequireComponent(typeof(Canvas))]
@@ -336,7 +320,6 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         public bool interactable { get; set; } = true;
-        public Graphic targetGraphic { get; set; }
         public virtual bool IsInteractable() => interactable;
         public virtual void Select() => EventSystem.current?.SetSelectedGameObject(gameObject);
     }
@@ -500,9 +483,6 @@ namespace UnityEngine.UI
 
         public RectTransform content { get; set; }
         public RectTransform viewport { get; set; }
-        public bool horizontal { get; set; } = true;
-        public bool vertical { get; set; } = true;
-        public Vector2 velocity { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
         /// <summary>The scroll position, 0..1 on each axis (0,1 = top left); a change fires onValueChanged.</summary>

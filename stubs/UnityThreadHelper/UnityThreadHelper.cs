@@ -24,6 +24,8 @@ public class UnityThreadDispatcher
 
     public void Dispatch(Action action) => queue.Enqueue(action);
 
+    internal void Clear() => queue.Clear();
+
     /// <summary>
     /// Runs the actions queued so far; the host calls it once a frame on the main thread.
     /// </summary>
