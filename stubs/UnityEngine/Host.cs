@@ -43,9 +43,10 @@ namespace UnityEngine
         /// <summary>The loaded XR device name read by XRSettings.loadedDeviceName; empty means no headset.</summary>
         public static string XRDeviceName { get; set; } = "";
 
-        /// <summary>Clears every object and all engine state, as a fresh player.</summary>
+        /// <summary>Clears every object (no messages) and all engine and device state, as a fresh player; the caller becomes the main thread.</summary>
         public static void Reset()
         {
+            UnityThreadHelper.SetMainThread();
             foreach (var g in gameObjects)
             {
                 g.destroyed = true;
@@ -86,7 +87,11 @@ namespace UnityEngine
         /// Until EndLoad, added components and activated objects get no Awake/OnEnable; EndLoad then sends them in the
         /// order the components were added, as Unity does when a scene loads.
         /// </summary>
-        public static void BeginLoad() => loading = true;
+        public static void BeginLoad()
+        {
+            UnityThreadHelper.SetMainThread();
+            loading = true;
+        }
 
         public static void EndLoad()
         {
