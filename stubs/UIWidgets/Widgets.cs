@@ -1,0 +1,97 @@
+// Stands in for the UIWidgets Progressbar and Tabs components and the UIWidgets extension methods.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace UIWidgets
+{
+    public class Progressbar : MonoBehaviour
+    {
+        public int Max = 100;
+        [SerializeField]
+        int value;
+
+        public int Value
+        {
+            get => value;
+            set => this.value = Mathf.Clamp(value, 0, Max);
+        }
+    }
+
+    [Serializable]
+    public class Tab
+    {
+        public string Name;
+        public GameObject TabObject;
+    }
+
+    /// <summary>
+    /// Shows the TabObject of the selected tab only; with a DefaultTabButton, Start makes one button per tab.
+    /// </summary>
+    public class Tabs : MonoBehaviour
+    {
+        public Tab[] TabObjects = new Tab[0];
+        public Button DefaultTabButton;
+        public ListViewIndexEvent OnTabSelect = new ListViewIndexEvent();
+
+        public Tab SelectedTab { get; private set; }
+
+        void Start()
+        {
+            if (DefaultTabButton != null)
+            {
+                DefaultTabButton.gameObject.SetActive(false);
+                foreach (var tab in TabObjects)
+                {
+                    var button = Instantiate(DefaultTabButton, DefaultTabButton.transform.parent);
+                    button.gameObject.SetActive(true);
+                    var label = button.GetComponentInChildren<Text>(true);
+                    if (label != null)
+                    {
+                        label.text = tab.Name;
+                    }
+                    button.onClick.AddListener(() => SelectTab(tab.Name));
+                }
+            }
+            if (SelectedTab == null && TabObjects.Length > 0)
+            {
+                SelectTab(TabObjects[0].Name);
+            }
+        }
+
+        public void SelectTab(string name)
+        {
+            int index = Array.FindIndex(TabObjects, t => t.Name == name);
+            if (index < 0)
+            {
+                return;
+            }
+            SelectedTab = TabObjects[index];
+            for (int i = 0; i < TabObjects.Length; i++)
+            {
+                TabObjects[i].TabObject?.SetActive(i == index);
+            }
+            OnTabSelect.Invoke(index);
+        }
+    }
+
+    public static class UtilitiesExtensions
+    {
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source)
+            {
+                action(item);
+            }
+        }
+
+        public static T GetOrAddComponent<T>(this Component component) where T : Component
+        {
+            var found = component.GetComponent<T>();
+            return found != null ? found : component.gameObject.AddComponent<T>();
+        }
+
+        public static T AddComponentIfMissing<T>(this Component component) where T : Component => component.GetOrAddComponent<T>();
+    }
+}
