@@ -56,7 +56,6 @@ namespace UIWidgets
         {
             var clone = Instantiate(this, transform.parent);
             clone.isTemplate = false;
-            clone.buttons = null;
             clone.gameObject.SetActive(false);
             return clone;
         }
@@ -146,8 +145,12 @@ namespace UIWidgets
         public static int? Open(Component parent, Sprite sprite = null, Color? color = null)
         {
             var modal = new GameObject("ModalHelper");
-            modal.transform.SetParent(parent.transform.parent, false);
-            modal.transform.SetAsLastSibling();
+            var rect = modal.AddComponent<RectTransform>();
+            rect.anchorMin = Vector2.zero;
+            rect.anchorMax = Vector2.one;
+            rect.sizeDelta = Vector2.zero;
+            rect.SetParent(parent.transform.parent, false);
+            rect.SetAsLastSibling();
             var image = modal.AddComponent<Image>();
             image.sprite = sprite;
             image.color = color ?? new Color(0, 0, 0, 0);

@@ -22,25 +22,20 @@ namespace UIWidgets
     public class ListViewIndexEvent : UnityEvent<int> { }
 
     /// <summary>
-    /// One item view of a list; a click or submit selects it in its Owner, gaining focus reports it.
+    /// One item view of a list; a click selects it in its Owner.
     /// </summary>
-    public class ListViewItem : MonoBehaviour, IPointerClickHandler, ISubmitHandler, ISelectHandler
+    public class ListViewItem : MonoBehaviour, IPointerClickHandler
     {
         public int Index = -1;
         public ListViewBase Owner;
 
         public virtual void OnPointerClick(PointerEventData eventData) => Owner?.Select(Index);
-
-        public virtual void OnSubmit(BaseEventData eventData) => Owner?.Select(Index);
-
-        public virtual void OnSelect(BaseEventData eventData) => Owner?.OnItemFocus.Invoke(Index, this);
     }
 
     public abstract class ListViewBase : MonoBehaviour
     {
         public ListViewEvent OnSelect = new ListViewEvent();
         public ListViewEvent OnDeselect = new ListViewEvent();
-        public ListViewEvent OnItemFocus = new ListViewEvent();
         public ListViewIndexEvent OnSelectObject = new ListViewIndexEvent();
         public ListViewIndexEvent OnDeselectObject = new ListViewIndexEvent();
 
@@ -142,7 +137,8 @@ namespace UIWidgets
     }
 
     /// <summary>
-    /// Keeps one active clone of DefaultItem under Container per DataSource entry, in order, and lays them out.
+    /// Keeps one active clone of DefaultItem under Container per DataSource entry, in order, and lays them out;
+    /// surplus clones are deactivated and reused later.
     /// </summary>
     public class TileView<TComponent, TItem> : ListViewBase where TComponent : ListViewItem
     {
@@ -158,6 +154,7 @@ namespace UIWidgets
 
         public EasyLayout Layout { get; private set; }
 
+        readonly Stack<TComponent> cache = new Stack<TComponent>();
         ObservableList<TItem> dataSource;
         bool inited;
 
@@ -243,11 +240,12 @@ namespace UIWidgets
             {
                 if (i == Items.Count)
                 {
-                    var clone = Instantiate(DefaultItem, Container);
-                    clone.Owner = this;
-                    Items.Add(clone);
+                    var view = cache.Count > 0 ? cache.Pop() : Instantiate(DefaultItem, Container);
+                    view.Owner = this;
+                    Items.Add(view);
                 }
                 Items[i].Index = i;
+                Items[i].transform.SetAsLastSibling();
                 Items[i].gameObject.SetActive(true);
                 SetData(Items[i], dataSource[i]);
             }
@@ -256,7 +254,7 @@ namespace UIWidgets
                 var last = Items[Items.Count - 1];
                 Items.RemoveAt(Items.Count - 1);
                 last.gameObject.SetActive(false);
-                Destroy(last.gameObject);
+                cache.Push(last);
             }
             if (SelectedIndex >= Items.Count)
             {
