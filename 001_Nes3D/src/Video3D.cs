@@ -498,7 +498,7 @@ namespace Nes3D {
                     //Separate any mesh required to be modified.
                     bool selected = FrameManager.Ins.SomethingIsSelected()? FrameManager.Ins.IsSelected(currTile) : true;
                     block.SetFloat(ids[(int) Property.Gray], selected ?1:0.3f);
-                    if (pattern.tex.format == TextureFormat.Color)
+                    if (pattern.tex.format == TexFormat.Color)
                     {
                         int palette = (patternObj.customPalette>-1?patternObj.customPalette: tile.palette+(shape.bg?0:4));
                         // Points at the centre of one of 8 palette rows: palette 5 gives (5 + 0.5)

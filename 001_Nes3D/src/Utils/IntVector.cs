@@ -1,0 +1,12 @@
+namespace Nes3D.Utils
+{
+    public struct IntVector2
+    {
+        public int x, y;
+    }
+
+    public struct IntVector3
+    {
+        public int x, y, z;
+    }
+}
