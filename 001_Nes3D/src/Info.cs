@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using SA.GUI.Rating;
 using UnityEngine;
 
 namespace Nes3D

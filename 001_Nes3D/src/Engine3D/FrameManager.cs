@@ -32,7 +32,12 @@ namespace Nes3D.Engine3D
         public bool onlineWorking;
         public bool offlineWorking;
         public Tracker tracker = new Tracker(true);
-        public SelectionMode Mode { get; set; }
+        /// <summary>Kept in the settings, so the setting and this are one value.</summary>
+        public SelectionMode Mode
+        {
+            get => SettingManager.Ins.SelectionMode;
+            set => SettingManager.Ins.SelectionMode = value;
+        }
         public List<Pattern3D> SelectedShape3Ds { get; } = new List<Pattern3D>();
         public List<Tile> SelectedTiles { get; } = new List<Tile>();
 
@@ -194,11 +199,12 @@ namespace Nes3D.Engine3D
                 refs[(pattern, mode)] = ref3D = new Pattern3D(pattern, mode);
             var layer = pattern == null || pattern.layer == ZLayer.UNIDENTIFIED ? settings.Layer.DefLayer : pattern.layer;
             var layerP = settings.Layer[layer];
-            Vector2 min = new Vector2(float.MaxValue, float.MaxValue), max = -min;
+            Vector2 min = shape.tiles[0].Pos, max = min;
             foreach (var tile in shape.tiles)
             {
-                min = Vector2.Min(min, tile.Pos);
-                max = Vector2.Max(max, tile.Pos);
+                var pos = tile.Pos;
+                min = new Vector2(Mathf.Min(min.x, pos.x), Mathf.Min(min.y, pos.y));
+                max = new Vector2(Mathf.Max(max.x, pos.x), Mathf.Max(max.y, pos.y));
                 ref3D.Request(tile, jobs);
             }
             float depth = ref3D.depth;
