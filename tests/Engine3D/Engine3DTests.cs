@@ -81,7 +81,11 @@ namespace Nes3D.Tests
                     core.Reset();
                     for (int i = 0; i < 4; i++)
                         core.RunFrame();
-                    var shapes = Shapes(Online());
+                    var frame = fm.TakeNewOnlineFrame();
+                    fm.BuildMeshes(0, () => 1);
+                    Assert.Contains(Shapes(frame), p => !p.refPattern3D.MeshReady);
+                    fm.BuildMeshes(float.MaxValue, () => 0);
+                    var shapes = Shapes(frame);
 
                     Assert.Equal(new[] { "bg 24,16 32,16", "bg 80,40", "sp 100,80 108,80" }, shapes
                         .Select(p => (p.shape.Bg ? "bg " : "sp ") + string.Join(" ", p.shape.tiles.Select(t => $"{t.x},{t.y}").OrderBy(s => s)))

@@ -147,7 +147,7 @@ namespace Nes3D.Engine3D
                     continue;
                 var pattern3D = frame.NewShape();
                 Collect(frame, frame.tiles[i], pattern3D.shape);
-                Place(pattern3D);
+                Place(pattern3D, frame.frameCounter);
                 frame.tile3DCount += pattern3D.shape.tiles.Count;
             }
             ReleaseOfflineFrame();
@@ -189,7 +189,7 @@ namespace Nes3D.Engine3D
             open.Push(other);
         }
 
-        private void Place(Pattern3D pattern3D)
+        private void Place(Pattern3D pattern3D, int frame)
         {
             var shape = pattern3D.shape;
             var pattern = shape.tiles[0].pattern;
@@ -205,7 +205,7 @@ namespace Nes3D.Engine3D
                 var pos = tile.Pos;
                 min = new Vector2(Mathf.Min(min.x, pos.x), Mathf.Min(min.y, pos.y));
                 max = new Vector2(Mathf.Max(max.x, pos.x), Mathf.Max(max.y, pos.y));
-                ref3D.Request(tile, jobs);
+                ref3D.Request(tile, frame, jobs);
             }
             float depth = ref3D.depth;
             pattern3D.refPattern = pattern;

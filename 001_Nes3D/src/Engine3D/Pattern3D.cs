@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Threading;
 using Nes3D.Utils;
 using UnityEngine;
 
@@ -45,7 +44,8 @@ namespace Nes3D.Engine3D
         internal Geo3DType geo;
         private readonly Dictionary<(ulong, ulong), Tile3D> meshes = new Dictionary<(ulong, ulong), Tile3D>();
         private readonly ConcurrentDictionary<(ulong, ulong), bool> requested = new ConcurrentDictionary<(ulong, ulong), bool>();
-        private int pending;
+        /// <summary>The frame counter of each request not built yet, oldest first.</summary>
+        private readonly ConcurrentQueue<int> pending = new ConcurrentQueue<int>();
 
         public Pattern3D()
         {
@@ -66,8 +66,8 @@ namespace Nes3D.Engine3D
         /// <summary>The texture the slot holds: palette indices of the tiles.</summary>
         public Atlas.Slot tex => slot;
 
-        /// <summary>True when every tile asked for so far has its mesh.</summary>
-        public bool MeshReady => Volatile.Read(ref pending) == 0;
+        /// <summary>True when every tile the online frame asked for has its mesh; later frames' requests do not count.</summary>
+        public bool MeshReady => !pending.TryPeek(out int frame) || frame > FrameManager.Ins.OnlineFrame.frameCounter;
 
         public Tile3D Get3D(Tile tile)
         {
@@ -86,11 +86,11 @@ namespace Nes3D.Engine3D
             return tile.Pos;
         }
 
-        internal void Request(Tile tile, ConcurrentQueue<(Pattern3D, (ulong, ulong))> jobs)
+        internal void Request(Tile tile, int frame, ConcurrentQueue<(Pattern3D, (ulong, ulong))> jobs)
         {
             if (requested.TryAdd(tile.Key, true))
             {
-                Interlocked.Increment(ref pending);
+                pending.Enqueue(frame);
                 jobs.Enqueue((this, tile.Key));
             }
         }
@@ -99,7 +99,7 @@ namespace Nes3D.Engine3D
         {
             int cell = Atlas.Store(slot, this, key);
             meshes[key] = new Tile3D { mesh = MeshBuilder.Build(Mode, key, geo, depth, cell) };
-            Interlocked.Decrement(ref pending);
+            pending.TryDequeue(out _);
         }
 
         /// <summary>Drops a mesh whose atlas cell went to another tile; the next frame asks for it again.</summary>
