@@ -91,7 +91,5 @@ namespace UIWidgets
             var found = component.GetComponent<T>();
             return found != null ? found : component.gameObject.AddComponent<T>();
         }
-
-        public static T AddComponentIfMissing<T>(this Component component) where T : Component => component.GetOrAddComponent<T>();
     }
 }
