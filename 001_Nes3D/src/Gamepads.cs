@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Framework.Data;
 using InControl;
 using SA.Analytics.Google;
 using UnityEngine;
@@ -110,10 +109,10 @@ namespace Nes3D
             // contribute bits.
             State = 0;
 
-            if (SettingManager.Ins.GetInputType(0) == InputType.Keyboard)
+            if (SettingManager.Ins.GetInputType(0) == Nes3D.InputType.STANDARD)
                 State |= players[0].State;
 
-            if (SettingManager.Ins.GetInputType(1) == InputType.Keyboard)
+            if (SettingManager.Ins.GetInputType(1) == Nes3D.InputType.STANDARD)
                 State |= players[1].State;
         }
 
@@ -231,7 +230,7 @@ namespace Nes3D
         {
             // Keeps only the low 8 bits. For a Controller input type the Zapper state is returned
             // instead.
-            if (SettingManager.Ins.GetInputType(index) == InputType.Keyboard)
+            if (SettingManager.Ins.GetInputType(index) == Nes3D.InputType.STANDARD)
                 return players[index].State & 0xFF;
             return Zapper.State & 0xFF;
         }

@@ -79,15 +79,15 @@ namespace Nes3D
             if (index < count)
             {
                 int offset = count - 1 - index;
-                // Steps tail back to the slot of the requested snapshot. Example: count 5, tail 5,
-                // index 2 gives offset 2 and tail 3.
+                // Steps tail back to one past the requested snapshot. Example: count 5, tail 5,
+                // index 2 gives offset 2, tail 3 and slot 2.
                 tail = (tail + states.Length - offset) % states.Length;
                 for (int i = 1; i < count - 1 - index; i++)
                 {
                     states[(tail + i) % states.Length] = default;
                 }
                 count = index + 1;
-                return states[tail];
+                return states[(tail + states.Length - 1) % states.Length];
             }
             else return null;
         }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using Framework.Data;
 using UnityEngine;
 using ProtoBuf;
 using ProtoBuf.Meta;

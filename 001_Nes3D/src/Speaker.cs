@@ -16,7 +16,7 @@ namespace Nes3D
         void Start()
         {
             SettingManager.Ins.PropertyChanged += OnSettingChanged;
-            VRUIController.onViewChange += OnRuntimeChanged;
+            NOVRUIController.onViewChange += OnRuntimeChanged;
             source.volume = SettingManager.Ins.Volume;
         }
 

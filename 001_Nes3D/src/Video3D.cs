@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Nes3D.Engine3D;
 using Nes3D.Utils;
-using ThirdParty.LibNes;
 using Unity.IL2CPP.CompilerServices;
 
 namespace Nes3D {
