@@ -139,23 +139,18 @@ namespace Nes3D
         {
             try
             {
-                RunFrame();
+                onStartFrame?.Invoke();
+                var pads = Gamepads.Ins;
+                var settings = SettingManager.Ins;
+                pads.Process();
+                core.SetInputType(settings.GetInputType(0), settings.GetInputType(1));
+                core.SetSpeed((float)Math.Pow(2, settings.GameSpeed));
+                core.RunFrame(pads.GetInput(0) | pads.GetInput(1) << 8);
             }
             catch (Exception e)
             {
                 Fail("Frame", e, true);
             }
-        }
-
-        private void RunFrame()
-        {
-            onStartFrame?.Invoke();
-            var pads = Gamepads.Ins;
-            var settings = SettingManager.Ins;
-            pads.Process();
-            core.SetInputType(settings.GetInputType(0), settings.GetInputType(1));
-            core.SetSpeed((float)Math.Pow(2, settings.GameSpeed));
-            core.RunFrame(pads.GetInput(0) | pads.GetInput(1) << 8);
         }
 
         private void Do(CMD cmd, string arg)
