@@ -99,6 +99,7 @@ namespace Nes3D.Engine3D
                         for (int i = 0; pattern.tiles != null && i + 1 < pattern.tiles.Length; i += 2)
                             index[(pattern.tiles[i], pattern.tiles[i + 1])] = pattern;
             }
+            ScriptManager.Load(loaded);
         }
 
         public byte[] Save()

@@ -1,0 +1,63 @@
+using System;
+using XLua;
+using Debug = UnityEngine.Debug;
+
+namespace Nes3D.Engine3D
+{
+    /// <summary>
+    /// Runs the Lua scripts of the loaded profile, on the engine thread. Each script's source runs once
+    /// when the profile loads; a script reaches the game as CS.Nes3D.... A script may define the global
+    /// function InputProcess(pad): the script pad calls it each time it is polled and takes the number it
+    /// returns as the pad's NesButton bits. Ins is null while the profile has no scripts.
+    /// </summary>
+    public class ScriptManager
+    {
+        public static ScriptManager Ins { get; private set; }
+
+        private LuaEnv env;
+        private LuaFunction inputProcess;
+
+        /// <summary>
+        /// Drops the scripts running, then starts the profile's, if it has any.
+        /// </summary>
+        public static void Load(CustomData data)
+        {
+            Drop();
+            if (data == null || data.scripts.Count == 0)
+                return;
+            var manager = new ScriptManager { env = new LuaEnv() };
+            foreach (var script in data.scripts)
+                manager.Run(() => manager.env.DoString(script.source ?? "", script.name ?? "script"));
+            manager.Run(() => manager.inputProcess = manager.env.GetGlobal<LuaFunction>("InputProcess"));
+            Ins = manager;
+        }
+
+        public static void Drop()
+        {
+            var manager = Ins;
+            Ins = null;
+            manager?.env.Dispose();
+        }
+
+        public int RunInputProcess(int pad)
+        {
+            object[] r = null;
+            if (inputProcess != null)
+                Run(() => r = inputProcess.Call(pad));
+            return r == null || r.Length == 0 ? 0 : r[0] is long n ? (int)n : r[0] is double d ? (int)d : 0;
+        }
+
+        // A script's error is logged; it stops neither the engine nor the other scripts.
+        private void Run(Action a)
+        {
+            try
+            {
+                a();
+            }
+            catch (Exception e)
+            {
+                Debug.LogError("Lua: " + e.Message);
+            }
+        }
+    }
+}
