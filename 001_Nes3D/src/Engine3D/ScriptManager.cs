@@ -5,10 +5,11 @@ using Debug = UnityEngine.Debug;
 namespace Nes3D.Engine3D
 {
     /// <summary>
-    /// Runs the Lua scripts of the loaded profile, on the engine thread. Each script's source runs once
-    /// when the profile loads; a script reaches the game as CS.Nes3D.... A script may define the global
-    /// function InputProcess(pad): the script pad calls it each time it is polled and takes the number it
-    /// returns as the pad's NesButton bits. Ins is null while the profile has no scripts.
+    /// Runs the Lua scripts of the loaded profile, on the engine thread: each script's source runs once when
+    /// the profile loads (PatternManager.Load), and all are dropped when it ends (Engine.onEnd) or another
+    /// loads. A script reaches the game as CS.Nes3D.... It may define the global function InputProcess(pad):
+    /// the script pad (CS.Nes3D.ScriptPad.Ins:Enable(true)) calls it each frame and takes the number it
+    /// returns as the pad's NesButton bits. Ins is null while no scripts run.
     /// </summary>
     public class ScriptManager
     {
@@ -30,13 +31,21 @@ namespace Nes3D.Engine3D
                 manager.Run(() => manager.env.DoString(script.source ?? "", script.name ?? "script"));
             manager.Run(() => manager.inputProcess = manager.env.GetGlobal<LuaFunction>("InputProcess"));
             Ins = manager;
+            if (Engine.Ins != null)
+                Engine.Ins.onEnd += Drop;
         }
 
         public static void Drop()
         {
             var manager = Ins;
+            if (manager == null)
+                return;
             Ins = null;
-            manager?.env.Dispose();
+            if (Engine.Ins != null)
+                Engine.Ins.onEnd -= Drop;
+            // The script pad asks Ins for its state, so it goes with the scripts.
+            ScriptPad.Ins?.Enable(false);
+            manager.env.Dispose();
         }
 
         public int RunInputProcess(int pad)

@@ -115,6 +115,26 @@ namespace XLua.CSObjectWrap
         public static void __Register(IntPtr L) => Utils.ReflectionWrap(L, typeof(Nes3D.Info));
     }
 
+    public class Nes3DGamepadWrap
+    {
+        public static void __Register(IntPtr L) => Utils.ReflectionWrap(L, typeof(Nes3D.Gamepad));
+    }
+
+    public class Nes3DGamepadsWrap
+    {
+        public static void __Register(IntPtr L) => Utils.ReflectionWrap(L, typeof(Nes3D.Gamepads));
+    }
+
+    public class Nes3DCameraControlWrap
+    {
+        public static void __Register(IntPtr L) => Utils.ReflectionWrap(L, typeof(Nes3D.CameraControl));
+    }
+
+    public class Nes3DScriptPadWrap
+    {
+        public static void __Register(IntPtr L) => Utils.ReflectionWrap(L, typeof(Nes3D.ScriptPad));
+    }
+
     public class UnityEngineVector3Wrap
     {
         public static void __Register(IntPtr L) => Utils.ReflectionWrap(L, typeof(UnityEngine.Vector3));
