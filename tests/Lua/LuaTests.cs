@@ -86,9 +86,11 @@ namespace Nes3D.Tests
                     tostring(fm:GetShape(fm.shapeCount - 1) ~= nil), tostring(fm:GetShape(fm.shapeCount)), s.tag, s.refPattern.depth, s.Pos.x, s.shape.tiles.Count,
                     tostring(s.Mode == E.RenderAlgo.GREEDY), tostring(s.Mode), tostring(E.RenderAlgo.__CastFrom(1)), tostring(E.ZLayer.__CastFrom('L2')),
                     tostring(CS.Nes3D.SettingManager.Ins.Layer.DefLayer), tostring(ok1 or ok2), e1, e2:match('invalid arguments[^!]*') }, ' ')
-                return 0
+                return fm:GetShapeWithPos('x', 1)
             end");
             Until(() => Report != "t");
+            // The uncaught error each frame is logged; the game runs on.
+            Until(() => fm.frameCounter > 30);
             Assert.Equal("0 2 true true nil hero 4.0 24.0 2 true GREEDY MARCHING L2 L1 false invalid arguments to Nes3D.Engine3D.FrameManager.GetShapeWithPos! "
                 + "invalid arguments to Nes3D.Engine3D.Pattern3D.GetTilePos", Report);
             Assert.True(Engine.Ins.IsRunning);
