@@ -1,0 +1,10 @@
+using UnityEngine.UI;
+
+namespace Tellafen.FarlandSkies.Core.Demo
+{
+    public abstract partial class BaseColorButton
+    {
+        public Image ColorImage;
+        public ColorPicker ColorPicker;
+    }
+}
