@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using Tellafen.FarlandSkies.Core.Demo;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Nes3D.Example
@@ -14,7 +16,6 @@ namespace Nes3D.Example
 
         public sealed class Objects
         {
-            public Canvas Canvas;
             public Button[] Buttons;
             public ColorButton[] ColorButtons;
             public ColorPicker Picker;
@@ -29,17 +30,13 @@ namespace Nes3D.Example
         {
             var s = new Objects();
             Host.BeginLoad();
-            var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
-            s.Canvas = canvas.GetComponent<Canvas>();
-            s.Canvas.renderMode = RenderMode.ScreenSpaceOverlay;
-
-            // The picker's pivot is its top-right corner: OnPickColor adds the rect size to the local point.
-            var picker = Ui("Color Picker", canvas, new Vector2(PickerSize / 2, PickerSize / 2), new Vector2(PickerSize, PickerSize));
-            picker.GetComponent<RectTransform>().pivot = Vector2.one;
-            s.PickerTexture = Gradient(PickerSize);
-            picker.AddComponent<Image>().sprite = Sprite.Create(s.PickerTexture, new Rect(0, 0, PickerSize, PickerSize), Vector2.one);
-            s.Picker = picker.AddComponent<ColorPicker>();
-            picker.SetActive(false);
+            new GameObject("EventSystem", typeof(EventSystem));
+            var canvas = new GameObject("Canvas", typeof(Canvas), typeof(GraphicRaycaster));
+            canvas.GetComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+            // An overlay canvas covers the screen at one unit a pixel (Unity drives these values itself).
+            var canvasRect = (RectTransform)canvas.transform;
+            canvasRect.sizeDelta = new Vector2(Screen.width, Screen.height);
+            canvasRect.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
 
             s.Buttons = new Button[2];
             s.ColorButtons = new ColorButton[2];
@@ -49,11 +46,11 @@ namespace Nes3D.Example
                 go.AddComponent<Image>();
                 s.Buttons[i] = go.AddComponent<Button>();
                 s.ColorButtons[i] = go.AddComponent<ColorButton>();
-                s.ColorButtons[i].ColorPicker = s.Picker;
                 s.Buttons[i].onClick.AddListener(s.ColorButtons[i].OnClick);
             }
 
             var toggle = Ui("Foreground Toggle", canvas, new Vector2(-300, 0), new Vector2(160, 20));
+            toggle.AddComponent<Image>();
             s.Toggle = toggle.AddComponent<Toggle>();
             s.Toggle.isOn = true;
             s.ForegroundToggle = toggle.AddComponent<ForegroundToggle>();
@@ -67,6 +64,7 @@ namespace Nes3D.Example
 
             var dropdown = Ui("Panels Dropdown", canvas, new Vector2(300, 250), new Vector2(160, 30));
             s.Dropdown = dropdown.AddComponent<Dropdown>();
+            s.Dropdown.AddOptions(new List<string> { "Panel 0", "Panel 1", "Panel 2", "None" });
             s.PanelsDropdown = dropdown.AddComponent<PanelsDropdown>();
             var panels = new GameObject[3];
             for (int i = 0; i < panels.Length; i++)
@@ -76,6 +74,17 @@ namespace Nes3D.Example
             }
             s.PanelsDropdown.Panels = panels;
             s.Dropdown.onValueChanged.AddListener(_ => s.PanelsDropdown.OnValueChanged());
+
+            // The last child, drawn over the rest. Its pivot is its top-right corner: OnPickColor adds the rect size
+            // to the local point.
+            var picker = Ui("Color Picker", canvas, new Vector2(PickerSize / 2, PickerSize / 2), new Vector2(PickerSize, PickerSize));
+            picker.GetComponent<RectTransform>().pivot = Vector2.one;
+            s.PickerTexture = Gradient(PickerSize);
+            picker.AddComponent<Image>().sprite = Sprite.Create(s.PickerTexture, new Rect(0, 0, PickerSize, PickerSize), Vector2.one);
+            s.Picker = picker.AddComponent<ColorPicker>();
+            picker.SetActive(false);
+
+            foreach (var button in s.ColorButtons) button.ColorPicker = s.Picker;
             Host.EndLoad();
             return s;
         }

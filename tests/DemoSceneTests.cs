@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Nes3D.Example;
 using UnityEngine;
@@ -19,54 +20,70 @@ namespace Nes3D.Tests
             Host.RunFrame();
         }
 
-        // A pointer event as the EventSystem delivers it, at a screen position.
-        static PointerEventData At(float x, float y) => new PointerEventData(EventSystem.current) { position = new Vector2(x, y) };
+        // A press as the EventSystem delivers it: the topmost UI object under the screen point, and its event.
+        static (GameObject, PointerEventData) Press(Vector2 point)
+        {
+            var e = new PointerEventData(EventSystem.current) { position = point };
+            var hits = new List<RaycastResult>();
+            EventSystem.current.RaycastAll(e, hits);
+            e.pointerPressRaycast = hits[0];
+            return (hits[0].gameObject, e);
+        }
 
-        // The screen point over texel (x, y) of the picker, which is centred on the screen.
-        static PointerEventData AtTexel(int x, int y) =>
-            At(400 - DemoScene.PickerSize / 2 + x + 0.5f, 300 - DemoScene.PickerSize / 2 + y + 0.5f);
+        static void Click(Vector2 point)
+        {
+            var (go, e) = Press(point);
+            go.GetComponentInParent<IPointerClickHandler>().OnPointerClick(e);
+        }
+
+        static void Click(Component c) => Click(c.transform.position);
+
+        // The picker is centred on the 800x600 screen: texel (x, y) lies at (272 + x, 172 + y).
+        static Vector2 Texel(int x, int y) => new Vector2(272.5f + x, 172.5f + y);
 
         [Fact]
-        public void ColorButtonsArePaintedFromThePicker()
+        public void ColorButtonsTakeTheColourPickedOrDragged()
         {
-            var (first, second) = (scene.ColorButtons[0], scene.ColorButtons[1]);
-            var picker = scene.Picker;
-            scene.Buttons[1].OnPointerClick(At(0, 0));
+            var (first, second, picker, tex) = (scene.ColorButtons[0], scene.ColorButtons[1], scene.Picker, scene.PickerTexture);
+            Click(second);
             Assert.True(picker.gameObject.activeSelf);
             Assert.Same(second, picker.ColorButton);
-
-            picker.OnPointerClick(AtTexel(200, 100));
-            Assert.Equal(scene.PickerTexture.GetPixel(200, 100), second.ColorImage.color);
+            Click(Texel(200, 100));
+            Assert.Equal(tex.GetPixel(200, 100), second.ColorImage.color);
             Assert.False(picker.gameObject.activeSelf);
 
-            scene.Buttons[0].OnPointerClick(At(0, 0));
-            Assert.Same(first, picker.ColorButton);
-            picker.OnDrag(AtTexel(10, 20));
-            Assert.Equal(scene.PickerTexture.GetPixel(10, 20), first.ColorImage.color);
-            picker.OnDrag(AtTexel(250, 5));
-            Assert.Equal(scene.PickerTexture.GetPixel(250, 5), first.ColorImage.color);
-            Assert.True(picker.gameObject.activeSelf);
-            picker.OnEndDrag(AtTexel(250, 5));
+            Click(first);
+            var (go, e) = Press(Texel(10, 20));
+            var drag = go.GetComponentInParent<IDragHandler>();
+            foreach (var (x, y) in new[] { (10, 20), (250, 5) })
+            {
+                e.position = Texel(x, y);
+                drag.OnDrag(e);
+                Assert.Equal(tex.GetPixel(x, y), first.ColorImage.color);
+                Assert.True(picker.gameObject.activeSelf);
+            }
+            ((IEndDragHandler)drag).OnEndDrag(e);
             Assert.False(picker.gameObject.activeSelf);
-            Assert.Equal(scene.PickerTexture.GetPixel(200, 100), second.ColorImage.color);
+            Assert.Equal(tex.GetPixel(200, 100), second.ColorImage.color);
         }
 
         [Fact]
         public void ForegroundToggleShowsAndHidesEverythingTogether()
         {
             var fg = scene.ForegroundToggle;
-            scene.Toggle.OnPointerClick(At(0, 0));
-            Assert.All(fg.GameObjects, g => Assert.False(g.activeSelf));
-            Assert.All(fg.Renderers, r => Assert.False(r.enabled));
-            scene.Toggle.OnPointerClick(At(0, 0));
-            Assert.All(fg.GameObjects, g => Assert.True(g.activeSelf));
-            Assert.All(fg.Renderers, r => Assert.True(r.enabled));
+            foreach (bool on in new[] { false, true })
+            {
+                Click(scene.Toggle);
+                Assert.All(fg.GameObjects, g => Assert.Equal(on, g.activeSelf));
+                Assert.All(fg.Renderers, r => Assert.Equal(on, r.enabled));
+            }
         }
 
         [Fact]
         public void PanelsDropdownKeepsOnlyTheChosenPanel()
         {
             var panels = scene.PanelsDropdown.Panels;
+            // Choosing an item in the opened list sets the value.
             scene.Dropdown.value = 2;
             Assert.Equal(new[] { false, false, true }, panels.Select(p => p.activeSelf));
             scene.Dropdown.value = 3;
