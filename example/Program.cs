@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using UnityEngine;
 
 namespace Nes3D.Example
@@ -13,9 +14,20 @@ namespace Nes3D.Example
                 return 1;
             }
             int frames = args.Length > 2 && args[1] == "--frames" ? int.Parse(args[2]) : -1;
+            // Ctrl+C closes the player window.
+            Console.CancelKeyPress += (_, e) =>
+            {
+                e.Cancel = true;
+                Host.Quit();
+            };
             DemoScene.Load();
-            Host.RunUntilQuit(frames);
-            Console.WriteLine($"demo scene ran {Time.frameCount} frames");
+            while (!Host.HasQuit && (frames < 0 || Time.frameCount < frames))
+            {
+                Host.RunFrame();
+                Thread.Sleep((int)(Host.TimeStep * 1000));
+            }
+            Host.Quit();
+            Console.WriteLine($"demo scene: {Time.frameCount} frames");
             return 0;
         }
     }
