@@ -38,7 +38,7 @@ namespace Nes3D.Tests
 
         static void Click(Component c) => Click(c.transform.position);
 
-        // The picker is centred on the 800x600 screen: texel (x, y) lies at (272 + x, 172 + y).
+        // The picker is centred on the 800x600 screen: the centre of texel (x, y) lies at (272.5 + x, 172.5 + y).
         static Vector2 Texel(int x, int y) => new Vector2(272.5f + x, 172.5f + y);
 
         [Fact]
