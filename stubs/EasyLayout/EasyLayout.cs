@@ -35,6 +35,11 @@ namespace EasyLayoutNS
 
         bool Rows => Stacking == Stackings.Horizontal;
 
+        /// <summary>
+        /// Unity's layout system rebuilds a layout when its children change; here it is rebuilt each frame.
+        /// </summary>
+        void LateUpdate() => UpdateLayout();
+
         internal static Vector2 Size(Transform t) => t is RectTransform r ? r.rect.size : Vector2.zero;
 
         public int GetItemsPerBlock(Vector2 item)

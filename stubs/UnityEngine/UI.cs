@@ -317,11 +317,17 @@ namespace UnityEngine.UI
     }
 
     [RequireComponent(typeof(RectTransform))]
-    public class Selectable : UIBehaviour
+    public class Selectable : UIBehaviour, IPointerDownHandler
     {
         public bool interactable { get; set; } = true;
         public virtual bool IsInteractable() => interactable;
         public virtual void Select() => EventSystem.current?.SetSelectedGameObject(gameObject);
+
+        /// <summary>A press selects the control.</summary>
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+            if (IsInteractable()) Select();
+        }
     }
 
     public class Button : Selectable, IPointerClickHandler
