@@ -625,20 +625,20 @@ namespace Nes3D
 		   
 	        float val = 0f;
 
-	        if (Gamepads.Ins.Pressed(NesButton.Up))
+	        if (Gamepads.Ins.Pressed(NesButton.RotUp))
 	        {
 		        Rot.y -= 30f * Time.deltaTime;
 	        }
-	        else if (Gamepads.Ins.Pressed(NesButton.Down))
+	        else if (Gamepads.Ins.Pressed(NesButton.RotDown))
 	        {
 		        Rot.y += 30f* Time.deltaTime;
 	        }
 
-	        if (Gamepads.Ins.Pressed(NesButton.Left))
+	        if (Gamepads.Ins.Pressed(NesButton.RotLeft))
 	        {
 		        Rot.x -= 30f* Time.deltaTime;
 	        }
-	        else if (Gamepads.Ins.Pressed(NesButton.Right))
+	        else if (Gamepads.Ins.Pressed(NesButton.RotRight))
 	        {
 		        Rot.x += 30f * Time.deltaTime;
 	        }

@@ -233,10 +233,11 @@ namespace Nes3D
             NOVRUIController.Ins?.MsgBox("Error", e.Message);
         }
 
-        /// <summary>Ends the current game and starts loading.</summary>
+        /// <summary>Ends the current game and starts loading; the ports are standard pads unless the next game's profile says otherwise.</summary>
         private void Begin()
         {
             End();
+            SettingManager.Ins.SetInputType(InputType.STANDARD, InputType.STANDARD);
             Progress = 0;
             current = STATE.Loading;
         }
@@ -273,10 +274,12 @@ namespace Nes3D
             core.Reset();
         }
 
-        /// <summary>The game's profile into Engine3D; a 2D game stays flat.</summary>
+        /// <summary>The game's profile into Engine3D and its port devices; a 2D game stays flat.</summary>
         private void LoadProfile(Game game)
         {
             PatternManager.Ins.Load(game.Is2D ? null : game.data);
+            var ports = PatternManager.Ins.data.ports;
+            if (ports != null) SettingManager.Ins.SetInputType(ports[0], ports[1]);
             currentGame = game;
         }
 

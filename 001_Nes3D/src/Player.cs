@@ -18,13 +18,13 @@ namespace Nes3D
         {
             if(!extGamepads.Contains(pad))
             { 
-                extGamepads.Add(pad);
+                extGamepads = new List<INespad3D>(extGamepads) { pad };
             }
         }
 
         public void RemovePad(INespad3D pad)
         {
-            extGamepads.Remove(pad);
+            extGamepads = extGamepads.FindAll(p => p != pad);
         }
 
         public Player(int _index)

@@ -117,10 +117,10 @@ namespace Nes3D.Tests
             nes.core.SetInputType(InputType.STANDARD, InputType.ZAPPER);
             (nes.mouseX, nes.mouseY) = (20, 20);
             nes.Run(2, 0x10 << 8);
-            Assert.Equal(0x50, nes[0x22] & 0x58);
+            Assert.Equal(0x40, nes[0x22] & 0x58);
             (nes.mouseX, nes.mouseY) = (100, 100);
             nes.Run(2);
-            Assert.Equal(0x48, nes[0x22] & 0x58);
+            Assert.Equal(0x58, nes[0x22] & 0x58);
         }
 
         static float[] Play(TestRom rom, int frames)

@@ -36,13 +36,13 @@ namespace Nes3D.DefaultCore
 
         /// <summary>
         /// A pad shifts out A, B, Select, Start, Up, Down, Left, Right (bit 0 first), then 1s.
-        /// A zapper answers bit 3 = 0 when it sees light and bit 4 = 1 while the trigger (bit 4 of its input) is pulled.
+        /// A zapper answers bit 3 = 0 when it sees light and bit 4 = 1 while the trigger is pulled (bit 4 of its input clear).
         /// Bit 6 reads as the open bus (0x40).
         /// </summary>
         public byte InputRead(int port)
         {
             if (types[port] == InputType.ZAPPER)
-                return (byte)(0x40 | (SeesLight() ? 0 : 8) | getInput(port) & 0x10);
+                return (byte)(0x40 | (SeesLight() ? 0 : 8) | ~getInput(port) & 0x10);
             if (strobe)
                 Latch();
             int bit = shift[port] & 1;

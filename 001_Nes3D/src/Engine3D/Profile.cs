@@ -53,6 +53,8 @@ namespace Nes3D.Engine3D
     {
         [ProtoMember(1)] public List<PatternCollection> collections = new List<PatternCollection>();
         [ProtoMember(2)] public List<Script> scripts = new List<Script>();
+        /// <summary>The devices on the two ports (a light gun game: ZAPPER on the second); null: standard pads.</summary>
+        [ProtoMember(3)] public InputType[] ports;
     }
 
     /// <summary>
