@@ -472,6 +472,7 @@ namespace Nes3D {
                     // Render style 2 only casts shadows, style 0 disables the renderer, and any
                     // other positive style draws normally.
                     currTile.meshRenderer.shadowCastingMode = patternObj.renderStyle == 2 ? ( UnityEngine.Rendering.ShadowCastingMode.ShadowsOnly) : (isShapeCaster? UnityEngine.Rendering.ShadowCastingMode.On: UnityEngine.Rendering.ShadowCastingMode.Off);
+                    if (isShapeCaster && patternObj.renderStyle > 0) ShadowInfo.Get(pattern).Add(currTile);
                     currTile.meshRenderer.receiveShadows = receivingShadow;
                     currTile.meshRenderer.enabled = patternObj.renderStyle>0;
                     currTile.meshRenderer.motionVectorGenerationMode = mode;
@@ -515,6 +516,7 @@ namespace Nes3D {
                 }
             }
 
+            ShadowInfo.Process();
             FrameManager.Ins.ReleaseOnlineFrame();
             CameraControl.Ins._Update();
             lastShapeCount = frame.shape3DCount;
