@@ -29,15 +29,15 @@ namespace Nes3D.Tests
             return path;
         }
 
-        /// <summary>A fresh scene running the test ROM, opened by path or as library game "3d".</summary>
+        /// <summary>A fresh scene running the test ROM, opened by path or as library game "1".</summary>
         void Start(bool game = false)
         {
             dir = Load();
             rom = File("a.nes", Rom());
             if (game)
             {
-                GameDB.Ins["3d"].romPath = rom;
-                Emu.OpenGame(GameDB.Ins["3d"]);
+                GameDB.Ins["1"].romPath = rom;
+                Emu.OpenGame(GameDB.Ins["1"]);
             }
             else
                 Emu.Open(rom);
@@ -95,13 +95,13 @@ namespace Nes3D.Tests
             Emu.Open(Path.Combine(dir, "b.zip"));
             Until(() => starts == 1 && E.IsRunning && E.core.FrameCounter > 2);
 
-            var game = GameDB.Ins["3d"];
+            var game = GameDB.Ins["1"];
             game.romPath = rom;
             Emu.OpenGame(game);
             Until(() => starts == 2 && E.IsRunning);
             Assert.Same(game, Emu.CurrentGame);
             Assert.Equal(game.data, PatternManager.Ins.Save());
-            var flat = GameDB.Ins["2d"];
+            var flat = GameDB.Ins["0"];
             flat.romPath = rom;
             Emu.OpenGame(flat);
             Until(() => starts == 3 && E.IsRunning);
@@ -110,8 +110,8 @@ namespace Nes3D.Tests
             long time = game.lastTime;
             Quit();
             Load(dir);
-            Assert.Equal(rom, GameDB.Ins["3d"].romPath);
-            Assert.Equal(time, GameDB.Ins["3d"].lastTime);
+            Assert.Equal(rom, GameDB.Ins["1"].romPath);
+            Assert.Equal(time, GameDB.Ins["1"].lastTime);
         }
 
         [Fact]
@@ -152,7 +152,7 @@ namespace Nes3D.Tests
             Start(true);
             var path = Path.Combine(dir, "s");
             SavedFramesReplay(() => Emu.SaveState(path), () => Emu.Open(path + ".sav"));
-            Assert.Same(GameDB.Ins["3d"], Emu.CurrentGame);
+            Assert.Same(GameDB.Ins["1"], Emu.CurrentGame);
         }
 
         [Fact]
@@ -202,7 +202,7 @@ namespace Nes3D.Tests
             long time = slot.lastTime;
             Quit();
             Load(dir);
-            Assert.Equal("3d", SaveStateDB.Ins["3"].gameId);
+            Assert.Equal("1", SaveStateDB.Ins["3"].gameId);
             Assert.Equal(time, SaveStateDB.Ins["3"].lastTime);
         }
 
@@ -213,11 +213,11 @@ namespace Nes3D.Tests
             Emu.Save3DN();
             Emu.Pause();
             Until(() => E.IsPaused);
-            using var reader = new BinaryReader(System.IO.File.OpenRead(Info.Path3DN + "3d." + Info.Ext3DN));
-            Assert.Equal((Info.Format3DN, "3d", "Game"), (reader.ReadString(), reader.ReadString(), reader.ReadString()));
+            using var reader = new BinaryReader(System.IO.File.OpenRead(Info.Path3DN + "1." + Info.Ext3DN));
+            Assert.Equal((Info.Format3DN, "1", "3D Blocks"), (reader.ReadString(), reader.ReadString(), reader.ReadString()));
             var data = reader.ReadBytes(reader.ReadInt32());
             PatternManager.Ins.Load(data);
-            Assert.Equal(GameDB.Ins["3d"].data, PatternManager.Ins.Save());
+            Assert.Equal(GameDB.Ins["1"].data, PatternManager.Ins.Save());
         }
 
         [Fact]
