@@ -233,7 +233,7 @@ namespace Nes3D
             NOVRUIController.Ins?.MsgBox("Error", e.Message);
         }
 
-        /// <summary>Ends the current game and starts loading; the ports are standard pads unless the next game's profile says otherwise.</summary>
+        /// <summary>Ends the current game and starts loading; the ports are standard pads until a profile names others.</summary>
         private void Begin()
         {
             End();

@@ -1,22 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
+using System.Linq;
 using InControl;
 using Nes3D.Engine3D;
 using UnityEngine;
-using UnityEngine.Rendering.PostProcessing;
 using Valve.VR;
 using Xunit;
 using static Nes3D.Tests.TestScene;
 
 namespace Nes3D.Tests
 {
-    public class InputTests : IDisposable
+    public class InputTests : SceneTest, IDisposable
     {
         const int Keyboard = (int)Gamepads.InputType.Keyboard, Controller = (int)Gamepads.InputType.Controller;
         readonly List<InputDevice> devices = new List<InputDevice>();
-        string dir;
 
         static Engine E => Engine.Ins;
         static Gamepads Pads => Gamepads.Ins;
@@ -30,18 +28,17 @@ namespace Nes3D.Tests
 
         static int Ram(int addr) => E.core.PeekMemory((ushort)addr);
 
-        /// <summary>A scene (on folder, else a new one) running the test ROM as library game "3d" with profile data.</summary>
-        void Start(string folder = null, CustomData profile = null)
+        /// <summary>The scene (on folder, else a new one) running the test ROM as the 3D library game, with profile data if given.</summary>
+        void Run(string folder = null, CustomData profile = null)
         {
-            dir = Load(folder);
-            var game = GameDB.Ins["3d"];
-            game.romPath = Path.Combine(dir, "a.nes");
-            File.WriteAllBytes(game.romPath, Rom());
-            using var stream = new MemoryStream();
-            ProtobufHelper.Serializer.Serialize(stream, profile ?? new CustomData());
-            game.data = stream.ToArray();
-            Emulator.Ins.OpenGame(game);
-            Until(() => E.IsRunning);
+            Start(folder);
+            if (profile != null)
+            {
+                using var stream = new MemoryStream();
+                ProtobufHelper.Serializer.Serialize(stream, profile);
+                s.GameDB.GetList().First(g => g.title == "3D Blocks").data = stream.ToArray();
+            }
+            Play(Rom(), "3D Blocks");
         }
 
         InputDevice Attach(string name)
@@ -54,30 +51,16 @@ namespace Nes3D.Tests
 
         static void Keys(bool down, params KeyCode[] keys) => Array.ForEach(keys, k => Host.SetKey(k, down));
 
-        static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-
-        /// <summary>A main camera at pos looking along +z, under a rig.</summary>
-        static Camera MainCamera(Vector3 pos, out GameObject rig)
-        {
-            rig = new GameObject("Rig");
-            var camera = new GameObject("Main Camera", typeof(Camera), typeof(PostProcessLayer)) { tag = "MainCamera" };
-            camera.transform.SetParent(rig.transform, false);
-            camera.transform.position = pos;
-            return camera.GetComponent<Camera>();
-        }
-
-        public void Dispose()
+        void IDisposable.Dispose()
         {
             devices.ForEach(InputManager.DetachDevice);
-            Emulator.Ins.Quit();
-            Until(() => Host.HasQuit);
+            Dispose();
         }
 
         [Fact]
         public void DefaultKeysReachPort0AsTheNesButtonsAndPlayer1sKeysReachPort1()
         {
-            Start();
+            Run();
             var keys = new[] { KeyCode.X, KeyCode.Z, KeyCode.Space, KeyCode.Return, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.LeftArrow, KeyCode.RightArrow };
             for (int i = 0; i < 8; i++)
             {
@@ -98,7 +81,7 @@ namespace Nes3D.Tests
         [Fact]
         public void AControllerGoesToPlayer0WithItsDefaultBindingsAndDetachingFreesThePlayer()
         {
-            Start();
+            Run();
             var pad = Attach("Pad A");
             pad.SetControl(InputControlType.Action1, 1);
             pad.SetControl(InputControlType.DPadRight, 1);
@@ -122,7 +105,7 @@ namespace Nes3D.Tests
         [Fact]
         public void ListeningRebindsAKeyAndAButtonShowsTheirNamesAndInputCfgKeepsThemAcrossARestart()
         {
-            Start();
+            Run();
             var pad = Attach("Pad R");
             pad.SetControl(InputControlType.Action1, 1);
             Until(() => Ram(0x10) == 1);
@@ -143,8 +126,8 @@ namespace Nes3D.Tests
             {
                 if (run == 1)
                 {
-                    Quit();
-                    Start(dir);
+                    Assert.True(s.Quit());
+                    Run(s.Folder);
                 }
                 Assert.Same(pad, Pads[0].Device);
                 Assert.Equal(("K", "Action4"), (Pads[0].GetBindingTexts(Gamepads.InputType.Keyboard)[4], Pads[0].GetBindingTexts(Gamepads.InputType.Controller)[4]));
@@ -166,57 +149,31 @@ namespace Nes3D.Tests
             }
 
             // An unreadable input.cfg gives the default keys.
-            Quit();
+            Assert.True(s.Quit());
             File.WriteAllText(Path.Combine(Info.DataPath, "input.cfg"), "not a config");
-            Start(dir);
+            Run(s.Folder);
             Keys(true, KeyCode.X);
             Until(() => Ram(0x10) == 1);
         }
 
         [Fact]
-        public void SelectStartGiveTheMenuBitZoomAndRotateKeysMoveTheCameraAndStartPressesAreTimed()
+        public void SelectStartGiveTheMenuBitThePadsDirectionsLeaveTheCameraAndStartPressesAreTimed()
         {
-            Start();
-            MainCamera(Vector3.zero, out var rig);
-            var cc = new GameObject("CameraControl").AddComponent<CameraControl>();
-            rig.transform.SetParent(cc.transform, false);
-            Set(cc, "camRigs", new[] { rig });
-            Set(cc, "uiCanvas", new GameObject("Canvas", typeof(Canvas)).GetComponent<Canvas>());
-            cc.rtPrefab = Host.CreatePrefab("RT");
-            cc.rtPrefab.AddComponent<Camera>();
-            var quad = new GameObject("Quad", typeof(MeshRenderer));
-            quad.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
-            quad.transform.SetParent(cc.rtPrefab.transform, false);
-            var ext = new GameObject("Ext").AddComponent<ExtGamepad>();
-            Host.RunFrame();
-
+            Run();
+            var cc = s.CameraControl;
+            var ext = s.ExtGamepad;
             Keys(true, KeyCode.Space, KeyCode.Return);
             Until(() => Ram(0x10) == 0x0C);
             Keys(false, KeyCode.Space, KeyCode.Return);
-
-            void Hold(KeyCode key, int frames)
-            {
-                Keys(true, key);
-                for (int i = 0; i < frames; i++) Host.RunFrame();
-                Keys(false, key);
-                Host.RunFrame();
-            }
-            float distance = cc.Distance;
-            Hold(KeyCode.F11, 10);
-            Assert.InRange(cc.Distance, distance - 7.5f, distance - 6.5f);
-            Hold(KeyCode.F12, 10);
-            Assert.InRange(cc.Distance, distance - 0.5f, distance + 0.5f);
+            // The pad's directions are the game's, not the camera's (the rotate keys turn it: CameraTests).
             Vector3 rot = cc.Rot.content;
-            Hold(KeyCode.F7, 30);
-            Hold(KeyCode.F9, 30);
-            Assert.InRange((cc.Rot.content - (rot - new Vector3(15, 15, 0))).magnitude, 0, 0.8f);
-            // The pad's directions are the game's, not the camera's.
-            rot = cc.Rot.content;
-            Hold(KeyCode.LeftArrow, 10);
+            Keys(true, KeyCode.LeftArrow, KeyCode.UpArrow);
+            for (int i = 0; i < 10; i++) Host.RunFrame();
+            Keys(false, KeyCode.LeftArrow, KeyCode.UpArrow);
             Assert.Equal(rot, cc.Rot.content);
 
             // Paused: the menu bit, and Start's edges and press lengths as the menu reads them.
-            Emulator.Ins.Pause();
+            s.Emulator.Pause();
             Until(() => E.IsPaused);
             Keys(true, KeyCode.Space, KeyCode.Return);
             Host.RunFrame();
@@ -247,10 +204,12 @@ namespace Nes3D.Tests
         [Fact]
         public void WithAZapperPortTheMouseOverABrightSpotSeesLightAndTheRightButtonIsTheTrigger()
         {
-            Start(profile: new CustomData { ports = new[] { InputType.STANDARD, InputType.ZAPPER } });
-            Assert.Same(MouseZapper.Ins, Pads.Zapper);
-            Assert.False(Zapper.Ins.enabled);
-            var camera = MainCamera(new Vector3(128, 120, -200), out _);
+            Run(profile: new CustomData { ports = new[] { InputType.STANDARD, InputType.ZAPPER } });
+            Assert.Same(s.MouseZapper, Pads.Zapper);
+            Assert.False(s.Zapper.enabled);
+            // The view holds still while the mouse aims.
+            s.CameraControl.enabled = false;
+            var camera = s.MainCamera;
             // Screen pixel (x, y) is at world (x, 240 - y). $4017: bit 3 clear = light seen, bit 4 set = trigger pulled.
             Host.SetMouse(camera.WorldToScreenPoint(new Vector3(132, 240 - 124, 0)));
             Until(() => (Ram(0x12) & 0x18) == 0);
@@ -261,26 +220,25 @@ namespace Nes3D.Tests
             Until(() => (Ram(0x12) & 0x18) == 8);
 
             // A game opened without a profile has standard pads.
-            Emulator.Ins.Open(GameDB.Ins["3d"].romPath);
+            s.Emulator.Open(Path.Combine(s.Folder, "3D Blocks.nes"));
             Until(() => E.IsRunning && !SettingManager.Ins.ZapperEnable);
         }
 
         [Fact]
         public void TouchAndVrPadsAddTheirButtonsToPlayer0WhileEnabled()
         {
-            Start();
-            var go = new GameObject("Pads", typeof(Canvas));
-            go.AddComponent<Touchpad>();
-            var oculus = go.AddComponent<OculusPad>();
-            var openVR = go.AddComponent<OpenVRPad>();
+            Run();
+            // The VR pads sit on the rigs of their runtimes: enabled while the rig is active.
+            s.CamRigs[1].SetActive(true);
+            s.CamRigs[2].SetActive(true);
             ETCInput.SetButton("B", true);
             ETCInput.SetAxis("Hor", 1);
             OVRInput.SetButton(OVRInput.Button.One, OVRInput.Controller.RTouch, true);
             SteamVR_Actions.nes3d_Select.SetState(true);
             Until(() => Ram(0x10) == 0x87);
             Assert.Equal(0, Ram(0x11));
-            oculus.enabled = false;
-            openVR.enabled = false;
+            s.CamRigs[1].SetActive(false);
+            s.CamRigs[2].SetActive(false);
             Until(() => Ram(0x10) == 0x82);
         }
     }

@@ -31,8 +31,8 @@ namespace Nes3D.Tests
             Play(new TestRom().Init().Tile(5, 5, 1).Enable().Forever().Build());
             Vector3 rot = cc.Rot.content;
             float d = cc.Distance;
-            Hold(KeyCode.UpArrow, 30);
-            Hold(KeyCode.LeftArrow, 30);
+            Hold(KeyCode.F9, 30);
+            Hold(KeyCode.F7, 30);
             Assert.Equal(rot - new Vector3(15, 15, 0), cc.Rot.content, new Vector3Tolerance(0.6f));
             Hold(KeyCode.F11, 10);
             Assert.Equal(d - 7, cc.Distance, 2);
