@@ -74,11 +74,6 @@ namespace EasyLayoutNS
             }
             var cell = children.Count > 0 ? children[0].rect.size + spacing : spacing;
             int per = GetItemsPerBlock(cell - spacing);
-            for (int i = 0; i < children.Count; i++)
-            {
-                int x = Rows ? i % per : i / per, y = Rows ? i / per : i % per;
-                children[i].anchoredPosition = new Vector2(MarginLeft + x * cell.x, -MarginTop - y * cell.y);
-            }
             int blocks = (children.Count + per - 1) / per;
             var size = rt.sizeDelta;
             if (Rows)
@@ -89,7 +84,13 @@ namespace EasyLayoutNS
             {
                 size.x = MarginLeft + MarginRight + Mathf.Max(0, blocks * cell.x - spacing.x);
             }
+            // Sized first: the children are placed from its new top-left corner.
             rt.sizeDelta = size;
+            for (int i = 0; i < children.Count; i++)
+            {
+                int x = Rows ? i % per : i / per, y = Rows ? i / per : i % per;
+                children[i].anchoredPosition = new Vector2(MarginLeft + x * cell.x, -MarginTop - y * cell.y);
+            }
         }
     }
 }

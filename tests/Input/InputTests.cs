@@ -39,6 +39,8 @@ namespace Nes3D.Tests
                 s.GameDB.GetList().First(g => g.title == "3D Blocks").data = stream.ToArray();
             }
             Play(Rom(), "3D Blocks");
+            // A released Start would pause the game and show the menu.
+            s.Menu.Controller.enabled = false;
         }
 
         InputDevice Attach(string name)

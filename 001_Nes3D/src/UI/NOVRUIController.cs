@@ -456,7 +456,7 @@ namespace Nes3D.UI
             if ((ui.activeSelf && started) || (!ui.activeSelf && !started))
             {
                 // On the switch back to the menu a 2D game's screenshot becomes its tile image.
-                if (Emulator.Ins.CurrentGame.Is2D && !started)
+                if (Emulator.Ins.CurrentGame?.Is2D == true && !started)
                 {
                     Emulator.Ins.AssignGameGraphic(screenshot);
                     gameGrid.UpdateGraphic(Emulator.Ins.CurrentGame);
