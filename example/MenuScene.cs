@@ -145,7 +145,7 @@ namespace Nes3D.Example
             s.player = Drop(page, "Player", 200, 330, "Player 1", "Player 2");
             s.inputType = Drop(page, "Input", 200, 302, "Keyboard", "Controller");
             s.gamepad = Drop(page, "Gamepad", 200, 274);
-            s.gamepadLabel = Label(page, "Gamepads are set in the headset's menu", 200, 250, 300, 20).gameObject;
+            s.gamepadLabel = Label(page, "Gamepads: set in the headset", 200, 250, 300, 20).gameObject;
             var panel = Ui("Input Panel", page, 200, 230, 300, 0);
             // It grows downward from its top.
             ((RectTransform)panel.transform).pivot = new Vector2(0.5f, 1);
@@ -166,10 +166,10 @@ namespace Nes3D.Example
             s.inputControlPrefab.input = input.AddComponent<Button>();
             s.inputControlPrefab.binding = Label(input.transform, "", 0, 0, 140, 22);
 
-            s.helpNoVR = Label(page, "Click a binding, then press the new key or button", 200, -180, 300, 20).gameObject;
-            s.helpVR = Label(page, "Point at a binding and pull the trigger", 200, -210, 300, 20).gameObject;
-            s.oculusHardBinding = Label(page, "Touch controllers: fixed bindings", 200, -240, 300, 20).gameObject;
-            s.steamHardBinding = Label(page, "SteamVR controllers: fixed bindings", 200, -270, 300, 20).gameObject;
+            s.helpNoVR = Label(page, "Click a binding, then press a key", 200, -180, 300, 20).gameObject;
+            s.helpVR = Label(page, "Point at a binding, pull the trigger", 200, -210, 300, 20).gameObject;
+            s.oculusHardBinding = Label(page, "Fixed controller bindings", 200, -240, 300, 20).gameObject;
+            s.steamHardBinding = Label(page, "Fixed controller bindings", 200, -270, 300, 20).gameObject;
             foreach (var g in new[] { s.helpVR, s.oculusHardBinding, s.steamHardBinding }) g.SetActive(false);
             return s;
         }

@@ -342,6 +342,9 @@ namespace Nes3D {
             skipRender = false;
         }
 
+        // Hidden (by the menu) between Update and OnRenderObject: the skipped frame's camera state goes back too.
+        void OnDisable() => OnRenderObject();
+
         int lastCounter = -1;
 
         public void Update()

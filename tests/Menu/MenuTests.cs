@@ -29,7 +29,7 @@ namespace Nes3D.Tests
             M.Sort.value = 0;
             Assert.Equal(new[] { "2D Mode", "3D Blocks" }, Titles());
         }
-    
+
         [Fact]
         public void PlayingFromTheLibraryAsksForTheRomThenResetsOrResumes()
         {
@@ -39,6 +39,7 @@ namespace Nes3D.Tests
             var rom = Path.Combine(dir, "game.nes");
             File.WriteAllBytes(rom, Rom);
             File.WriteAllText(Path.Combine(dir, "notes.txt"), "");
+            File.WriteAllText(Path.Combine(dir, "b.zip"), "");
             // The browser opens in the folder of the file chosen last.
             PlayerPrefs.SetString("LastPath", Path.Combine(dir, "last.nes"));
             var game = Game("3D Blocks");
@@ -48,7 +49,7 @@ namespace Nes3D.Tests
 
             Click(Item(C.gameGrid, game));
             Assert.True(panel.activeSelf);
-            Assert.Equal(new[] { "..", "more", "game.nes" }, Files());
+            Assert.Equal(new[] { "..", "more", "b.zip", "game.nes" }, Files());
             Click(Entry("more"));
             Assert.Equal(new[] { ".." }, Files());
             Click(Entry(".."));

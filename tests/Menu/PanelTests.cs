@@ -4,6 +4,7 @@ using System.Linq;
 using Nes3D.Engine3D;
 using Nes3D.UI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Nes3D.Tests
@@ -79,7 +80,7 @@ namespace Nes3D.Tests
             Assert.False(Gamepads.Ins[0].IsListeningForBinding);
             Assert.True(File.Exists(cfg));
         }
-    
+
         [Fact]
         public void RenderControlsSetTheirSettingsAndNumberFieldsTakeOnlyRealNumbers()
         {
@@ -116,7 +117,7 @@ namespace Nes3D.Tests
             Click(r.shadow);
             Assert.Equal((RenderAlgo.GREEDY_MULTICOLOR, false, false), (Set.RenderMode, Set.BgColor, Set.Shadow));
         }
-    
+
         [Fact]
         public void DialogsDraggingRaycasterPaginatorsSoundsAndAbout()
         {
@@ -142,10 +143,10 @@ namespace Nes3D.Tests
             var hit = Hover(Point(canvas, grab));
             Assert.Same(M.Handle, hit.gameObject);
             Assert.True(VRRaycaster.Ins.IsOverUI());
-            var e = new UnityEngine.EventSystems.PointerEventData(null) { pointerPressRaycast = hit };
+            var e = new PointerEventData(null) { pointerPressRaycast = hit };
             var to = hit.screenPosition + new Vector2(-40, 25);
             Hover(to);
-            Send<UnityEngine.EventSystems.IDragHandler>(hit.gameObject, h => h.OnDrag(e));
+            Send<IDragHandler>(hit.gameObject, h => h.OnDrag(e));
             RectTransformUtility.ScreenPointToLocalPointInRectangle(canvas, to, cam, out var now);
             Assert.True((now - grab).magnitude < 0.01f);
 
@@ -173,7 +174,7 @@ namespace Nes3D.Tests
             }
             Assert.Same(sounds[(int)SoundEvent.PageSelect], s.AudioManager.soundPlayer.clip);
             var slot = C.saveGrid.Items[12];
-            Send<UnityEngine.EventSystems.IPointerEnterHandler>(Hover(Point(slot)).gameObject, h => h.OnPointerEnter(e));
+            Send<IPointerEnterHandler>(Hover(Point(slot)).gameObject, h => h.OnPointerEnter(e));
             Assert.Same(sounds[(int)SoundEvent.ItemHover], s.AudioManager.soundPlayer.clip);
             Click(slot);
             Assert.Same(sounds[(int)SoundEvent.ItemSelect], s.AudioManager.soundPlayer.clip);
