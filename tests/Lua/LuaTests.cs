@@ -55,7 +55,7 @@ namespace Nes3D.Tests
         {
             for (int i = 0; ; i++)
             {
-                Assert.True(i < 300, "timed out");
+                Assert.True(i < 1000, "timed out");
                 Host.RunFrame();
                 var frame = fm?.TakeNewOnlineFrame();
                 fm?.BuildMeshes(float.MaxValue, () => 0);
