@@ -28,17 +28,11 @@ namespace Nes3D.Tests
 
         static int Ram(int addr) => E.core.PeekMemory((ushort)addr);
 
-        /// <summary>The scene (on folder, else a new one) running the test ROM as the 3D library game, with profile data if given.</summary>
-        void Run(string folder = null, CustomData profile = null)
+        /// <summary>The scene (on folder, else a new one) running the test ROM as the library game titled title.</summary>
+        void Run(string folder = null, string title = "3D Blocks")
         {
             Start(folder);
-            if (profile != null)
-            {
-                using var stream = new MemoryStream();
-                ProtobufHelper.Serializer.Serialize(stream, profile);
-                s.GameDB.GetList().First(g => g.title == "3D Blocks").data = stream.ToArray();
-            }
-            Play(Rom(), "3D Blocks");
+            Play(Rom(), title);
             // A released Start would pause the game and show the menu.
             s.Menu.Controller.enabled = false;
         }
@@ -206,7 +200,7 @@ namespace Nes3D.Tests
         [Fact]
         public void WithAZapperPortTheMouseOverABrightSpotSeesLightAndTheRightButtonIsTheTrigger()
         {
-            Run(profile: new CustomData { ports = new[] { InputType.STANDARD, InputType.ZAPPER } });
+            Run(title: "Light Gun");
             Assert.Same(s.MouseZapper, Pads.Zapper);
             Assert.False(s.Zapper.enabled);
             // The view holds still while the mouse aims.
@@ -222,7 +216,7 @@ namespace Nes3D.Tests
             Until(() => (Ram(0x12) & 0x18) == 8);
 
             // A game opened without a profile has standard pads.
-            s.Emulator.Open(Path.Combine(s.Folder, "3D Blocks.nes"));
+            s.Emulator.Open(Path.Combine(s.Folder, "Light Gun.nes"));
             Until(() => E.IsRunning && !SettingManager.Ins.ZapperEnable);
         }
 

@@ -15,7 +15,7 @@ namespace Nes3D.Tests
             Start();
             var grid = C.gameGrid;
             string[] Titles() => grid.Items.Select(i => i.titleText.text).ToArray();
-            Assert.Equal(new[] { "2D Mode", "3D Blocks" }, Titles());
+            Assert.Equal(new[] { "2D Mode", "3D Blocks", "First Person", "Light Gun" }, Titles());
             Assert.All(grid.Items, i => Assert.False(i.picture.enabled));
 
             Game("2D Mode").lastTime = 100;
@@ -23,11 +23,11 @@ namespace Nes3D.Tests
             game.lastTime = 200;
             game.AssignGraphic(new Texture2D(256, 192));
             M.Sort.value = 1;
-            Assert.Equal(new[] { "3D Blocks", "2D Mode" }, Titles());
+            Assert.Equal(new[] { "3D Blocks", "2D Mode", "Light Gun", "First Person" }, Titles());
             Assert.True(grid.Items[0].picture.enabled);
             Assert.Same(game.graphic, grid.Items[0].picture.sprite);
             M.Sort.value = 0;
-            Assert.Equal(new[] { "2D Mode", "3D Blocks" }, Titles());
+            Assert.Equal(new[] { "2D Mode", "3D Blocks", "First Person", "Light Gun" }, Titles());
         }
 
         [Fact]

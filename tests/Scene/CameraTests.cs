@@ -54,13 +54,26 @@ namespace Nes3D.Tests
             Assert.Equal(pos + new Vector3(8, 4, 0), cc.transform.position, new Vector3Tolerance(0.01f));
         }
 
+        /// <summary>Sprite 0 moves one pixel right each frame.</summary>
+        static readonly byte[] MovingSprite = new TestRom().Init().Sprite(0, 20, 100, 1, 0).OamDma().Enable().Forever()
+            .Label("nmi").Op(0xEE, 0x03, 0x02).OamDma().Op(0x40).Build();
+
+        [Fact]
+        public void TheFirstPersonProfilesScriptPutsTheCameraOnTheMovingSprite()
+        {
+            Start();
+            Play(MovingSprite, "First Person");
+            Assert.True(s.RunUntil(() => cc.IsFPV));
+            float x = cc.Target.x;
+            Assert.True(s.RunUntil(() => cc.Target.x > x + 10));
+            Assert.Equal((Vector3)cc.FpvShape[0].Pos, cc.Target.content);
+        }
+
         [Fact]
         public void FpvFollowsTheTrackedShapeAStateFileKeepsTheCameraAndAGameEndResetsIt()
         {
             Start();
-            // Sprite 0 moves one pixel right each frame.
-            var game = Play(new TestRom().Init().Sprite(0, 20, 100, 1, 0).OamDma().Enable().Forever()
-                .Label("nmi").Op(0xEE, 0x03, 0x02).OamDma().Op(0x40).Build());
+            var game = Play(MovingSprite);
             var frame = FrameManager.Ins.OnlineFrame;
             cc.SetFPV(frame.shapes3D.Take(frame.shape3DCount).First(p => !p.shape.Bg).shape);
             Assert.True(cc.IsFPV);

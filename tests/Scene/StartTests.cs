@@ -11,7 +11,7 @@ namespace Nes3D.Tests
         {
             Start();
             Assert.Equal(1f, SettingManager.Ins.Volume);
-            Assert.Equal(new[] { "2D Mode", "3D Blocks" }, s.GameDB.GetList().Select(g => g.title));
+            Assert.Equal(new[] { "2D Mode", "3D Blocks", "Light Gun", "First Person" }, s.GameDB.GetList().Select(g => g.title));
             Assert.True(s.GameDB.GetList().All(g => g.isEmpty));
             Assert.Equal(36, s.SaveStateDB.SaveList.Count);
             SettingManager.Ins.Volume = 0.25f;
