@@ -352,19 +352,11 @@ namespace Nes3D.DefaultCore
             return 0;
         }
 
-        /// <summary>
-        /// The CPU's state comes last, so it ends with a checksum of the whole state.
-        /// </summary>
-        public void SaveState(BinaryWriter writer)
-        {
-            State.Save(writer, this);
-            State.Seal(writer);
-        }
+        public void SaveState(BinaryWriter writer) => State.Save(writer, this);
 
         public void LoadState(BinaryReader reader)
         {
             State.Load(reader, this);
-            State.Verify(reader);
             // A run-away gap between the counters would stall the next frame.
             State.Check(cycle - lineEnd < 8192 && lineEnd - cycle < 8192 && (uint)(cycle - core.apu.cycle + 8192) < 16384);
         }

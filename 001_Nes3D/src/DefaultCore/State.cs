@@ -65,35 +65,6 @@ namespace Nes3D.DefaultCore
         }
 
         /// <summary>
-        /// Ends a state with a checksum of every byte written before it.
-        /// </summary>
-        public static void Seal(BinaryWriter w)
-        {
-            w.Flush();
-            w.Write(Checksum(w.BaseStream));
-        }
-
-        /// <summary>
-        /// Throws unless the checksum Seal wrote matches the bytes read before it.
-        /// </summary>
-        public static void Verify(BinaryReader r)
-        {
-            Check(Checksum(r.BaseStream) == r.ReadUInt32());
-        }
-
-        static uint Checksum(Stream s)
-        {
-            long end = s.Position;
-            var bytes = new byte[end];
-            s.Position = 0;
-            s.ReadExactly(bytes);
-            uint h = 2166136261;
-            foreach (var b in bytes)
-                h = (h ^ b) * 16777619;
-            return h;
-        }
-
-        /// <summary>
         /// Throws when a loaded value is out of its range (a damaged state).
         /// </summary>
         public static void Check(bool ok)
