@@ -264,7 +264,7 @@ namespace Nes3D
         {
             byte[] data = null;
             if (Path.GetExtension(path).ToLowerInvariant() == "." + Info.ZippedRomExt)
-                lzip.entry2Buffer(path, Path.ChangeExtension(Path.GetFileName(path), Info.RomExt), ref data);
+                lzip.entry2Buffer(path, DefaultCore.Cartridge.ZipEntry(path), ref data);
             else
                 data = File.ReadAllBytes(path);
             Progress = 0.5f;

@@ -94,7 +94,7 @@ namespace Nes3D.DefaultCore
                 {
                     // A zip is expected to hold an entry named like the archive with a .nes
                     // extension.
-                    romName = Path.ChangeExtension(Path.GetFileName(romPath), "nes");
+                    romName = ZipEntry(romPath);
                     byte[] buffer = new byte[0];
                     lzip.entry2Buffer(romPath, romName, ref buffer, null, null);
                     reader = new MemoryStream(buffer);
@@ -122,6 +122,8 @@ namespace Nes3D.DefaultCore
                 }
             }
         }
+
+        public static string ZipEntry(string zipPath) => Path.ChangeExtension(Path.GetFileName(zipPath), "nes");
 
         /// <summary>
         /// 加载卡带
