@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using CurvedUI;
 using EasyLayoutNS;
 using Nes3D.UI;
@@ -52,7 +51,7 @@ namespace Nes3D.Example
             ui.AddComponent<CurvedUIRaycaster>().enabled = false;
             m.Handle = Ui("Background", rt, 0, 0, 1000, 800);
             m.Handle.AddComponent<Image>();
-            Set(ui.AddComponent<VRDraggable>(), "handle", m.Handle);
+            GameScene.Set(ui.AddComponent<VRDraggable>(), "handle", m.Handle);
 
             var tabs = Ui("Tabs", rt, 0, 0, 1000, 800).AddComponent<Tabs>();
             var pages = TabNames.Select(n => Ui(n, tabs.transform, -120, -30, 760, 700).transform).ToArray();
@@ -311,9 +310,5 @@ namespace Nes3D.Example
             Label(go.transform, label, 0, 0, 290, 24);
             return go.AddComponent<Toggle>();
         }
-
-        /// <summary>Sets a private serialized field, as the scene loader does.</summary>
-        static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
     }
 }
