@@ -43,7 +43,7 @@ namespace Nes3D.Example
                 if (wait > TimeSpan.Zero) Thread.Sleep(wait);
             }
             // The game quits once its engine has shut down.
-            if (!Host.HasQuit && game != null) game.Quit();
+            if (!Host.HasQuit && game != null) GameScene.Quit();
             else if (!Host.HasQuit) Host.Quit();
             Console.WriteLine($"{scene} scene: {Time.frameCount} frames, quit: {Host.HasQuit}");
             return 0;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Nes3D.Example;
 using UnityEngine;
 using Xunit;
@@ -29,23 +27,8 @@ namespace Nes3D.Tests
             return s.Folder;
         }
 
-        /// <summary>Runs host frames until done holds (the engine thread works meanwhile).</summary>
-        public static void Until(Func<bool> done)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
-                Host.RunFrame();
-                Thread.Sleep(1);
-            }
-        }
+        public static void Until(Func<bool> done) => Assert.True(GameScene.RunUntil(done, 20), "timed out");
 
-        /// <summary>The first request makes the engine end; its own second request closes the player.</summary>
-        public static void Quit()
-        {
-            Host.Quit();
-            Until(() => Host.HasQuit);
-        }
+        public static void Quit() => Assert.True(GameScene.Quit(), "timed out");
     }
 }

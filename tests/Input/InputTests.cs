@@ -128,7 +128,7 @@ namespace Nes3D.Tests
             {
                 if (run == 1)
                 {
-                    Assert.True(s.Quit());
+                    Quit();
                     Run(s.Folder);
                 }
                 Assert.Same(pad, Pads[0].Device);
@@ -151,7 +151,7 @@ namespace Nes3D.Tests
             }
 
             // An unreadable input.cfg gives the default keys.
-            Assert.True(s.Quit());
+            Quit();
             File.WriteAllText(Path.Combine(Info.DataPath, "input.cfg"), "not a config");
             Run(s.Folder);
             Keys(true, KeyCode.X);

@@ -38,7 +38,7 @@ namespace Nes3D.Tests
         protected void PressStart(bool paused)
         {
             Press(KeyCode.Return);
-            Assert.True(s.RunUntil(() => paused ? E.IsPaused : E.IsRunning));
+            TestScene.Until(() => paused ? E.IsPaused : E.IsRunning);
             Frames(2);
         }
 

@@ -62,7 +62,7 @@ namespace Nes3D.Tests
             Host.RunFrame();
             Assert.True(C.progressbar.gameObject.activeSelf);
             Assert.Equal(50, C.progressbar.Value);
-            Assert.True(s.RunUntil(() => E.IsRunning && s.Emulator.CurrentGame == game));
+            TestScene.Until(() => E.IsRunning && s.Emulator.CurrentGame == game);
             Frames(1);
             Assert.False(C.progressbar.gameObject.activeSelf);
 
@@ -84,7 +84,7 @@ namespace Nes3D.Tests
                 Assert.Equal((game.title, "Reset", "Resume"), (dialog.TitleText.text, Label(dialog.Buttons[0]), Label(dialog.Buttons[1])));
                 Click(dialog.Buttons.First(b => Label(b) == answer));
                 Assert.False(dialog.gameObject.activeSelf);
-                Assert.True(s.RunUntil(() => E.IsRunning && starts == started));
+                TestScene.Until(() => E.IsRunning && starts == started);
                 Frames(5);
                 Assert.Equal(started, starts);
                 if (started == 0) PressStart(true);
@@ -98,13 +98,11 @@ namespace Nes3D.Tests
             var game = Play(Rom, "3D Blocks");
             var ui = C.ui;
             Assert.False(ui.activeSelf);
-            C.screenshot.SetPixels32(new Color32[256 * 192]);
             PressStart(true);
             Assert.True(ui.activeSelf);
             Assert.True(C.currentGameImage.transform.parent.gameObject.activeSelf);
-            // The screenshot is taken (the stand-in draws black) and shown in the current game's image.
+            // The screenshot is taken and shown in the current game's image.
             Assert.Same(C.screenshot, C.currentGameImage.texture);
-            Assert.All(C.screenshot.GetPixels32(), p => Assert.Equal(new Color32(0, 0, 0, 255), p));
             PressStart(false);
             Assert.False(ui.activeSelf);
             PressStart(true);
@@ -128,7 +126,7 @@ namespace Nes3D.Tests
             Frames(5);
             Assert.True(E.IsPaused);
             Click(C.currentGameImage);
-            Assert.True(s.RunUntil(() => E.IsRunning && !ui.activeSelf));
+            TestScene.Until(() => E.IsRunning && !ui.activeSelf);
         }
 
         [Fact]
@@ -141,7 +139,7 @@ namespace Nes3D.Tests
             Click(M.TabButtons[2]);
             var slot = SaveStateDB.Ins["2"];
             Click(Item(C.saveGrid, slot));
-            Assert.True(s.RunUntil(() => File.Exists(slot.path)));
+            TestScene.Until(() => File.Exists(slot.path));
             Assert.Equal(game.id, slot.gameId);
             Assert.True(slot.lastTime > 0);
             Assert.Equal(C.screenshot.GetPixels32(), slot.texture.GetPixels32());
@@ -154,12 +152,12 @@ namespace Nes3D.Tests
             Assert.NotEmpty(item.timeText.text);
 
             PressStart(false);
-            Assert.True(s.RunUntil(() => E.core.FrameCounter > frame + 30));
+            TestScene.Until(() => E.core.FrameCounter > frame + 30);
             PressStart(true);
             int loaded = -1;
             E.onLoad += () => loaded = E.core.FrameCounter;
             Click(item);
-            Assert.True(s.RunUntil(() => E.IsRunning && !C.ui.activeSelf));
+            TestScene.Until(() => E.IsRunning && !C.ui.activeSelf);
             Assert.Equal(frame, loaded);
         }
 

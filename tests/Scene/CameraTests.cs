@@ -65,7 +65,7 @@ namespace Nes3D.Tests
             cc.SetFPV(frame.shapes3D.Take(frame.shape3DCount).First(p => !p.shape.Bg).shape);
             Assert.True(cc.IsFPV);
             float x = cc.Target.x;
-            Assert.True(s.RunUntil(() => cc.Target.x > x + 10));
+            TestScene.Until(() => cc.Target.x > x + 10);
             Assert.Equal((Vector3)cc.FpvShape[0].Pos, cc.Target.content);
 
             cc.Rot.x = 40;
@@ -73,16 +73,16 @@ namespace Nes3D.Tests
             s.Emulator.SaveState(path);
             // Commands run in order: once paused, the file is written.
             s.Emulator.Pause();
-            Assert.True(s.RunUntil(() => Engine.Ins.IsPaused));
+            TestScene.Until(() => Engine.Ins.IsPaused);
             cc.SetTPV();
             cc.Rot.x = 10;
             s.Emulator.LoadState(path);
-            Assert.True(s.RunUntil(() => Engine.Ins.IsRunning && cc.Rot.x == 40));
+            TestScene.Until(() => Engine.Ins.IsRunning && cc.Rot.x == 40);
             Assert.True(cc.IsFPV);
 
             // The game ends (another starts): third-person view, reset.
             s.Emulator.Open(game.romPath);
-            Assert.True(s.RunUntil(() => cc.IsTPV));
+            TestScene.Until(() => cc.IsTPV);
             Assert.Equal(new Vector3(0.81f, 0.81f, 0), cc.Rot.content);
             Assert.Equal(new Vector3(128, 120, 0), cc.target[0].content);
         }

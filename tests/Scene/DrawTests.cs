@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Nes3D.Engine3D;
+using Nes3D.Example;
 using UnityEngine;
 using Xunit;
 
@@ -25,7 +26,7 @@ namespace Nes3D.Tests
             // Tile (3, 2) takes palette 1 from the attribute table.
             Play(new TestRom().Init().Palette(0x0F, 0x11, 0x21, 0x31, 0x0F, 0x16, 0x27, 0x30).Ppu(0x23C0, 0x40)
                 .Tile(3, 2, 1).Tile(4, 2, 1).Tile(10, 5, 2).Enable().Forever().Build(), "3D Blocks");
-            Assert.True(s.RunUntil(() => Tiles().Count() == 3));
+            TestScene.Until(() => Tiles().Count() == 3);
             var block = new MaterialPropertyBlock();
             foreach (var t in Tiles())
             {
@@ -44,7 +45,7 @@ namespace Nes3D.Tests
             {
                 SettingManager.Ins.SkipFrame = skip;
                 probe.frames.Clear();
-                s.RunUntil(() => probe.frames.Count > 60);
+                GameScene.RunUntil(() => probe.frames.Count > 60);
                 var f = probe.frames.Skip(1).ToArray();
                 for (int i = 1; i < f.Length; i++)
                     Assert.Equal(!skip || f[i].counter != f[i - 1].counter, f[i].drawn);
@@ -55,7 +56,7 @@ namespace Nes3D.Tests
             var path = Path.Combine(s.Folder, "one.nes");
             File.WriteAllBytes(path, new TestRom().Init().Tile(5, 5, 1).Enable().Forever().Build());
             s.Emulator.Open(path);
-            Assert.True(s.RunUntil(() => Tiles().Count() == 1));
+            TestScene.Until(() => Tiles().Count() == 1);
             Assert.Single(s.Video3D.GetComponentsInChildren<TileObject>(), t => t.meshFilter.sharedMesh != null);
         }
     }

@@ -19,7 +19,7 @@ namespace Nes3D.Tests
             Play(new TestRom().Init().Ppu(0x2080, Enumerable.Repeat(1, 100).ToArray())
                 .Tile(2, 20, 2).Tile(6, 20, 2).Tile(10, 20, 2).Tile(14, 20, 2).Enable().Forever().Build(), "3D Blocks");
             // Column 0 shows again as column 32: 104 Block tiles.
-            Assert.True(s.RunUntil(() => Tiles().Count() == 108));
+            TestScene.Until(() => Tiles().Count() == 108);
             Assert.All(Tiles(), t => Assert.Equal(t.pattern3D.refPattern.name == "Brick" ? ShadowCastingMode.On : ShadowCastingMode.Off,
                 t.meshRenderer.shadowCastingMode));
             Assert.Equal(4, Tiles().Count(t => t.pattern3D.refPattern.name == "Brick"));
@@ -37,10 +37,10 @@ namespace Nes3D.Tests
             Host.SetAxis("mouse x", 1);
             Host.RunFrame();
             float moved = Time.time;
-            Assert.True(s.RunUntil(() => !Cursor.visible));
+            TestScene.Until(() => !Cursor.visible);
             Assert.InRange(Time.time - moved, 1.9f, 2.2f);
             Host.SetAxis("mouse x", 2);
-            Assert.True(s.RunUntil(() => Cursor.visible));
+            TestScene.Until(() => Cursor.visible);
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Nes3D.Tests
             game.romPath = Path.Combine(s.Folder, title + ".nes");
             File.WriteAllBytes(game.romPath, rom);
             s.Emulator.OpenGame(game);
-            Assert.True(s.RunUntil(() => Engine.Ins.IsRunning && Tiles().Any()));
+            TestScene.Until(() => Engine.Ins.IsRunning && Tiles().Any());
             return game;
         }
 
@@ -40,7 +40,7 @@ namespace Nes3D.Tests
 
         public void Dispose()
         {
-            if (s != null && !Host.HasQuit) Assert.True(s.Quit());
+            if (s != null && !Host.HasQuit) TestScene.Quit();
         }
     }
 }

@@ -12,14 +12,14 @@ namespace Nes3D.Tests
         {
             Start();
             var music = s.AudioManager.musicPlayer;
-            Assert.True(s.RunUntil(() => music.volume == 0.4f));
+            TestScene.Until(() => music.volume == 0.4f);
             Play(new TestRom().Init().Tile(5, 5, 1).Tone(0x100).Enable().Forever().Build());
-            Assert.True(s.RunUntil(() => Host.AudioData.Any(v => v != 0)));
+            TestScene.Until(() => Host.AudioData.Any(v => v != 0));
             SettingManager.Ins.Volume = 0.5f;
             Assert.Equal(0.5f, s.Speaker.GetComponent<AudioSource>().volume);
-            Assert.True(s.RunUntil(() => music.volume == 0 && !music.isPlaying));
+            TestScene.Until(() => music.volume == 0 && !music.isPlaying);
             s.Emulator.Pause();
-            Assert.True(s.RunUntil(() => music.volume == 0.2f && music.isPlaying));
+            TestScene.Until(() => music.volume == 0.2f && music.isPlaying);
 
             foreach (SoundEvent e in Enum.GetValues(typeof(SoundEvent)))
             {

@@ -16,7 +16,7 @@ namespace Nes3D.Tests
             Assert.Equal(36, s.SaveStateDB.SaveList.Count);
             SettingManager.Ins.Volume = 0.25f;
             s.GameDB["1"].romPath = "game.nes";
-            Assert.True(s.Quit());
+            TestScene.Quit();
             foreach (var file in new[] { "setting.cfg", "rom.cfg", "sav.cfg", "input.cfg" })
                 Assert.True(File.Exists(Path.Combine(s.Folder, file)), file);
 
