@@ -9,7 +9,7 @@ namespace Nes3D
         {
             if (!gesture.isOverGui && Engine.Ins.IsRunning)
             {
-                // A swipe turns the view the way the pad's direction keys do; the change depends on
+                // A swipe turns the view the way the pad's rotate bits do; the change depends on
                 // the frame time.
                 Rot.x += Time.deltaTime * gesture.deltaPosition.x;
                 Rot.y -= Time.deltaTime * gesture.deltaPosition.y;

@@ -105,7 +105,7 @@ namespace Nes3D
 
             players[0].Process();
             players[1].Process();
-            // Reset before the ORs so a released key clears. Only players set to Keyboard
+            // Reset before the ORs so a released key clears. Only players set to STANDARD
             // contribute bits.
             State = 0;
 
@@ -228,7 +228,7 @@ namespace Nes3D
 
         public int GetInput(int index)
         {
-            // Keeps only the low 8 bits. For a Controller input type the Zapper state is returned
+            // Keeps only the low 8 bits. For a ZAPPER input type the Zapper state is returned
             // instead.
             if (SettingManager.Ins.GetInputType(index) == Nes3D.InputType.STANDARD)
                 return players[index].State & 0xFF;
