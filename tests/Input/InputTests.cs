@@ -122,7 +122,7 @@ namespace Nes3D.Tests
             {
                 if (run == 1)
                 {
-                    Assert.True(s.Quit());
+                    Quit();
                     Run(s.Folder);
                 }
                 Assert.Same(pad, Pads[0].Device);
@@ -145,7 +145,7 @@ namespace Nes3D.Tests
             }
 
             // An unreadable input.cfg gives the default keys.
-            Assert.True(s.Quit());
+            Quit();
             File.WriteAllText(Path.Combine(Info.DataPath, "input.cfg"), "not a config");
             Run(s.Folder);
             Keys(true, KeyCode.X);
