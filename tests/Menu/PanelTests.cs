@@ -178,8 +178,8 @@ namespace Nes3D.Tests
             Assert.Same(sounds[(int)SoundEvent.ItemHover], s.AudioManager.soundPlayer.clip);
             Click(slot);
             Assert.Same(sounds[(int)SoundEvent.ItemSelect], s.AudioManager.soundPlayer.clip);
-            // Two games and 3 rows of 4 a page: the last page is padded by 3 columns of 180 and their spacing.
-            Assert.Equal(570, C.gameGrid.Layout.MarginRight);
+            // Four games and 3 rows of 4 a page: the last page is padded by 2 columns of 180 and their spacing.
+            Assert.Equal(380, C.gameGrid.Layout.MarginRight);
 
             Click(M.TabButtons[5]);
             Assert.Equal(4, M.About.texts.Length);

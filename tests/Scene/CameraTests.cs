@@ -63,9 +63,9 @@ namespace Nes3D.Tests
         {
             Start();
             Play(MovingSprite, "First Person");
-            Assert.True(s.RunUntil(() => cc.IsFPV));
+            TestScene.Until(() => cc.IsFPV);
             float x = cc.Target.x;
-            Assert.True(s.RunUntil(() => cc.Target.x > x + 10));
+            TestScene.Until(() => cc.Target.x > x + 10);
             Assert.Equal((Vector3)cc.FpvShape[0].Pos, cc.Target.content);
         }
 
