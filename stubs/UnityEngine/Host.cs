@@ -43,7 +43,7 @@ namespace UnityEngine
         /// <summary>The loaded XR device name read by XRSettings.loadedDeviceName; empty means no headset.</summary>
         public static string XRDeviceName { get; set; } = "";
 
-        /// <summary>Clears every object (no messages) and all engine and device state, as a fresh player; the caller becomes the main thread.</summary>
+        /// <summary>Clears every object (no messages) and all engine and device state but the host's XR device, as a fresh player; the caller becomes the main thread.</summary>
         public static void Reset()
         {
             UnityThreadHelper.SetMainThread();
@@ -64,14 +64,13 @@ namespace UnityEngine
             UnityThreadHelper.Dispatcher.Clear();
             TimeStep = 1f / 60f;
             AudioBufferLength = 2048;
-            XRDeviceName = "";
             Time.Reset();
             Input.Reset();
             Screen.Reset();
             Application.Reset();
             QualitySettings.Reset();
             RenderSettings.Reset();
-            PlayerPrefs.DeleteAll();
+            PlayerPrefs.Reset();
             Cursor.visible = true;
             RenderTexture.active = null;
             Shader.ResetGlobals();
@@ -183,6 +182,7 @@ namespace UnityEngine
                 {
                     if (!b.destroyed && b.awoken && b.go.activeInHierarchy) Send(b, Messages.Of(b).OnApplicationQuit);
                 }
+                PlayerPrefs.Save();
                 HasQuit = true;
                 foreach (var g in gameObjects.ToArray()) if (g.transform.parentT is null) DestroyNow(g);
             }

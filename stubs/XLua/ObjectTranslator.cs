@@ -28,7 +28,7 @@ local function deny(k, name) error('cannot set ' .. tostring(k) .. ' of ' .. nam
 local function OBJ(mt, m, g, s, base, idx, nidx, name)
  mt.__name, mt.__gc, mt.__eq, mt.__tostring = name, collect, mt.__eq or eq, mt.__tostring or str
  function mt.__index(o, k)
-  local v = m[k] if v == nil then v = rawget(mt, k) end
+  local v = m[k]
   if v ~= nil then return v end
   v = g[k] if v then return v(o) end
   if idx then local ok, r = idx(o, k) if ok then return r end end

@@ -25,7 +25,7 @@ namespace XLua
             l.CreateTable(0, setterCount);
         }
 
-        // Methods are found in the method table or the metatable, then getters, then csIndexer (or arrayIndexer),
+        // Methods are found in the method table, then getters, then csIndexer (or arrayIndexer),
         // then the base type. An indexer returns (found, value); a new-indexer returns whether it set the key.
         public static void EndObjectRegister(Type type, IntPtr L, ObjectTranslator translator, lua_CSFunction csIndexer, lua_CSFunction csNewIndexer, Type baseType, lua_CSFunction arrayIndexer, lua_CSFunction arrayNewIndexer)
         {

@@ -92,6 +92,25 @@ namespace Nes3D.Tests
         }
 
         [Fact]
+        public void AfterARestartTheBrowserOpensInTheFolderOfTheFileChosenLast()
+        {
+            Start();
+            var dir = Path.Combine(s.Folder, "roms");
+            Directory.CreateDirectory(dir);
+            File.WriteAllBytes(Path.Combine(dir, "game.nes"), Rom);
+            string[] Files() => C.browser.view.Items.Select(i => i.fb.label.text).ToArray();
+            Click(Item(C.gameGrid, Game("3D Blocks")));
+            C.browser.Choose(dir, true);
+            Click(C.browser.view.Items.Select(i => i.fb).First(b => b.label.text == "game.nes"));
+            Assert.True(s.RunUntil(() => E.IsRunning));
+            Assert.True(s.Quit());
+
+            Start(s.Folder);
+            Click(Item(C.gameGrid, Game("2D Mode")));
+            Assert.Equal(new[] { "..", "game.nes" }, Files());
+        }
+
+        [Fact]
         public void StartPausesWithTheMenuAndResumesOrCancelsTheBrowser()
         {
             Start();

@@ -1,7 +1,9 @@
+using System;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Rendering;
+using Valve.VR;
 using Xunit;
 
 namespace Nes3D.Tests
@@ -9,12 +11,9 @@ namespace Nes3D.Tests
     public class RestOfSceneTests : SceneTest
     {
         [Fact]
-        public void CursorResolutionVrRigsUiContainerAndShadowBudget()
+        public void CursorResolutionUiContainerAndShadowBudget()
         {
             Start();
-            Assert.True(s.CamRigs[0].activeInHierarchy);
-            Assert.False(s.CamRigs[1].activeSelf || s.CamRigs[2].activeSelf);
-
             // 100 Block tiles in rows 4 to 7 and 4 Brick tiles cast shadows: past 96, the larger pattern's shadows go off.
             Play(new TestRom().Init().Ppu(0x2080, Enumerable.Repeat(1, 100).ToArray())
                 .Tile(2, 20, 2).Tile(6, 20, 2).Tile(10, 20, 2).Tile(14, 20, 2).Enable().Forever().Build(), "3D Blocks");
@@ -41,6 +40,43 @@ namespace Nes3D.Tests
             Assert.InRange(Time.time - moved, 1.9f, 2.2f);
             Host.SetAxis("mouse x", 2);
             Assert.True(s.RunUntil(() => Cursor.visible));
+        }
+
+        [Fact]
+        public void TheHostsXrDeviceStartsItsRigAndThatRigsPadTurnsAndZoomsTheCamera()
+        {
+            // Per runtime (none, OpenVR, Oculus): the host's device name and its pad's rotate-left and zoom-in buttons.
+            var devices = new (string name, Action<bool> press)[]
+            {
+                ("", down => { Host.SetKey(KeyCode.F7, down); Host.SetKey(KeyCode.F11, down); }),
+                ("OpenVR", down => { SteamVR_Actions.nes3d_RotLeft.SetState(down); SteamVR_Actions.nes3d_ZoomIn.SetState(down); }),
+                ("Oculus", down =>
+                {
+                    OVRInput.SetButton(OVRInput.Button.Left, OVRInput.Controller.RTouch, down);
+                    OVRInput.SetButton(OVRInput.Button.PrimaryHandTrigger, OVRInput.Controller.LTouch, down);
+                }),
+            };
+            try
+            {
+                for (int i = 0; i < devices.Length; i++)
+                {
+                    Host.XRDeviceName = devices[i].name;
+                    Start();
+                    Assert.Equal(new[] { i == 0, i == 1, i == 2 }, s.CamRigs.Select(r => r.activeInHierarchy));
+                    Play(new TestRom().Init().Tile(5, 5, 1).Enable().Forever().Build());
+                    var (rot, d) = (s.CameraControl.Rot.content, s.CameraControl.Distance);
+                    devices[i].press(true);
+                    for (int f = 0; f < 10; f++) Host.RunFrame();
+                    devices[i].press(false);
+                    Assert.Equal(0, (rot - new Vector3(5, 0, 0) - s.CameraControl.Rot.content).magnitude, 2);
+                    Assert.Equal(d - 7 * s.Video3D.SceneScale, s.CameraControl.Distance, 4);
+                    Assert.True(s.Quit());
+                }
+            }
+            finally
+            {
+                Host.XRDeviceName = "";
+            }
         }
     }
 }

@@ -26,24 +26,24 @@ namespace XLua.CSObjectWrap
 			Utils.BeginObjectRegister(type, L, translator, 0, 16, 14, 7);
 			
 			
-			Utils.RegisterFunc(L, Utils.OBJ_META_IDX, "Reset", _m_Reset);
-			Utils.RegisterFunc(L, Utils.OBJ_META_IDX, "TakeNewOnlineFrame", _m_TakeNewOnlineFrame);
-			Utils.RegisterFunc(L, Utils.OBJ_META_IDX, "ReleaseOnlineFrame", _m_ReleaseOnlineFrame);
-			Utils.RegisterFunc(L, Utils.OBJ_META_IDX, "TakeNewOfflineFrame", _m_TakeNewOfflineFrame);
-			Utils.RegisterFunc(L, Utils.OBJ_META_IDX, "ReleaseOfflineFrame", _m_ReleaseOfflineFrame);
-			Utils.RegisterFunc(L, Utils.OBJ_META_IDX, "InteractWithTile", _m_InteractWithTile);
-			Utils.RegisterFunc(L, Utils.OBJ_META_IDX, "IsSelected", _m_IsSelected);
-			Utils.RegisterFunc(L, Utils.OBJ_META_IDX, "SomethingIsSelected", _m_SomethingIsSelected);
-			Utils.RegisterFunc(L, Utils.OBJ_META_IDX, "ClearSelection", _m_ClearSelection);
-			Utils.RegisterFunc(L, Utils.OBJ_META_IDX, "MoveNext", _m_MoveNext);
-			Utils.RegisterFunc(L, Utils.OBJ_META_IDX, "MoveBack", _m_MoveBack);
-			Utils.RegisterFunc(L, Utils.OBJ_META_IDX, "GetShapesWithTag", _m_GetShapesWithTag);
-			Utils.RegisterFunc(L, Utils.OBJ_META_IDX, "GetShapeWithTag", _m_GetShapeWithTag);
-			Utils.RegisterFunc(L, Utils.OBJ_META_IDX, "GetShapeWithPos", _m_GetShapeWithPos);
-			Utils.RegisterFunc(L, Utils.OBJ_META_IDX, "GetShape", _m_GetShape);
+			Utils.RegisterFunc(L, Utils.METHOD_IDX, "Reset", _m_Reset);
+			Utils.RegisterFunc(L, Utils.METHOD_IDX, "TakeNewOnlineFrame", _m_TakeNewOnlineFrame);
+			Utils.RegisterFunc(L, Utils.METHOD_IDX, "ReleaseOnlineFrame", _m_ReleaseOnlineFrame);
+			Utils.RegisterFunc(L, Utils.METHOD_IDX, "TakeNewOfflineFrame", _m_TakeNewOfflineFrame);
+			Utils.RegisterFunc(L, Utils.METHOD_IDX, "ReleaseOfflineFrame", _m_ReleaseOfflineFrame);
+			Utils.RegisterFunc(L, Utils.METHOD_IDX, "InteractWithTile", _m_InteractWithTile);
+			Utils.RegisterFunc(L, Utils.METHOD_IDX, "IsSelected", _m_IsSelected);
+			Utils.RegisterFunc(L, Utils.METHOD_IDX, "SomethingIsSelected", _m_SomethingIsSelected);
+			Utils.RegisterFunc(L, Utils.METHOD_IDX, "ClearSelection", _m_ClearSelection);
+			Utils.RegisterFunc(L, Utils.METHOD_IDX, "MoveNext", _m_MoveNext);
+			Utils.RegisterFunc(L, Utils.METHOD_IDX, "MoveBack", _m_MoveBack);
+			Utils.RegisterFunc(L, Utils.METHOD_IDX, "GetShapesWithTag", _m_GetShapesWithTag);
+			Utils.RegisterFunc(L, Utils.METHOD_IDX, "GetShapeWithTag", _m_GetShapeWithTag);
+			Utils.RegisterFunc(L, Utils.METHOD_IDX, "GetShapeWithPos", _m_GetShapeWithPos);
+			Utils.RegisterFunc(L, Utils.METHOD_IDX, "GetShape", _m_GetShape);
 			// The event is registered as a method. Lua changes the subscription by calling it, not
 			// by assigning to it.
-			Utils.RegisterFunc(L, Utils.OBJ_META_IDX, "onNewPatternTracked", _e_onNewPatternTracked);
+			Utils.RegisterFunc(L, Utils.METHOD_IDX, "onNewPatternTracked", _e_onNewPatternTracked);
 			
 			
 			
