@@ -363,9 +363,7 @@ namespace Nes3D
             RtCam.gameObject.SetActive(true);
 
             MainCam.targetTexture = renderTexture;
-            // Subtracts the UI bit, assuming it is set; if the bit is already clear, subtracting
-            // corrupts the mask. Direct mode sets it again with |=.
-            MainCam.cullingMask -= LayerMask.GetMask("UI");
+            MainCam.cullingMask &= ~LayerMask.GetMask("UI");
             
             // UI events are then raycast through the camera that draws the UI.
             uiCanvas.worldCamera = RtCam;

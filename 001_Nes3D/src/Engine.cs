@@ -181,6 +181,7 @@ namespace Nes3D
                     case CMD.LoadRom:
                         Begin();
                         currentGame = null;
+                        PatternManager.Ins.Load(null);
                         LoadRom(arg);
                         Started(onStart);
                         break;
@@ -228,6 +229,7 @@ namespace Nes3D
             {
                 core.CloseRom();
                 current = STATE.Stopped;
+                currentGame = null;
             }
             Debug.LogError(what + ": " + e.Message);
             NOVRUIController.Ins?.MsgBox("Error", e.Message);
@@ -308,21 +310,31 @@ namespace Nes3D
             writer.Write(bytes);
         }
 
+        private static byte[] Read(BinaryReader reader)
+        {
+            int length = reader.ReadInt32();
+            var bytes = reader.ReadBytes(length);
+            return bytes.Length == length ? bytes : throw new EndOfStreamException("The save state is cut short.");
+        }
+
+        /// <summary>The whole file is read before the running game ends, so a file that is no state leaves it going.</summary>
         private void LoadState(string path)
         {
-            Begin();
+            Game game;
+            byte[] state, camera;
             using (var reader = new BinaryReader(File.OpenRead(path)))
             {
                 if (reader.ReadString() != Info.SavSignature || reader.ReadString() != Info.SavFormat)
                     throw new InvalidDataException("Not a save state: " + path);
-                var game = GameDB.Ins[reader.ReadString()];
-                var state = reader.ReadBytes(reader.ReadInt32());
-                var camera = reader.ReadBytes(reader.ReadInt32());
-                Progress = 0.5f;
-                if (game != null) LoadProfile(game);
-                core.LoadState(state, out _);
-                if (camera.Length > 0) Misc.SyncRunInMainThread(() => CameraControl.Ins?.LoadState(camera));
+                game = GameDB.Ins[reader.ReadString()];
+                state = Read(reader);
+                camera = Read(reader);
             }
+            Begin();
+            Progress = 0.5f;
+            if (game != null) LoadProfile(game);
+            core.LoadState(state, out _);
+            if (camera.Length > 0) Misc.SyncRunInMainThread(() => CameraControl.Ins?.LoadState(camera));
             Started(onLoad);
         }
 

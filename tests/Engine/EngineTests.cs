@@ -101,10 +101,14 @@ namespace Nes3D.Tests
             Until(() => starts == 2 && E.IsRunning);
             Assert.Same(game, Emu.CurrentGame);
             Assert.Equal(game.data, PatternManager.Ins.Save());
+            // A ROM opened by path has no profile.
+            Emu.Open(rom);
+            Until(() => starts == 3 && E.IsRunning);
+            Assert.Empty(PatternManager.Ins.data.collections);
             var flat = GameDB.Ins["0"];
             flat.romPath = rom;
             Emu.OpenGame(flat);
-            Until(() => starts == 3 && E.IsRunning);
+            Until(() => starts == 4 && E.IsRunning);
             Assert.Empty(PatternManager.Ins.data.collections);
 
             long time = game.lastTime;
@@ -169,16 +173,25 @@ namespace Nes3D.Tests
                 writer.Write(0L);
                 writer.Write(0);
             }
-            var files = new[]
+            var game = GameDB.Ins["1"];
+            // A file that is no state is refused before the running game is touched; a failed load leaves no game.
+            var loads = new (Action load, bool stops)[]
             {
-                Path.Combine(dir, "missing.sav"), File("damaged.sav", damaged.ToArray()), File("text.sav", new byte[40]),
-                File("mapper1.nes", Rom(1)), File("header.nes", new byte[64]),
+                (() => Emu.Open(Path.Combine(dir, "missing.sav")), false),
+                (Emu.QuickLoad, false),
+                (() => Emu.Open(File("cut.sav", [.. damaged.ToArray()[..^4], 4, 0, 0, 0])), false),
+                (() => Emu.Open(File("text.sav", new byte[40])), false),
+                (() => Emu.Open(File("damaged.sav", damaged.ToArray())), true),
+                (() => Emu.Open(File("mapper1.nes", Rom(1))), true),
+                (() => { game.romPath = File("header.nes", new byte[64]); Emu.OpenGame(game); }, true),
             };
-            foreach (var path in files)
+            foreach (var (load, stops) in loads)
             {
                 int errors = Errors.Count;
-                Emu.Open(path);
-                Until(() => Errors.Count > errors && E.IsStopped);
+                load();
+                Until(() => Errors.Count > errors);
+                Assert.Equal(stops ? Engine.STATE.Stopped : Engine.STATE.Running, E.state);
+                Assert.Null(Emu.CurrentGame);
                 Emu.Open(rom);
                 Until(() => E.IsRunning);
             }

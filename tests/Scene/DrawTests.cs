@@ -58,5 +58,37 @@ namespace Nes3D.Tests
             Assert.True(s.RunUntil(() => Tiles().Count() == 1));
             Assert.Single(s.Video3D.GetComponentsInChildren<TileObject>(), t => t.meshFilter.sharedMesh != null);
         }
+
+        [Fact]
+        public void BoxSelectionTakesTheShapesBehindTheVolumeAndAClickOnALaterFrameUndoesIt()
+        {
+            Start();
+            Play(new TestRom().Init().Tile(4, 26, 1).Tile(5, 26, 1).Tile(6, 26, 1).Sprite(0, 40, 40, 3, 0).OamDma().Enable().Forever().Build());
+            var fm = FrameManager.Ins;
+            var floor = Tiles().Where(t => t.shape.Bg).ToArray();
+            var sprite = Tiles().Single(t => !t.shape.Bg);
+            // A selection volume halfway from the camera to the floor.
+            Vector3 cam = s.MainCamera.transform.position, middle = floor[1].transform.position;
+            var volume = new GameObject("Volume", typeof(BoxCollider)) { layer = LayerMask.NameToLayer("Selection") };
+            volume.transform.position = (cam + middle) / 2;
+            volume.GetComponent<BoxCollider>().size = new Vector3(24, 8, 8);
+            fm.Mode = SelectionMode.Shape;
+            Assert.True(s.Video3D.BoxSelect());
+            var shape = Assert.Single(fm.SelectedShape3Ds);
+            Assert.Same(floor[0].pattern3D, shape);
+            Assert.True(floor.All(fm.IsSelected) && !fm.IsSelected(sprite));
+
+            // The same floor on a later frame is another Pattern3D.
+            Assert.True(s.RunUntil(() => floor[0].pattern3D != shape));
+            Assert.True(s.Video3D.BoxSelect());
+            Assert.Empty(fm.SelectedShape3Ds);
+            Assert.False(fm.SomethingIsSelected());
+
+            fm.Mode = SelectionMode.Tile;
+            fm.InteractWithTile(floor[0]);
+            fm.InteractWithTile(floor[1]);
+            Assert.Empty(fm.SelectedTiles);
+            Assert.False(fm.SomethingIsSelected());
+        }
     }
 }

@@ -33,6 +33,14 @@ namespace Nes3D.Tests
             Host.RunFrame();
             var rect = (Rect)typeof(CameraResolution).GetField("screenRect", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(s.CameraResolution);
             Assert.Equal((800f, 600f), (rect.width, rect.height));
+            // Resolution Scale changes drawing into a texture leave the main camera every layer but the UI.
+            SettingManager.Ins.RenderMethod = 1;
+            for (int i = 1; i < 5; i++)
+            {
+                SettingManager.Ins.ResScaleIndex = i;
+                Host.RunFrame();
+            }
+            Assert.Equal(~LayerMask.GetMask("UI"), s.MainCamera.cullingMask);
 
             Host.SetAxis("mouse x", 1);
             Host.RunFrame();

@@ -267,7 +267,7 @@ namespace Nes3D.Engine3D
             if (Mode == SelectionMode.Tile)
             {
                 Mark(tile.tile, on);
-                SelectedTiles.RemoveAll(t => t == tile.tile);
+                SelectedTiles.RemoveAll(t => (t.lo, t.hi) == (tile.tile.lo, tile.tile.hi));
                 if (on)
                     SelectedTiles.Add(tile.tile);
             }
@@ -279,7 +279,7 @@ namespace Nes3D.Engine3D
         {
             foreach (var tile in pattern3D.shape.tiles)
                 Mark(tile, on);
-            SelectedShape3Ds.Remove(pattern3D);
+            SelectedShape3Ds.RemoveAll(p => p == pattern3D || !p.shape.tiles.TrueForAll(t => selected.Contains((t.lo, t.hi))));
             if (on)
                 SelectedShape3Ds.Add(pattern3D);
             selectedShape3D = on ? pattern3D : SelectedShape3Ds.Count > 0 ? SelectedShape3Ds[^1] : null;
