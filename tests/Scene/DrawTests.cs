@@ -80,7 +80,7 @@ namespace Nes3D.Tests
             Assert.True(floor.All(fm.IsSelected) && !fm.IsSelected(sprite));
 
             // The same floor on a later frame is another Pattern3D.
-            Assert.True(s.RunUntil(() => floor[0].pattern3D != shape));
+            TestScene.Until(() => floor[0].pattern3D != shape);
             Assert.True(s.Video3D.BoxSelect());
             Assert.Empty(fm.SelectedShape3Ds);
             Assert.False(fm.SomethingIsSelected());
