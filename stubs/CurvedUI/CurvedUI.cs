@@ -26,7 +26,6 @@ public class CurvedUIInputModule : MonoBehaviour
 {
     public enum Hand
     {
-        Both,
         Right,
         Left
     }

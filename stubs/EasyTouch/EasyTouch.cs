@@ -3,17 +3,9 @@ using UnityEngine;
 
 namespace HedgehogTeam.EasyTouch
 {
-    public enum SwipeDirection
-    {
-        None, Left, Right, Up, Down, UpLeft, UpRight, DownLeft, DownRight, Other, All
-    }
-
     public class Gesture
     {
-        public Vector2 position;
         public Vector2 deltaPosition;
-        public Vector2 swipeVector;
-        public SwipeDirection swipe;
         public float deltaPinch;
         public bool isOverGui;
     }
@@ -33,15 +25,11 @@ namespace HedgehogTeam.EasyTouch
         // Host: raise a gesture.
         public static void RaiseSwipe(Gesture gesture) => On_Swipe?.Invoke(gesture);
         public static void RaisePinch(Gesture gesture) => On_Pinch?.Invoke(gesture);
-        public static void RaiseLongTapEnd(Gesture gesture) => On_LongTapEnd?.Invoke(gesture);
-        public static void RaiseSimpleTap(Gesture gesture) => On_SimpleTap?.Invoke(gesture);
 
         internal static void ResetEvents()
         {
             On_Swipe = null;
             On_Pinch = null;
-            On_LongTapEnd = null;
-            On_SimpleTap = null;
         }
     }
 }

@@ -8,7 +8,7 @@ namespace InControl
 {
     public enum BindingSourceType
     {
-        None, DeviceBindingSource, KeyBindingSource, UnknownDeviceBindingSource
+        DeviceBindingSource, KeyBindingSource, UnknownDeviceBindingSource
     }
 
     public enum BindingSourceRejectionType

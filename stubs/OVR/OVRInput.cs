@@ -6,19 +6,15 @@ public static class OVRInput
     [Flags]
     public enum Button
     {
-        None = 0,
         One = 1 << 0,
         Two = 1 << 1,
         Three = 1 << 2,
         Four = 1 << 3,
         Start = 1 << 4,
-        Back = 1 << 5,
         Up = 1 << 6,
         Down = 1 << 7,
         Left = 1 << 8,
         Right = 1 << 9,
-        PrimaryIndexTrigger = 1 << 10,
-        SecondaryIndexTrigger = 1 << 11,
         PrimaryHandTrigger = 1 << 12,
         SecondaryHandTrigger = 1 << 13
     }
@@ -26,14 +22,12 @@ public static class OVRInput
     [Flags]
     public enum Controller
     {
-        None = 0,
         LTouch = 1,
         RTouch = 2,
         Touch = LTouch | RTouch,
         Remote = 4,
         Gamepad = 16,
-        Active = 1 << 30,
-        All = ~None
+        Active = 1 << 30
     }
 
     static readonly Controller[] single = { Controller.LTouch, Controller.RTouch, Controller.Remote, Controller.Gamepad };

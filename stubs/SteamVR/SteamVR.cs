@@ -3,20 +3,18 @@ namespace Valve.VR
 {
     public enum SteamVR_Input_Sources
     {
-        Any,
-        LeftHand,
-        RightHand
+        Any
     }
 
     public class SteamVR_ActionSet
     {
-        public bool IsActive(SteamVR_Input_Sources source = SteamVR_Input_Sources.Any) => active;
-        bool active;
+        public void Activate(SteamVR_Input_Sources activateForSource = SteamVR_Input_Sources.Any, int priority = 0, bool disableAllOtherActionSets = false)
+        {
+        }
 
-        public void Activate(SteamVR_Input_Sources activateForSource = SteamVR_Input_Sources.Any, int priority = 0, bool disableAllOtherActionSets = false) =>
-            active = true;
-
-        public void Deactivate(SteamVR_Input_Sources forSource = SteamVR_Input_Sources.Any) => active = false;
+        public void Deactivate(SteamVR_Input_Sources forSource = SteamVR_Input_Sources.Any)
+        {
+        }
     }
 
     public class SteamVR_Action_Boolean
@@ -32,7 +30,6 @@ namespace Valve.VR
     /// <summary>The project's actions (generated from its action manifest in SteamVR).</summary>
     public static class SteamVR_Actions
     {
-        public static readonly SteamVR_ActionSet nes3d = new SteamVR_ActionSet();
         public static readonly SteamVR_Action_Boolean nes3d_Left = new SteamVR_Action_Boolean(), nes3d_Right = new SteamVR_Action_Boolean(),
             nes3d_Up = new SteamVR_Action_Boolean(), nes3d_Down = new SteamVR_Action_Boolean(), nes3d_A = new SteamVR_Action_Boolean(),
             nes3d_B = new SteamVR_Action_Boolean(), nes3d_Start = new SteamVR_Action_Boolean(), nes3d_Select = new SteamVR_Action_Boolean(),
@@ -46,7 +43,6 @@ namespace Valve.VR
             {
                 if (f.GetValue(null) is SteamVR_Action_Boolean a) a.SetState(false);
             }
-            nes3d.Deactivate();
         }
     }
 }

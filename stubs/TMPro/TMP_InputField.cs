@@ -19,7 +19,6 @@ namespace TMPro
         public OnValidateInput onValidateInput;
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public SubmitEvent onEndEdit = new SubmitEvent();
-        public SubmitEvent onSubmit = new SubmitEvent();
         [SerializeField]
         string m_Text = "";
 
@@ -50,7 +49,7 @@ namespace TMPro
 
         /// <summary>
         /// Host side: types the characters at the end of the text as a user would, each passed through
-        /// onValidateInput ('\0' drops it); '\b' erases the last one; '\n' submits and ends the edit.
+        /// onValidateInput ('\0' drops it); '\b' erases the last one; '\n' ends the edit.
         /// Ignored when not interactable.
         /// </summary>
         public void ProcessTyping(string chars)
@@ -63,7 +62,6 @@ namespace TMPro
             {
                 if (c == '\n')
                 {
-                    onSubmit.Invoke(m_Text);
                     onEndEdit.Invoke(m_Text);
                     continue;
                 }

@@ -35,7 +35,6 @@ namespace UIWidgets
     {
         public Text TitleText;
         public Text ContentText;
-        public Image Icon;
         public Button DefaultButton;
         [SerializeField]
         bool isTemplate = true;
@@ -69,11 +68,6 @@ namespace UIWidgets
             if (ContentText != null && message != null)
             {
                 ContentText.text = message;
-            }
-            if (Icon != null)
-            {
-                Icon.sprite = icon;
-                Icon.gameObject.SetActive(icon != null);
             }
         }
 

@@ -25,8 +25,7 @@ namespace UIWidgets
         {
             get
             {
-                var view = Scroll.viewport != null ? Scroll.viewport : Scroll.transform;
-                var size = EasyLayoutNS.EasyLayout.Size(view);
+                var size = EasyLayoutNS.EasyLayout.Size(Scroll.transform);
                 return Horizontal ? size.x : size.y;
             }
         }
@@ -68,10 +67,6 @@ namespace UIWidgets
                 OnPageSelect.Invoke(value);
             }
         }
-
-        public void Next() => CurrentPage++;
-
-        public void Prev() => CurrentPage--;
     }
 
     /// <summary>

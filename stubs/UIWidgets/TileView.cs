@@ -17,8 +17,6 @@ namespace UIWidgets
 
     public enum ListViewDirection { Horizontal, Vertical }
 
-    public class ListViewEvent : UnityEvent<int, ListViewItem> { }
-
     public class ListViewIndexEvent : UnityEvent<int> { }
 
     /// <summary>
@@ -34,38 +32,11 @@ namespace UIWidgets
 
     public abstract class ListViewBase : MonoBehaviour
     {
-        public ListViewEvent OnSelect = new ListViewEvent();
-        public ListViewEvent OnDeselect = new ListViewEvent();
-        public ListViewIndexEvent OnSelectObject = new ListViewIndexEvent();
-        public ListViewIndexEvent OnDeselectObject = new ListViewIndexEvent();
-
-        public int SelectedIndex { get; protected set; } = -1;
-
-        public abstract ListViewItem GetItem(int index);
-
         /// <summary>
-        /// Selects the item (single selection); selecting the selected item again fires again.
+        /// Called when an item is clicked.
         /// </summary>
         public virtual void Select(int index)
         {
-            if (SelectedIndex != index)
-            {
-                Deselect(SelectedIndex);
-            }
-            SelectedIndex = index;
-            OnSelect.Invoke(index, GetItem(index));
-            OnSelectObject.Invoke(index);
-        }
-
-        public virtual void Deselect(int index)
-        {
-            if (index < 0 || index != SelectedIndex)
-            {
-                return;
-            }
-            SelectedIndex = -1;
-            OnDeselect.Invoke(index, GetItem(index));
-            OnDeselectObject.Invoke(index);
         }
     }
 
@@ -221,8 +192,6 @@ namespace UIWidgets
             return Layout != null && DefaultItem != null ? Layout.GetItemsPerBlock(EasyLayout.Size(DefaultItem.transform)) : 1;
         }
 
-        public override ListViewItem GetItem(int index) => index >= 0 && index < Items.Count ? Items[index] : null;
-
         /// <summary>
         /// Gives the focus to the first item view.
         /// </summary>
@@ -255,10 +224,6 @@ namespace UIWidgets
                 Items.RemoveAt(Items.Count - 1);
                 last.gameObject.SetActive(false);
                 cache.Push(last);
-            }
-            if (SelectedIndex >= Items.Count)
-            {
-                SelectedIndex = -1;
             }
             if (Layout != null)
             {

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace UIWidgets
 {
@@ -27,33 +26,17 @@ namespace UIWidgets
     }
 
     /// <summary>
-    /// Shows the TabObject of the selected tab only; with a DefaultTabButton, Start makes one button per tab.
+    /// Shows the TabObject of the selected tab only.
     /// </summary>
     public class Tabs : MonoBehaviour
     {
         public Tab[] TabObjects = new Tab[0];
-        public Button DefaultTabButton;
         public ListViewIndexEvent OnTabSelect = new ListViewIndexEvent();
 
         public Tab SelectedTab { get; private set; }
 
         void Start()
         {
-            if (DefaultTabButton != null)
-            {
-                DefaultTabButton.gameObject.SetActive(false);
-                foreach (var tab in TabObjects)
-                {
-                    var button = Instantiate(DefaultTabButton, DefaultTabButton.transform.parent);
-                    button.gameObject.SetActive(true);
-                    var label = button.GetComponentInChildren<Text>(true);
-                    if (label != null)
-                    {
-                        label.text = tab.Name;
-                    }
-                    button.onClick.AddListener(() => SelectTab(tab.Name));
-                }
-            }
             if (SelectedTab == null && TabObjects.Length > 0)
             {
                 SelectTab(TabObjects[0].Name);

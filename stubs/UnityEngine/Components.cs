@@ -8,12 +8,11 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         public int samples { get; private set; }
-        public int channels { get; private set; }
         public int frequency { get; private set; }
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
     }
 
     /// <summary>Plays nothing: tracks whether it plays and for how long. A source with no clip plays until stopped.</summary>
@@ -25,7 +24,6 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public float time { get; set; }
         public bool isPlaying => playing;
 
@@ -50,10 +48,6 @@ namespace UnityEngine
 
         public void PlayDelayed(float delay) => Play();
 
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
-        {
-        }
-
         public void Stop()
         {
             playing = paused = false;
@@ -64,11 +58,6 @@ namespace UnityEngine
         {
             paused = playing;
             playing = false;
-        }
-
-        public void UnPause()
-        {
-            if (paused) Play();
         }
 
         internal void Advance(float dt)
@@ -137,7 +126,6 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public Transform transform => collider?.transform;
         public float distance { get; internal set; }
-        public Vector3 point { get; internal set; }
     }
 
     public static class Physics
@@ -154,25 +142,15 @@ namespace UnityEngine
                 if (c is Collider col && !col.destroyed && col.enabled && col.gameObject.activeInHierarchy
                     && (layerMask & (1 << col.gameObject.layer)) != 0 && col.Raycast(ray, maxDistance, out float d))
                 {
-                    hits.Add(new RaycastHit { collider = col, distance = d, point = ray.GetPoint(d) });
+                    hits.Add(new RaycastHit { collider = col, distance = d });
                 }
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits.ToArray();
         }
 
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
-            RaycastAll(ray.origin, ray.direction, maxDistance, layerMask);
-
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
             RaycastAll(origin, direction, maxDistance, layerMask).Length > 0;
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            var hits = RaycastAll(ray.origin, ray.direction, maxDistance, layerMask);
-            hitInfo = hits.Length > 0 ? hits[0] : default;
-            return hits.Length > 0;
-        }
     }
 
     public struct LayerMask
@@ -183,12 +161,6 @@ namespace UnityEngine
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "GameObject", "GameUI", "Selection", "RT"
         };
 
-        public int value { get; set; }
-
-        public static implicit operator int(LayerMask mask) => mask.value;
-        public static implicit operator LayerMask(int intVal) => new LayerMask { value = intVal };
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] : "";
         public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName);
 
         public static int GetMask(params string[] layerNames)
@@ -206,7 +178,6 @@ namespace UnityEngine
     public enum RenderMode
     {
         ScreenSpaceOverlay,
-        ScreenSpaceCamera,
         WorldSpace
     }
 
@@ -215,7 +186,5 @@ namespace UnityEngine
     {
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
-        public int sortingOrder { get; set; }
-        public float scaleFactor { get; set; } = 1f;
     }
 }

@@ -9,9 +9,6 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; } = 1f / 60f;
-        public static float unscaledTime => time;
-        public static float unscaledDeltaTime => deltaTime;
-        public static float realtimeSinceStartup => time;
         public static int frameCount { get; private set; }
 
         internal static void Advance(float step)
@@ -34,9 +31,6 @@ namespace UnityEngine
         OSXEditor = 0,
         OSXPlayer = 1,
         WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
         LinuxPlayer = 13,
         LinuxEditor = 16
     }
@@ -44,7 +38,6 @@ namespace UnityEngine
     public enum LogType
     {
         Error,
-        Assert,
         Warning,
         Log,
         Exception
@@ -56,9 +49,6 @@ namespace UnityEngine
 
         public static string dataPath => Host.DataPath;
         public static string persistentDataPath => Host.PersistentDataPath;
-        public static string streamingAssetsPath => dataPath + "/StreamingAssets";
-        public static bool isPlaying => true;
-        public static bool isEditor => false;
         public static int targetFrameRate { get; set; } = -1;
 
         public static RuntimePlatform platform =>
@@ -94,31 +84,21 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Clear = 12, Return = 13, Pause = 19, Escape = 27, Space = 32,
-        Exclaim, DoubleQuote, Hash, Dollar, Percent, Ampersand, Quote, LeftParen, RightParen, Asterisk, Plus, Comma, Minus,
-        Period, Slash, Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9, Colon, Semicolon,
-        Less, Equals, Greater, Question, At,
-        LeftBracket = 91, Backslash, RightBracket, Caret, Underscore, BackQuote,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        LeftCurlyBracket, Pipe, RightCurlyBracket, Tilde, Delete,
-        Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9, KeypadPeriod,
-        KeypadDivide, KeypadMultiply, KeypadMinus, KeypadPlus, KeypadEnter, KeypadEquals,
-        UpArrow, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
-        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, F13, F14, F15,
-        Numlock = 300, CapsLock, ScrollLock, RightShift, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        RightCommand, LeftCommand, LeftWindows, RightWindows, AltGr, Help = 315, Print, SysReq, Break, Menu,
-        Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
-        JoystickButton0, JoystickButton1, JoystickButton2, JoystickButton3, JoystickButton4, JoystickButton5,
-        JoystickButton6, JoystickButton7, JoystickButton8, JoystickButton9, JoystickButton10, JoystickButton11,
-        JoystickButton12, JoystickButton13, JoystickButton14, JoystickButton15, JoystickButton16, JoystickButton17,
-        JoystickButton18, JoystickButton19
+        Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        Delete = 127,
+        UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
+        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
+        Mouse0 = 323
     }
 
     /// <summary>Keyboard, mouse and axes as the host set them, sampled at the start of each frame.</summary>
     public static class Input
     {
         static readonly HashSet<KeyCode> next = new HashSet<KeyCode>();
-        static HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static HashSet<KeyCode> held = new HashSet<KeyCode>();
         internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>(StringComparer.OrdinalIgnoreCase);
         internal static Vector3 nextMouse;
         internal static Vector2 nextScroll;
@@ -126,16 +106,9 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; private set; }
         public static Vector2 mouseScrollDelta { get; private set; }
-        public static bool anyKey => held.Count > 0;
-        public static bool anyKeyDown => down.Count > 0;
-        public static int touchCount => 0;
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
         /// <summary>A value the host set, else "Mouse X"/"Mouse Y" from the mouse movement and "Mouse ScrollWheel" from the scroll.</summary>
         public static float GetAxis(string axisName)
@@ -150,8 +123,6 @@ namespace UnityEngine
             }
         }
 
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
-
         internal static void Set(KeyCode key, bool pressed)
         {
             if (pressed) next.Add(key);
@@ -160,14 +131,7 @@ namespace UnityEngine
 
         internal static void NextFrame()
         {
-            var now = new HashSet<KeyCode>(next);
-            var d = new HashSet<KeyCode>(now);
-            d.ExceptWith(held);
-            var u = new HashSet<KeyCode>(held);
-            u.ExceptWith(now);
-            held = now;
-            down = d;
-            up = u;
+            held = new HashSet<KeyCode>(next);
             lastMouse = mousePosition;
             mousePosition = nextMouse;
             mouseScrollDelta = nextScroll;
@@ -178,8 +142,6 @@ namespace UnityEngine
         {
             next.Clear();
             held = new HashSet<KeyCode>();
-            down = new HashSet<KeyCode>();
-            up = new HashSet<KeyCode>();
             axes.Clear();
             nextMouse = lastMouse = mousePosition = Vector3.zero;
             nextScroll = mouseScrollDelta = Vector2.zero;
@@ -223,9 +185,7 @@ namespace UnityEngine
 
     public enum AnisotropicFiltering
     {
-        Disable,
-        Enable,
-        ForceEnable
+        Enable
     }
 
     public enum ShadowQuality
@@ -237,8 +197,6 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        static int level = 3;
-
         public static int vSyncCount { get; set; } = 1;
         public static float shadowDistance { get; set; } = 150f;
         public static float shadowNearPlaneOffset { get; set; } = 3f;
@@ -247,13 +205,12 @@ namespace UnityEngine
         public static int antiAliasing { get; set; }
         public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
 
-        public static int GetQualityLevel() => level;
-        public static void SetQualityLevel(int index) => level = index;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = index;
+        public static void SetQualityLevel(int index)
+        {
+        }
 
         internal static void Reset()
         {
-            level = 3;
             vSyncCount = 1;
             shadowDistance = 150f;
             shadowNearPlaneOffset = 3f;
@@ -274,21 +231,13 @@ namespace UnityEngine.XR
 {
     public enum XRNode
     {
-        LeftEye,
-        RightEye,
-        CenterEye,
-        Head,
         LeftHand,
-        RightHand,
-        GameController,
-        TrackingReference,
-        HardwareTracker
+        RightHand
     }
 
     public enum TrackingSpaceType
     {
-        Stationary,
-        RoomScale
+        Stationary
     }
 
     public static class XRSettings
@@ -305,21 +254,14 @@ namespace UnityEngine.XR
         public static bool SetTrackingSpaceType(TrackingSpaceType trackingSpaceType) => isPresent;
     }
 
-    /// <summary>Tracked node poses; the host sets them with SetLocalPose.</summary>
+    /// <summary>No tracked node: every pose is the origin.</summary>
     public static class InputTracking
     {
-        static readonly Dictionary<XRNode, (Vector3 position, Quaternion rotation)> poses = new Dictionary<XRNode, (Vector3, Quaternion)>();
-
         public static void Recenter()
         {
         }
 
-        public static Vector3 GetLocalPosition(XRNode node) => poses.TryGetValue(node, out var p) ? p.position : Vector3.zero;
-        public static Quaternion GetLocalRotation(XRNode node) => poses.TryGetValue(node, out var p) ? p.rotation : Quaternion.identity;
-
-        /// <summary>Host: sets a tracked node's pose.</summary>
-        public static void SetLocalPose(XRNode node, Vector3 position, Quaternion rotation) => poses[node] = (position, rotation);
-
-        internal static void Reset() => poses.Clear();
+        public static Vector3 GetLocalPosition(XRNode node) => Vector3.zero;
+        public static Quaternion GetLocalRotation(XRNode node) => Quaternion.identity;
     }
 }

@@ -74,8 +74,6 @@ namespace UnityEngine
             PlayerPrefs.DeleteAll();
             Cursor.visible = true;
             RenderTexture.active = null;
-            Shader.ResetGlobals();
-            UnityEngine.XR.InputTracking.Reset();
             UnityEngine.EventSystems.EventSystem.current = null;
             HedgehogTeam.EasyTouch.EasyTouch.ResetEvents();
             ETCInput.Reset();
@@ -149,13 +147,6 @@ namespace UnityEngine
             ProcessDestroys();
             inFrame = false;
             if (quitRequested) DoQuit();
-        }
-
-        /// <summary>Runs frames until the player has quit or maxFrames have run; returns HasQuit.</summary>
-        public static bool RunUntilQuit(int maxFrames = -1)
-        {
-            for (int i = 0; !HasQuit && (maxFrames < 0 || i < maxFrames); i++) RunFrame();
-            return HasQuit;
         }
 
         /// <summary>Asks to quit: at the end of the current frame, or now when called on the main thread outside a frame.</summary>

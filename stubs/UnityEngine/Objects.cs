@@ -25,14 +25,11 @@ namespace UnityEngine
 
         public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
         public override int GetHashCode() => base.GetHashCode();
-        public int GetInstanceID() => base.GetHashCode();
         public override string ToString() => $"{name} ({GetType().FullName})";
 
         /// <summary>Destroys obj at the end of the frame (or t seconds later).</summary>
         public static void Destroy(Object obj, float t = 0f) => Host.ScheduleDestroy(obj, t);
-        public static void DestroyImmediate(Object obj) => Host.DestroyNow(obj);
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Host.Clone(original, null, false, default, default);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Host.Clone(original, parent, false, default, default);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Host.Clone(original, null, true, position, rotation);
@@ -94,10 +91,8 @@ namespace UnityEngine
         }
 
         public Transform transform { get; internal set; }
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool CompareTag(string t) => tag == t;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && !outOfScene && (transform.parentT is null || transform.parentT.go.activeInHierarchy);
 
@@ -120,10 +115,7 @@ namespace UnityEngine
             }
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                {
-                    if (t != null && GetComponent(t) == null) AddComponent(t);
-                }
+                if (GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
             }
             var c = (Component)Activator.CreateInstance(type, true);
             c.go = this;
@@ -180,13 +172,6 @@ namespace UnityEngine
             }
             return default;
         }
-
-        /// <summary>The active scene object with this name, or null.</summary>
-        public static GameObject Find(string name)
-        {
-            foreach (var g in Host.gameObjects) if (!g.destroyed && g.name == name && g.activeInHierarchy) return g;
-            return null;
-        }
     }
 
     public class Component : Object
@@ -196,14 +181,11 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go.transform;
         public override string name { get => go.name; set => go.name = value; }
-        public string tag { get => go.tag; set => go.tag = value; }
         public bool CompareTag(string t) => go.tag == t;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component
@@ -247,34 +229,13 @@ namespace UnityEngine
             foreach (var c in Host.coroutines) if (c.owner == (object)this && c.routine == routine) c.done = true;
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null) routine.done = true;
-        }
-
         public void StopAllCoroutines()
         {
             foreach (var c in Host.coroutines) if (c.owner == (object)this) c.done = true;
         }
 
-        public void Invoke(string methodName, float time) => InvokeRepeating(methodName, time, 0f);
-
         public void InvokeRepeating(string methodName, float time, float repeatRate) =>
             Host.invokes.Add(new Host.Invocation { owner = this, method = methodName, due = Time.time + time, repeat = repeatRate });
-
-        public void CancelInvoke()
-        {
-            foreach (var i in Host.invokes) if ((object)i.owner == this) i.cancelled = true;
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            foreach (var i in Host.invokes) if ((object)i.owner == this && i.method == methodName) i.cancelled = true;
-        }
-
-        public bool IsInvoking(string methodName) => Host.invokes.Exists(i => (object)i.owner == this && i.method == methodName && !i.cancelled);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public sealed class Coroutine
@@ -311,11 +272,9 @@ namespace UnityEngine
     {
         readonly byte[] data;
 
-        public TextAsset(string text) : this(System.Text.Encoding.UTF8.GetBytes(text)) { }
         public TextAsset(byte[] bytes) => data = bytes;
 
         public byte[] bytes => (byte[])data.Clone();
-        public string text => System.Text.Encoding.UTF8.GetString(data);
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -326,10 +285,9 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
 
         public RequireComponent(Type requiredComponent) => m_Type0 = requiredComponent;
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) => m_Type1 = requiredComponent2;
     }
 
     public class MissingComponentException : Exception

@@ -8,15 +8,13 @@ namespace UnityEngine
     {
         Skybox = 1,
         SolidColor = 2,
-        Depth = 3,
         Nothing = 4
     }
 
     public enum FilterMode
     {
         Point,
-        Bilinear,
-        Trilinear
+        Bilinear
     }
 
     public enum TextureFormat
@@ -29,7 +27,6 @@ namespace UnityEngine
     public enum RenderTextureFormat
     {
         ARGB32 = 0,
-        Depth = 1,
         Default = 7
     }
 
@@ -44,7 +41,6 @@ namespace UnityEngine
     {
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public int cullingMask { get; set; } = -1;
@@ -74,8 +70,6 @@ namespace UnityEngine
             }
         }
 
-        public int pixelWidth => (int)pixelRect.width;
-        public int pixelHeight => (int)pixelRect.height;
         public float aspect => pixelRect.width / pixelRect.height;
 
         float TanHalfFov => Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
@@ -90,24 +84,12 @@ namespace UnityEngine
             return new Ray(transform.position + dir * nearClipPlane, dir);
         }
 
-        /// <summary>x, y in viewport space (0..1), z the distance in front of the camera.</summary>
-        public Vector3 ViewportToWorldPoint(Vector3 v)
-        {
-            float t = TanHalfFov;
-            var local = new Vector3((v.x * 2f - 1f) * t * aspect * v.z, (v.y * 2f - 1f) * t * v.z, v.z);
-            return transform.position + transform.rotation * local;
-        }
-
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
             Vector3 local = Quaternion.Inverse(transform.rotation) * (p - transform.position);
             Rect r = pixelRect;
             float t = TanHalfFov;
             return new Vector3(r.x + (local.x / (local.z * t * aspect) + 1f) / 2f * r.width, r.y + (local.y / (local.z * t) + 1f) / 2f * r.height, local.z);
-        }
-
-        public void Render()
-        {
         }
 
         public void RenderWithShader(Shader shader, string replacementTag)
@@ -227,22 +209,15 @@ namespace UnityEngine
 
     public class Texture2DArray : Texture
     {
-        readonly Color32[][] slices;
-
         public Texture2DArray(int width, int height, int depth, TextureFormat textureFormat, bool mipChain)
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
-            format = textureFormat;
-            slices = new Color32[depth][];
-            for (int i = 0; i < depth; i++) slices[i] = new Color32[width * height];
         }
 
-        public int depth { get; }
-        public TextureFormat format { get; }
-        public Color32[] GetPixels32(int arrayElement) => (Color32[])slices[arrayElement].Clone();
-        public void SetPixels32(Color32[] colors, int arrayElement) => colors.CopyTo(slices[arrayElement], 0);
+        public void SetPixels32(Color32[] colors, int arrayElement)
+        {
+        }
 
         public void Apply()
         {
@@ -265,21 +240,19 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public bool useDynamicScale { get; set; }
-        public bool IsCreated() => created;
-        bool created;
 
-        public bool Create() => created = true;
-        public void Release() => created = false;
+        public bool Create() => true;
+
+        public void Release()
+        {
+        }
     }
 
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height) };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
     }
 
     /// <summary>Keeps the arrays set on it.</summary>
@@ -288,29 +261,10 @@ namespace UnityEngine
         int[] indices = new int[0];
 
         public Vector3[] vertices { get; set; } = new Vector3[0];
-        public Vector3[] normals { get; set; } = new Vector3[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
-        public Color[] colors { get; set; } = new Color[0];
-        public Color32[] colors32 { get; set; } = new Color32[0];
         public int[] triangles { get => (int[])indices.Clone(); set => indices = (int[])value.Clone(); }
-        public int vertexCount => vertices.Length;
-
-        public void SetTriangles(int[] triangles, int submesh) => this.triangles = triangles;
-
-        public void Clear()
-        {
-            vertices = normals = new Vector3[0];
-            uv = new Vector2[0];
-            colors = new Color[0];
-            colors32 = new Color32[0];
-            indices = new int[0];
-        }
 
         public void RecalculateNormals()
-        {
-        }
-
-        public void RecalculateBounds()
         {
         }
     }
@@ -319,7 +273,6 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
-        internal static readonly PropertySheet globals = new PropertySheet();
 
         /// <summary>A shader object with this name (every name is found).</summary>
         public static Shader Find(string name)
@@ -341,20 +294,16 @@ namespace UnityEngine
             }
         }
 
-        public static void SetGlobalFloat(string name, float value) => globals.Set(PropertyToID(name), value);
-        public static void SetGlobalFloat(int nameID, float value) => globals.Set(nameID, value);
-        public static void SetGlobalVector(string name, Vector4 value) => globals.Set(PropertyToID(name), value);
-        public static void SetGlobalVector(int nameID, Vector4 value) => globals.Set(nameID, value);
-        public static void SetGlobalTexture(int nameID, Texture value) => globals.Set(nameID, value);
-        public static float GetGlobalFloat(string name) => globals.Get<float>(PropertyToID(name));
-        public static float GetGlobalFloat(int nameID) => globals.Get<float>(nameID);
-        public static Vector4 GetGlobalVector(string name) => globals.Get<Vector4>(PropertyToID(name));
-        public static Vector4 GetGlobalVector(int nameID) => globals.Get<Vector4>(nameID);
+        public static void SetGlobalFloat(string name, float value)
+        {
+        }
 
-        internal static void ResetGlobals() => globals.Clear();
+        public static void SetGlobalVector(int nameID, Vector4 value)
+        {
+        }
     }
 
-    /// <summary>Property values by id, shared by Material, MaterialPropertyBlock and the shader globals.</summary>
+    /// <summary>Property values by id, shared by Material and MaterialPropertyBlock.</summary>
     public class PropertySheet
     {
         internal readonly Dictionary<int, object> values = new Dictionary<int, object>();
@@ -369,11 +318,6 @@ namespace UnityEngine
             lock (values) return values.TryGetValue(id, out var v) && v is T t ? t : default;
         }
 
-        internal bool Has(int id)
-        {
-            lock (values) return values.ContainsKey(id);
-        }
-
         internal void CopyTo(PropertySheet other)
         {
             lock (values)
@@ -384,34 +328,16 @@ namespace UnityEngine
                 }
         }
 
-        public void Clear()
-        {
-            lock (values) values.Clear();
-        }
-
-        public bool isEmpty
-        {
-            get { lock (values) return values.Count == 0; }
-        }
-
         public void SetFloat(string name, float value) => Set(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => Set(nameID, value);
-        public void SetVector(string name, Vector4 value) => Set(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) => Set(nameID, value);
         public void SetColor(string name, Color value) => Set(Shader.PropertyToID(name), value);
-        public void SetColor(int nameID, Color value) => Set(nameID, value);
         public void SetMatrix(int nameID, Matrix4x4 value) => Set(nameID, value);
         public void SetTexture(string name, Texture value) => Set(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => Set(nameID, value);
-        public float GetFloat(string name) => Get<float>(Shader.PropertyToID(name));
         public float GetFloat(int nameID) => Get<float>(nameID);
-        public Vector4 GetVector(string name) => Get<Vector4>(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => Get<Vector4>(nameID);
         public Color GetColor(string name) => Get<Color>(Shader.PropertyToID(name));
-        public Color GetColor(int nameID) => Get<Color>(nameID);
-        public Matrix4x4 GetMatrix(int nameID) => Get<Matrix4x4>(nameID);
         public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name));
-        public Texture GetTexture(int nameID) => Get<Texture>(nameID);
     }
 
     public sealed class MaterialPropertyBlock : PropertySheet
@@ -444,25 +370,12 @@ namespace UnityEngine
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
-        public bool HasProperty(string name) => sheet.Has(Shader.PropertyToID(name));
         public void SetFloat(string name, float value) => sheet.SetFloat(name, value);
-        public void SetFloat(int nameID, float value) => sheet.SetFloat(nameID, value);
-        public void SetVector(string name, Vector4 value) => sheet.SetVector(name, value);
-        public void SetVector(int nameID, Vector4 value) => sheet.SetVector(nameID, value);
         public void SetColor(string name, Color value) => sheet.SetColor(name, value);
-        public void SetColor(int nameID, Color value) => sheet.SetColor(nameID, value);
-        public void SetMatrix(int nameID, Matrix4x4 value) => sheet.SetMatrix(nameID, value);
         public void SetTexture(string name, Texture value) => sheet.SetTexture(name, value);
         public void SetTexture(int nameID, Texture value) => sheet.SetTexture(nameID, value);
-        public float GetFloat(string name) => sheet.GetFloat(name);
-        public float GetFloat(int nameID) => sheet.GetFloat(nameID);
-        public Vector4 GetVector(string name) => sheet.GetVector(name);
-        public Vector4 GetVector(int nameID) => sheet.GetVector(nameID);
         public Color GetColor(string name) => sheet.GetColor(name);
-        public Color GetColor(int nameID) => sheet.GetColor(nameID);
-        public Matrix4x4 GetMatrix(int nameID) => sheet.GetMatrix(nameID);
         public Texture GetTexture(string name) => sheet.GetTexture(name);
-        public Texture GetTexture(int nameID) => sheet.GetTexture(nameID);
 
         internal override Object CloneAsset() => new Material(this);
     }
@@ -501,7 +414,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get => sharedMesh ??= new Mesh(); set => sharedMesh = value; }
     }
 
     public class UnityException : Exception
@@ -516,7 +428,6 @@ namespace UnityEngine.Rendering
     {
         Off,
         On,
-        TwoSided,
         ShadowsOnly
     }
 }

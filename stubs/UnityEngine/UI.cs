@@ -8,7 +8,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     /// <summary>Runtime listeners only; a clone made by Instantiate starts with none.</summary>
     [Serializable]
@@ -23,7 +22,6 @@ namespace UnityEngine.Events
 
         protected void RemoveCall(Delegate call) => calls.RemoveAll(c => c.Equals(call));
         protected Delegate[] Calls => calls.ToArray();
-        public void RemoveAllListeners() => calls.Clear();
     }
 
     [Serializable]
@@ -42,23 +40,10 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
 
         public void Invoke(T0 arg0)
         {
             foreach (UnityAction<T0> a in Calls) a(arg0);
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (UnityAction<T0, T1> a in Calls) a(arg0, arg1);
         }
     }
 }
@@ -67,10 +52,6 @@ namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
     {
-        protected virtual void Awake()
-        {
-        }
-
         protected virtual void OnEnable()
         {
         }
@@ -80,10 +61,6 @@ namespace UnityEngine.EventSystems
         }
 
         protected virtual void OnDisable()
-        {
-        }
-
-        protected virtual void OnDestroy()
         {
         }
 
@@ -104,24 +81,9 @@ namespace UnityEngine.EventSystems
         void OnPointerDown(PointerEventData eventData);
     }
 
-    public interface IPointerUpHandler : IEventSystemHandler
-    {
-        void OnPointerUp(PointerEventData eventData);
-    }
-
     public interface IPointerEnterHandler : IEventSystemHandler
     {
         void OnPointerEnter(PointerEventData eventData);
-    }
-
-    public interface IPointerExitHandler : IEventSystemHandler
-    {
-        void OnPointerExit(PointerEventData eventData);
-    }
-
-    public interface IBeginDragHandler : IEventSystemHandler
-    {
-        void OnBeginDrag(PointerEventData eventData);
     }
 
     public interface IDragHandler : IEventSystemHandler
@@ -154,19 +116,9 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton
-        {
-            Left,
-            Right,
-            Middle
-        }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public InputButton button { get; set; }
-        public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
         public Camera pressEventCamera => pointerPressRaycast.module?.eventCamera;
     }
@@ -175,9 +127,6 @@ namespace UnityEngine.EventSystems
     {
         public GameObject gameObject { get; set; }
         public BaseRaycaster module;
-        public float distance;
-        public int index;
-        public int depth;
         public Vector2 screenPosition;
     }
 
@@ -201,14 +150,6 @@ namespace UnityEngine.EventSystems
             foreach (var r in FindObjectsOfType<BaseRaycaster>()) if (r.isActiveAndEnabled) r.Raycast(eventData, raycastResults);
         }
 
-        /// <summary>True when the mouse is over a UI graphic that takes raycasts.</summary>
-        public bool IsPointerOverGameObject()
-        {
-            var results = new List<RaycastResult>();
-            RaycastAll(new PointerEventData(this) { position = Input.mousePosition }, results);
-            return results.Count > 0;
-        }
-
         protected override void OnEnable()
         {
             if (current is null) current = this;
@@ -222,12 +163,10 @@ namespace UnityEngine.EventSystems
 
     public enum EventTriggerType
     {
-        PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Drop, Scroll, UpdateSelected, Select,
-        Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag, Submit, Cancel
+        PointerClick
     }
 
-    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler,
-        IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
+    public class EventTrigger : MonoBehaviour, IPointerClickHandler
     {
         [Serializable]
         public class TriggerEvent : UnityEvent<BaseEventData>
@@ -250,14 +189,7 @@ namespace UnityEngine.EventSystems
             foreach (var e in triggers.ToArray()) if (e.eventID == id) e.callback?.Invoke(eventData);
         }
 
-        public virtual void OnPointerEnter(PointerEventData eventData) => Execute(EventTriggerType.PointerEnter, eventData);
-        public virtual void OnPointerExit(PointerEventData eventData) => Execute(EventTriggerType.PointerExit, eventData);
-        public virtual void OnPointerDown(PointerEventData eventData) => Execute(EventTriggerType.PointerDown, eventData);
-        public virtual void OnPointerUp(PointerEventData eventData) => Execute(EventTriggerType.PointerUp, eventData);
         public virtual void OnPointerClick(PointerEventData eventData) => Execute(EventTriggerType.PointerClick, eventData);
-        public virtual void OnBeginDrag(PointerEventData eventData) => Execute(EventTriggerType.BeginDrag, eventData);
-        public virtual void OnDrag(PointerEventData eventData) => Execute(EventTriggerType.Drag, eventData);
-        public virtual void OnEndDrag(PointerEventData eventData) => Execute(EventTriggerType.EndDrag, eventData);
     }
 }
 
@@ -310,7 +242,7 @@ namespace UnityEngine.UI
                 if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position, cam)) continue;
                 resultAppendList.Add(new RaycastResult
                 {
-                    gameObject = g.gameObject, module = this, index = resultAppendList.Count, depth = i, screenPosition = eventData.position
+                    gameObject = g.gameObject, module = this, screenPosition = eventData.position
                 });
             }
         }
@@ -341,7 +273,7 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) onClick.Invoke();
+            if (IsActive() && IsInteractable()) onClick.Invoke();
         }
     }
 
@@ -368,7 +300,7 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) isOn = !isOn;
+            if (IsActive() && IsInteractable()) isOn = !isOn;
         }
     }
 
@@ -383,23 +315,15 @@ namespace UnityEngine.UI
 
         public float minValue { get; set; }
         public float maxValue { get; set; } = 1f;
-        public bool wholeNumbers { get; set; }
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
         /// <summary>Clamped to the range; setting a new value fires onValueChanged.</summary>
         public virtual float value { get => current; set => Set(value, true); }
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(minValue, maxValue) ? 0f : (value - minValue) / (maxValue - minValue);
-            set => this.value = minValue + (maxValue - minValue) * Mathf.Clamp01(value);
-        }
-
         void Set(float input, bool notify)
         {
             float v = Mathf.Clamp(input, minValue, maxValue);
-            if (wholeNumbers) v = Mathf.Round(v);
             if (current == v) return;
             current = v;
             if (notify) onValueChanged.Invoke(v);
@@ -409,37 +333,12 @@ namespace UnityEngine.UI
     public class Dropdown : Selectable
     {
         [Serializable]
-        public class OptionData
-        {
-            public OptionData() { }
-            public OptionData(string text) => this.text = text;
-            public OptionData(Sprite image) => this.image = image;
-            public OptionData(string text, Sprite image) : this(text) => this.image = image;
-
-            public string text { get; set; }
-            public Sprite image { get; set; }
-        }
-
-        [Serializable]
         public class DropdownEvent : UnityEvent<int>
         {
         }
 
-        List<OptionData> optionList = new List<OptionData>();
-        int current;
+        int optionCount, current;
 
-        public List<OptionData> options
-        {
-            get => optionList;
-            set
-            {
-                optionList = value;
-                RefreshShownValue();
-            }
-        }
-
-        public Text captionText { get; set; }
-        public Image captionImage { get; set; }
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
         /// <summary>Clamped to the options; ignored with no options; setting a new value fires onValueChanged.</summary>
@@ -448,62 +347,23 @@ namespace UnityEngine.UI
 
         void Set(int input, bool notify)
         {
-            if (input == current || optionList.Count == 0) return;
-            current = Mathf.Clamp(input, 0, optionList.Count - 1);
-            RefreshShownValue();
+            if (input == current || optionCount == 0) return;
+            current = Mathf.Clamp(input, 0, optionCount - 1);
             if (notify) onValueChanged.Invoke(current);
         }
 
-        public void RefreshShownValue()
-        {
-            var data = optionList.Count > 0 ? optionList[Mathf.Clamp(current, 0, optionList.Count - 1)] : null;
-            if (captionText != null) captionText.text = data?.text ?? "";
-            if (captionImage != null) captionImage.sprite = data?.image;
-        }
-
-        public void AddOptions(List<OptionData> options)
-        {
-            optionList.AddRange(options);
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<string> options) => AddOptions(options.ConvertAll(s => new OptionData(s)));
+        public void AddOptions(List<string> options) => optionCount += options.Count;
 
         public void ClearOptions()
         {
-            optionList.Clear();
+            optionCount = 0;
             current = 0;
-            RefreshShownValue();
         }
     }
 
     [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour
     {
-        [Serializable]
-        public class ScrollRectEvent : UnityEvent<Vector2>
-        {
-        }
-
-        Vector2 normalized = Vector2.one;
-
         public RectTransform content { get; set; }
-        public RectTransform viewport { get; set; }
-        public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
-
-        /// <summary>The scroll position, 0..1 on each axis (0,1 = top left); a change fires onValueChanged.</summary>
-        public Vector2 normalizedPosition
-        {
-            get => normalized;
-            set
-            {
-                if (value == normalized) return;
-                normalized = value;
-                onValueChanged.Invoke(value);
-            }
-        }
-
-        public float horizontalNormalizedPosition { get => normalized.x; set => normalizedPosition = new Vector2(value, normalized.y); }
-        public float verticalNormalizedPosition { get => normalized.y; set => normalizedPosition = new Vector2(normalized.x, value); }
     }
 }

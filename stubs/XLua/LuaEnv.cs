@@ -18,8 +18,6 @@ namespace XLua
         public readonly ObjectTranslator translator;
         public readonly LuaTable Global;
 
-        public IntPtr rawL => lua.Handle;
-
         public static void AddIniter(Action<LuaEnv, ObjectTranslator> initer)
         {
             lock (initers)
@@ -74,12 +72,6 @@ namespace XLua
         }
 
         public T GetGlobal<T>(string name) => Global.Get<T>(name);
-
-        public void SetGlobal<T>(string name, T value) => Global.Set(name, value);
-
-        public void Tick()
-        {
-        }
 
         public void Dispose()
         {
@@ -165,7 +157,5 @@ namespace XLua
             var r = CallAs(new object[] { key }, typeof(T), luaEnv.translator.getRef)[0];
             return r == null ? default : (T)r;
         }
-
-        public void Set<T>(string key, T value) => CallAs(new object[] { key, value }, null, luaEnv.translator.setRef);
     }
 }

@@ -14,7 +14,7 @@ namespace XLua
     {
         // Stack-relative positions of the tables the Begin*Register calls leave on the stack.
         public const int OBJ_META_IDX = -4, METHOD_IDX = -3, GETTER_IDX = -2, SETTER_IDX = -1;
-        public const int CLS_IDX = -4, CLS_META_IDX = -3, CLS_GETTER_IDX = -2, CLS_SETTER_IDX = -1;
+        public const int CLS_IDX = -4, CLS_GETTER_IDX = -2;
 
         public static void BeginObjectRegister(Type type, IntPtr L, ObjectTranslator translator, int metaCount, int methodCount, int getterCount, int setterCount, int typeId = -1)
         {
