@@ -163,7 +163,7 @@ namespace Nes3D
             rot[0].content = rot[1].content = new Vector3(0.81f, 0.81f, 0f);
             // Distance at which half the screen height (104 units) fills half the vertical field
             // of view, times SceneScale. This writes only the slot of the current mode.
-            Distance = 104f / Mathf.Atan(0.5f * Mathf.Deg2Rad * Camera.main.fieldOfView) * Video3D.Ins.SceneScale;
+            Distance = 104f / Mathf.Tan(0.5f * Mathf.Deg2Rad * Camera.main.fieldOfView) * Video3D.Ins.SceneScale;
             // Resets only the mode-0 target; the other mode's target is left as it was.
             target[0].content = new Vector3(128f, 120f, 0);
             Camera.main.transform.localRotation = Quaternion.identity;

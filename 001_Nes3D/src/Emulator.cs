@@ -82,9 +82,7 @@ namespace Nes3D
         // Open a emulator file, a nes file or a state file.
         public void Open(string path)
         {
-            // Substring(1) drops the leading dot; a path with no extension gives an empty string
-            // and Substring throws.
-            if (Path.GetExtension(path).Substring(1) == "sav")
+            if (Path.GetExtension(path) == ".sav")
             {
                 engine.SetCmd(Engine.CMD.LoadState, path);
             }

@@ -104,13 +104,9 @@ namespace Nes3D
             return (currentState[index] & (int)b) > 0;
         }
 
-        /// <summary>
-        /// The pressed test uses the merged State whatever the index; only the start time comes
-        /// from the given index.
-        /// </summary>
         public bool ButtonHold(NesButton b, int index)
         {
-            return ButtonPressed(State, b) && Time.time - startTime[b][index] > HoldPeriod;
+            return ButtonPressed(currentState[index], b) && Time.time - startTime[b][index] > HoldPeriod;
         }
 
         public bool ButtonDown(NesButton b, int index)

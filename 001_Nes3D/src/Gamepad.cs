@@ -107,9 +107,9 @@ namespace Nes3D
 
         public int State
         {
-            // Exchanging the field with its own value gives an atomic, fenced read, because State
-            // is set on the input thread and may be read from another.
-            get { return Interlocked.Exchange(ref this.state, this.state); }
+            // A compare-exchange that never changes the field gives an atomic, fenced read, because
+            // State is set on the input thread and may be read from another.
+            get { return Interlocked.CompareExchange(ref this.state, 0, 0); }
             private set { Interlocked.Exchange(ref this.state, value); }
         }
 

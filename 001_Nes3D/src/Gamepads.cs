@@ -105,22 +105,23 @@ namespace Nes3D
 
             players[0].Process();
             players[1].Process();
-            // Reset before the ORs so a released key clears. Only players set to STANDARD
-            // contribute bits.
-            State = 0;
+            // Built from 0 so a released key clears, and set once so readers never see part of it. Only
+            // players set to STANDARD contribute bits.
+            var s = 0;
 
             if (SettingManager.Ins.GetInputType(0) == Nes3D.InputType.STANDARD)
-                State |= players[0].State;
+                s |= players[0].State;
 
             if (SettingManager.Ins.GetInputType(1) == Nes3D.InputType.STANDARD)
-                State |= players[1].State;
+                s |= players[1].State;
+            State = s;
         }
 
         public int State
         {
-            // Exchanging the field with its own value serves as an atomic read that returns the
-            // current value.
-            get { return Interlocked.Exchange(ref state, state); }
+            // A compare-exchange that never changes the field serves as an atomic read that returns
+            // the current value.
+            get { return Interlocked.CompareExchange(ref state, 0, 0); }
             private set { Interlocked.Exchange(ref state, value); }
         }
 

@@ -17,9 +17,9 @@ namespace Nes3D
         {
             get
             {
-                // Exchanging with its own value gives an atomic read, since the engine thread also
-                // reads State.
-                return Interlocked.Exchange(ref state, state);
+                // A compare-exchange that never changes the field gives an atomic read, since the
+                // engine thread also reads State.
+                return Interlocked.CompareExchange(ref state, 0, 0);
             }
             private set
             {

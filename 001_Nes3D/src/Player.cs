@@ -76,7 +76,7 @@ namespace Nes3D
         int state;
         public int State
         {
-            get { return Interlocked.Exchange(ref this.state, this.state); }
+            get { return Interlocked.CompareExchange(ref this.state, 0, 0); }
             private set { Interlocked.Exchange(ref this.state, value); }
         }
 

@@ -26,6 +26,11 @@ namespace Nes3D
             cam.enabled = false;
         }
 
+        private void OnDestroy()
+        {
+            cam.targetTexture.Release();
+        }
+
         public IEnumerator Capture(Texture2D ss)
         {
             // Waits until the frame ends, so the main camera's pose for this frame is final before

@@ -66,7 +66,7 @@ namespace Nes3D
             }
 
             int s = 0;
-            s = ScriptManager.Ins.RunInputProcess(0);
+            s = ScriptManager.Ins.RunInputProcess(PadIndex);
             State = s;
         }
 

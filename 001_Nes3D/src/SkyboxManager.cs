@@ -19,6 +19,11 @@ namespace Nes3D
             SettingManager.Ins.PropertyChanged += OnSettingChanged;
         }
 
+        private void OnDestroy()
+        {
+            SettingManager.Ins.PropertyChanged -= OnSettingChanged;
+        }
+
         private void OnSettingChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
         {
             if (args.PropertyName == "SkyboxId")

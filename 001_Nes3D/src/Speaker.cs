@@ -20,6 +20,12 @@ namespace Nes3D
             source.volume = SettingManager.Ins.Volume;
         }
 
+        void OnDestroy()
+        {
+            SettingManager.Ins.PropertyChanged -= OnSettingChanged;
+            NOVRUIController.onViewChange -= OnRuntimeChanged;
+        }
+
         void OnSettingChanged(object sender, PropertyChangedEventArgs arg)
         {
             if (arg.PropertyName == "VolumeId")

@@ -176,7 +176,7 @@ namespace Nes3D {
             QualitySettings.vSyncCount = SettingManager.Ins.VSync;
             QualitySettings.antiAliasing = 0;
             QualitySettings.anisotropicFiltering=AnisotropicFiltering.Enable;
-            QualitySettings.vSyncCount = -1;
+            QualitySettings.vSyncCount = SettingManager.Ins.VSync;
             //Initialize  -> set before Engine. Because of the precedence.
             if (SettingManager.Ins.FrameRate!=60 && SettingManager.Ins.FrameRate!=90 && SettingManager.Ins.FrameRate!=120)
                 SettingManager.Ins.FrameRate = 90; 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.XR;
 using Nes3D.Utils;
 using System.Threading;
 
@@ -25,9 +26,9 @@ namespace Nes3D
         {
             get
             {
-                // Exchanging the field with itself reads it with a full fence, because State is
-                // read from other threads.
-                return Interlocked.Exchange(ref state, state);
+                // A compare-exchange that never changes the field reads it with a full fence, because
+                // State is read from other threads.
+                return Interlocked.CompareExchange(ref state, 0, 0);
             }
             private set
             {
@@ -123,13 +124,14 @@ namespace Nes3D
         }
 
         /// <summary>
-        /// Sets the zapper pose from a tracked device and adds a tilt for SteamVR controllers.
+        /// Sets the zapper pose from the current hand's tracked pose, in the tracking space of its parent, and adds
+        /// a tilt for SteamVR controllers.
         /// </summary>
         void UpdateTransform()
         {
-            var currDevice = default(Transform);
-            transform.position = currDevice.position;
-            transform.rotation = currDevice.rotation;
+            var currDevice = currentHand == CurvedUIInputModule.Hand.Right ? XRNode.RightHand : XRNode.LeftHand;
+            transform.localPosition = InputTracking.GetLocalPosition(currDevice);
+            transform.localRotation = InputTracking.GetLocalRotation(currDevice);
             if (SettingManager.Ins.VrRuntime == (int) RuntimeMode.Steam)
                 transform.Rotate(Vector3.right, -steamAngleOffset);
         }

@@ -60,6 +60,12 @@ namespace Nes3D.Tests
                 Assert.Equal(("game.nes", 2, 1), (cart.romName, (int)cart.mapper, (int)cart.prg_rom_pages));
                 Assert.Equal(rom[16], Marshal.ReadByte(cart.prg_rom));
             }
+            // A 512-byte trainer between the header and the PRG data is skipped.
+            var trained = rom.Take(16).Concat(new byte[512]).Concat(rom.Skip(16)).ToArray();
+            trained[6] |= 4;
+            var withTrainer = new Cartridge();
+            Assert.True(withTrainer.Load(trained));
+            Assert.Equal((rom[16], rom[16 + 0x4000 + 16]), (Marshal.ReadByte(withTrainer.prg_rom), Marshal.ReadByte(withTrainer.chr_rom, 16)));
 
             Assert.True(new Core().LoadRom(rom, "game.nes"));
             var bad = (byte[])rom.Clone();

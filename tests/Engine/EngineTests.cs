@@ -251,6 +251,28 @@ namespace Nes3D.Tests
         }
 
         [Fact]
+        public void TwoThreadsWaitingOnTheMainThreadEachReturnAfterTheirOwnAction()
+        {
+            dir = Load();
+            var early = new bool[2];
+            var threads = new Thread[2];
+            for (int i = 0; i < 2; i++)
+            {
+                int n = i;
+                bool ran = false;
+                threads[n] = new Thread(() =>
+                {
+                    Utils.Misc.SyncRunInMainThread(() => { Thread.Sleep(200); ran = true; });
+                    early[n] = !ran;
+                });
+                threads[n].Start();
+            }
+            Thread.Sleep(100);
+            Until(() => !threads[0].IsAlive && !threads[1].IsAlive);
+            Assert.Equal(new[] { false, false }, early);
+        }
+
+        [Fact]
         public void QuitEndsTheEngineThenSavesSettingsAndLibraries()
         {
             Start();

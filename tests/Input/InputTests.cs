@@ -218,6 +218,24 @@ namespace Nes3D.Tests
             // A game opened without a profile has standard pads.
             s.Emulator.Open(Path.Combine(s.Folder, "Light Gun.nes"));
             Until(() => E.IsRunning && !SettingManager.Ins.ZapperEnable);
+            Quit();
+
+            // With a headset the zapper is the tracked hand, in the tracking space of the rigs' parent.
+            Host.XRDeviceName = "Oculus";
+            try
+            {
+                Run(title: "Light Gun");
+                Assert.Same(s.Zapper, Pads.Zapper);
+                s.CameraControl.enabled = false;
+                float scale = s.Video3D.SceneScale;
+                s.CameraControl.transform.position = s.Video3D.transform.position + new Vector3(132, 240 - 124, -100) * scale;
+                s.CameraControl.transform.rotation = Quaternion.identity;
+                Until(() => (Ram(0x12) & 0x18) == 0);
+            }
+            finally
+            {
+                Host.XRDeviceName = "";
+            }
         }
 
         [Fact]

@@ -14,7 +14,7 @@ namespace Nes3D.Tests
         // Only the script pad calls InputProcess.
         const string Lua = "local E, fm = CS.Nes3D.Engine3D, CS.Nes3D.Engine3D.FrameManager.Ins\nCS.Nes3D.ScriptPad.Ins:Enable(true)\n";
         static readonly byte[] Screen = new TestRom().Init().Palette(0x0F, 0x11, 0x21, 0x31).Tile(3, 2, 1).Tile(4, 2, 1).Tile(10, 5, 3)
-            .Enable().Label("l").ReadPad(0, 0x10).Jmp("l").Build();
+            .Enable().Label("l").ReadPad(0, 0x10).ReadPad(1, 0x11).Jmp("l").Build();
 
         static FrameManager fm => FrameManager.Ins;
 
@@ -118,12 +118,14 @@ namespace Nes3D.Tests
         [Fact]
         public void InputScriptBitsReachThePortWhileTheScriptPadIsEnabledAndGoWithTheProfile()
         {
-            var engine = Start("function InputProcess(pad) return 0x09 end");
+            var engine = Start("function InputProcess(pad) return pad == 0 and 0x09 or 0x06 end");
             Until(() => engine.core.PeekMemory(0x10) == 0x09);
             ScriptPad.Ins.Enable(false);
             Until(() => engine.core.PeekMemory(0x10) == 0);
+            // On the second pad the script runs for that pad.
+            ScriptPad.Ins.PadIndex = 1;
             ScriptPad.Ins.Enable(true);
-            Until(() => engine.core.PeekMemory(0x10) == 0x09);
+            Until(() => engine.core.PeekMemory(0x11) == 0x06 && engine.core.PeekMemory(0x10) == 0);
             // A game without the profile: the scripts and the script pad go, the game runs on.
             engine.SetCmd(Engine.CMD.LoadRom, GameDB.Ins["t"].romPath);
             Until(() => engine.IsRunning && ScriptManager.Ins == null && !ScriptPad.Ins.enabled && engine.core.PeekMemory(0x10) == 0);

@@ -10,7 +10,7 @@ namespace Nes3D.Tests
         public void StartsOnDefaultsWritesItsFilesOnQuitAndReadsThemBack()
         {
             Start();
-            Assert.Equal(1f, SettingManager.Ins.Volume);
+            Assert.Equal((1f, 0), (SettingManager.Ins.Volume, UnityEngine.QualitySettings.vSyncCount));
             Assert.Equal(new[] { "2D Mode", "3D Blocks", "Light Gun", "First Person" }, s.GameDB.GetList().Select(g => g.title));
             Assert.True(s.GameDB.GetList().All(g => g.isEmpty));
             Assert.Equal(36, s.SaveStateDB.SaveList.Count);

@@ -146,7 +146,9 @@ namespace Nes3D.DefaultCore
             //PRG页数
             prg_rom_pages = nesHeader[4];
             pp = new byte[prg_roms_4Kpages * 4096];
-            // Any trainer bytes are not skipped, so this read starts right after the header.
+            // A 512-byte trainer, when present, sits between the header and the PRG data; it is skipped.
+            if ((nesHeader[6] & 4) != 0)
+                reader.Read(new byte[512], 0, 512);
             reader.Read(pp, 0, prg_roms_4Kpages * 4096);
             if (prgMem.IsAllocated)
                 prgMem.Free();

@@ -28,6 +28,10 @@ namespace Nes3D.UI {
             Engine.Ins.onEnd += OnEnd;
         }
 
+        void OnDestroy() {
+            Engine.Ins.onEnd -= OnEnd;
+        }
+
         void OnEnd() {
             // Default scale is 256 by 240 by 1.
             Size.content = new Vector3(256,240,1);

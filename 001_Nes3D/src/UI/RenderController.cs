@@ -92,9 +92,10 @@ namespace Nes3D.UI
 
         public void LightDirChanged(string value)
         {
-            // All three fields are reparsed on any edit; float.Parse throws on empty or partial
-            // text such as "-", and uses the current culture's decimal separator.
-            SettingManager.Ins.Light.Direction = new Vector3(float.Parse(dirX.text), float.Parse(dirY.text), float.Parse(dirZ.text));
+            // All three fields are reparsed on any edit; empty or partial text such as "-" keeps the
+            // old direction. The current culture's decimal separator is used.
+            if (float.TryParse(dirX.text, out float x) && float.TryParse(dirY.text, out float y) && float.TryParse(dirZ.text, out float z))
+                SettingManager.Ins.Light.Direction = new Vector3(x, y, z);
         }
 
         public void DefLayerChanged(int value)
@@ -118,7 +119,8 @@ namespace Nes3D.UI
         {
             // Writes to the entry chosen in the clipping dropdown, so it must be called after that
             // dropdown is set.
-            SettingManager.Ins.Clipping[clipping.value] = float.Parse(str);
+            if (float.TryParse(str, out float value))
+                SettingManager.Ins.Clipping[clipping.value] = value;
         }
 
         public void LayerChanged(int value)
@@ -134,7 +136,8 @@ namespace Nes3D.UI
 
         public void DepthLayerValueChanged(string str)
         {
-            SettingManager.Ins.Layer[layer.value + 1].Offset = float.Parse(str);
+            if (float.TryParse(str, out float value))
+                SettingManager.Ins.Layer[layer.value + 1].Offset = value;
         }
 
         public void AlignmentLayerValueChanged(int value)

@@ -20,6 +20,11 @@ namespace Nes3D.UI
             SettingManager.Ins.PropertyChanged += OnSettingChanged;
         }
 
+        private void OnDestroy()
+        {
+            SettingManager.Ins.PropertyChanged -= OnSettingChanged;
+        }
+
         private void OnSettingChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
         {
             // A runtime change resets the handle's position: origin when the runtime is 0, a fixed

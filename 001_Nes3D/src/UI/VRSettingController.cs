@@ -117,6 +117,13 @@ namespace Nes3D.UI
             }
         }
 
+        private void OnDestroy()
+        {
+            SettingManager.Ins.PropertyChanged -= OnSettingChanged;
+            InputManager.OnDeviceAttached -= UpdateDevice;
+            InputManager.OnDeviceDetached -= UpdateDevice;
+        }
+
         private void Start()
         {
             SettingManager.Ins.PropertyChanged += OnSettingChanged;

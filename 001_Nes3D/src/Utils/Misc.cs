@@ -25,7 +25,6 @@ namespace Nes3D.Utils
             }
         }
 
-        private static volatile bool sync;
         /// <summary>
         /// Waits until the main thread has run the action. On the main thread it runs inline,
         /// because waiting there would block the dispatcher. step is the poll sleep in
@@ -39,13 +38,13 @@ namespace Nes3D.Utils
             }
             else
             {
-                sync = false;
+                bool sync = false;
                 UnityThreadHelper.Dispatcher.Dispatch(() =>
                 {
                     a();
                     sync = true;
                 });
-                while (!sync)
+                while (!Volatile.Read(ref sync))
                 {
                     Thread.Sleep(step);
                 }
