@@ -621,7 +621,7 @@ namespace Nes3D
 	        // In profile mode, camera input is ignored while the engine is stopped.
 	        if (SettingManager.IsProfileMode && !Engine.Ins.IsRunning) return;
 		   
-	        float val = 0f;
+	        float scroll = 0f;
 
 	        if (Gamepads.Ins.Pressed(NesButton.RotUp))
 	        {
@@ -654,7 +654,7 @@ namespace Nes3D
                 return;
             }
 
-            if ((val = Input.GetAxis("Mouse ScrollWheel")) != 0f)
+            if ((scroll = Input.GetAxis("Mouse ScrollWheel")) != 0f)
             {
                 if (SettingManager.IsRomMode)
                 {
@@ -662,14 +662,14 @@ namespace Nes3D
                     {
                         // The (1f) factor does nothing; the wheel is scaled by frame time and
                         // scene scale.
-                        Distance -= Time.deltaTime * val * 3000f * (1f) * (Video3D.Ins.SceneScale);
+                        Distance -= Time.deltaTime * scroll * 3000f * (1f) * (Video3D.Ins.SceneScale);
                     }
                 }
                 else
                 {
                     if (Engine.Ins.IsRunning)
                     {
-                        Distance -= Time.deltaTime * val * 3000f * (1f) * (Video3D.Ins.SceneScale);
+                        Distance -= Time.deltaTime * scroll * 3000f * (1f) * (Video3D.Ins.SceneScale);
                     }
                 }
             }

@@ -157,7 +157,7 @@ namespace Nes3D
                 // asked to write the state data.
                 CurrentSave = save;
                 CurrentSave.gameId = CurrentGame.id;
-                CurrentSave.AssignSS(tex);
+                CurrentSave.AssignScreenshot(tex);
                 CurrentSave.lastTime = System.DateTimeOffset.Now.ToUnixTimeSeconds();
                 SaveStateDB.Ins.SaveConfig();
                 engine.SetCmd(Engine.CMD.SaveStateProfile, default);

@@ -164,7 +164,7 @@ namespace Nes3D
         public Keyboard(int _index)
         {
             index = _index;
-            var lo = new BindingListenOptions
+            var listenOptions = new BindingListenOptions
             {
                 IncludeKeys = true,
                 IncludeControllers = false,
@@ -179,7 +179,7 @@ namespace Nes3D
             // one binding per type.
             foreach (var action in this.actions)
             {
-                action.ListenOptions = lo;
+                action.ListenOptions = listenOptions;
             }
             this.id = "Keyboard" + index + " Binding";
         }
@@ -297,10 +297,10 @@ namespace Nes3D
             ClearBinding();
             if(Device != null && Device != InputDevice.Null)
             {
-                string lastDeviceMeta;
-                if (Gamepads.configs.TryGetValue(Device.Meta, out lastDeviceMeta))
+                string savedBindings;
+                if (Gamepads.configs.TryGetValue(Device.Meta, out savedBindings))
                 {
-                    Load(lastDeviceMeta);
+                    Load(savedBindings);
                 }
                 else
                 {

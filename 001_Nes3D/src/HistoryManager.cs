@@ -10,7 +10,7 @@ namespace Nes3D
     {
         public static HistoryManager Ins;
 
-        private const int Distance = 60;
+        private const int SnapshotInterval = 60;
         private const int MaxSave = 30;
 
         public int Count => count;
@@ -61,7 +61,7 @@ namespace Nes3D
 
         private void OnFrame()
         {
-            if (Engine.Ins.core.FrameCounter % Distance == 0)
+            if (Engine.Ins.core.FrameCounter % SnapshotInterval == 0)
             {
                 // count stops at capacity while tail wraps, so the oldest snapshot is overwritten.
                 if (count < states.Length) count++;

@@ -8,9 +8,9 @@ namespace Nes3D
         string Name { get; }
         int FrameCounter { get; }
         void RunFrame(int inputs = 0);
-        void SetInputStateCallback(InputStateCallback t);
-        void SetRenderVideoCallback(RenderVideoCallback t);
-        void SetMousePosCallback(MousePosCallback t);
+        void SetInputStateCallback(InputStateCallback callback);
+        void SetRenderVideoCallback(RenderVideoCallback callback);
+        void SetMousePosCallback(MousePosCallback callback);
         void GetVideoInfo(ref VideoInfo info);
         void Init();
         void DeInit();

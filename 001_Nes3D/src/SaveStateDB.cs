@@ -80,7 +80,7 @@ namespace Nes3D
 
         public Sprite sprite { get; set; }
 
-        public void AssignSS(Texture2D newTex)
+        public void AssignScreenshot(Texture2D newTex)
         {
             // Created lazily at 256x192 to match ScreenRecorder. SetPixels32 needs newTex to have
             // the same pixel count (49152).

@@ -22,8 +22,8 @@ namespace Nes3D
             MiddleColor = Nes3D.Engine3D.PaletteManager.FrameColor(0);
             BottomColor = MiddleColor * 0.6f;
             TopColor = MiddleColor * 1.4f;
-            int rnd = MiddleColor.grayscale > 0.4f ? 0 : 1;
-            StarsTint = new Color(StarsTint.r, StarsTint.g, StarsTint.b, rnd);
+            int starsAlpha = MiddleColor.grayscale > 0.4f ? 0 : 1;
+            StarsTint = new Color(StarsTint.r, StarsTint.g, StarsTint.b, starsAlpha);
         }
     }
 }

@@ -16,14 +16,14 @@ namespace Nes3D
         void Start()
         {
             SettingManager.Ins.PropertyChanged += OnSettingChanged;
-            NOVRUIController.onViewChange += OnRuntimeChanged;
+            NOVRUIController.onViewChange += OnViewChanged;
             source.volume = SettingManager.Ins.Volume;
         }
 
         void OnDestroy()
         {
             SettingManager.Ins.PropertyChanged -= OnSettingChanged;
-            NOVRUIController.onViewChange -= OnRuntimeChanged;
+            NOVRUIController.onViewChange -= OnViewChanged;
         }
 
         void OnSettingChanged(object sender, PropertyChangedEventArgs arg)
@@ -81,7 +81,7 @@ namespace Nes3D
         /// Called when the view changes; every coroutine is stopped first so a fade-in and a
         /// fade-out never fight over the volume.
         /// </summary>
-        void OnRuntimeChanged()
+        void OnViewChanged()
         {
             Misc.RunInMainThread(() =>
             {

@@ -127,7 +127,7 @@ namespace Nes3D {
         /// Depth step between sprite tiles of different order, so overlapping tiles do not fight
         /// for depth.
         /// </summary>
-        private const float error = 0.001f;
+        private const float depthStep = 0.001f;
 
         private void OnSettingChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
         {
@@ -273,7 +273,7 @@ namespace Nes3D {
         /// </summary>
         public bool BoxSelect()
         {
-            bool flag = false;
+            bool hitAny = false;
             pattern3DSet.Clear();
             for (int i = 0; i < tileCount; i++)
             {
@@ -281,7 +281,7 @@ namespace Nes3D {
                 if (Physics.Raycast(mainCam.transform.position,
                         objTiles[i].transform.position - mainCam.transform.position, 2000, 1 << selectionLayer))
                 {
-                    flag = true;
+                    hitAny = true;
                     var curr = objTiles[i];
                     if (FrameManager.Ins.Mode == SelectionMode.Tile) FrameManager.Ins.InteractWithTile(curr);
                     else
@@ -295,7 +295,7 @@ namespace Nes3D {
                 }
             }
 
-            return flag;
+            return hitAny;
         }
 
         /// <summary>
@@ -413,11 +413,11 @@ namespace Nes3D {
                 currShapeObject.tran.localScale = scale;
                 if (patternObj.LAxis)
                 {
-                    Vector3 offset=patternObj.Rot;
+                    Vector3 angles=patternObj.Rot;
 
                     // With LAxis set the rotation is built as X then Y then Z about local axes,
                     // unlike Euler order.
-                    currShapeObject.tran.localRotation = Quaternion.AngleAxis(offset.x, Vector3.right)*Quaternion.AngleAxis(offset.y, Vector3.up)*Quaternion.AngleAxis(offset.z, Vector3.forward);
+                    currShapeObject.tran.localRotation = Quaternion.AngleAxis(angles.x, Vector3.right)*Quaternion.AngleAxis(angles.y, Vector3.up)*Quaternion.AngleAxis(angles.z, Vector3.forward);
                 }
                 else
                     currShapeObject.tran.localRotation = Quaternion.Euler(patternObj.Rot.x, patternObj.Rot.y, patternObj.Rot.z);
@@ -487,7 +487,7 @@ namespace Nes3D {
                     // Sprite tiles get a depth offset from the low 6 bits of order, in steps of
                     // 0.001, plus 0.1 when hidden or minus 0.1 otherwise; background tiles stay
                     // flat.
-                    Vector3 offsetZ = shape.Bg? Vector3.zero: new Vector3(0, 0, (tile.order & (0b111111)) * error + (tile.hidden ? 0.1f : -0.1f));
+                    Vector3 offsetZ = shape.Bg? Vector3.zero: new Vector3(0, 0, (tile.order & (0b111111)) * depthStep + (tile.hidden ? 0.1f : -0.1f));
                     currTile.tran.localPosition = patternObj.GetTilePos(tile) - patternObj.Pos+offsetZ;
                     currTile.tran.localRotation=Quaternion.identity;
                     currTile.tran.localScale = Vector3.one;

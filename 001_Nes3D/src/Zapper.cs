@@ -78,12 +78,12 @@ namespace Nes3D
                     Pos = new Vector2(hitPoint.x, 240 - hitPoint.y);
                 }
 
-                var state = 0;
+                var s = 0;
 
                 if (!DetectTrigger())
-                    state |= 1 << 4;
+                    s |= 1 << 4;
 
-                State = state;
+                State = s;
             }
         }
 

@@ -29,7 +29,7 @@ namespace Nes3D.DefaultCore
         /// <summary>
         /// Managed arrays behind prg_rom and chr_rom; also written verbatim into save states.
         /// </summary>
-        byte[] pp, pc;
+        byte[] prgData, chrData;
 
         public MIRRORING mirroring; //Horizontal,Vertical
         public bool trainer_present, save_ram_present, is_vram;
@@ -145,14 +145,14 @@ namespace Nes3D.DefaultCore
             prg_roms_4Kpages = nesHeader[4] << 2;
             //PRG页数
             prg_rom_pages = nesHeader[4];
-            pp = new byte[prg_roms_4Kpages * 4096];
+            prgData = new byte[prg_roms_4Kpages * 4096];
             // A 512-byte trainer, when present, sits between the header and the PRG data; it is skipped.
             if ((nesHeader[6] & 4) != 0)
                 reader.Read(new byte[512], 0, 512);
-            reader.Read(pp, 0, prg_roms_4Kpages * 4096);
+            reader.Read(prgData, 0, prg_roms_4Kpages * 4096);
             if (prgMem.IsAllocated)
                 prgMem.Free();
-            prgMem = GCHandle.Alloc(pp, GCHandleType.Pinned);
+            prgMem = GCHandle.Alloc(prgData, GCHandleType.Pinned);
             prg_rom = prgMem.AddrOfPinnedObject();
            
             //CHR
@@ -171,12 +171,12 @@ namespace Nes3D.DefaultCore
 
             // 8KB CHR units times 8 give 1KB pages, e.g. 1 unit gives 8 pages, 8192 bytes.
             chr_1Kpages = chr_pages << 3;
-            pc = new byte[chr_1Kpages * 1024];
-            reader.Read(pc, 0, chr_1Kpages * 1024);
+            chrData = new byte[chr_1Kpages * 1024];
+            reader.Read(chrData, 0, chr_1Kpages * 1024);
             if (chrMem.IsAllocated)
                 chrMem.Free();
             // The previous handle is freed first so each reload pins only one CHR buffer.
-            chrMem = GCHandle.Alloc(pc, GCHandleType.Pinned);
+            chrMem = GCHandle.Alloc(chrData, GCHandleType.Pinned);
             chr_rom = chrMem.AddrOfPinnedObject();
 
             //6字节，控制字节1
@@ -250,8 +250,8 @@ namespace Nes3D.DefaultCore
             writer.Write(romPath);
             writer.Write(romName);
             //可以从romPath加载nes rom，但nes rom可能已更新，因此请将其存储在save file
-            writer.Write(pp);
-            writer.Write(pc);
+            writer.Write(prgData);
+            writer.Write(chrData);
         }
 
         public void LoadState(BinaryReader reader)
@@ -282,15 +282,15 @@ namespace Nes3D.DefaultCore
                 throw new EndOfStreamException("Save state CHR data is truncated");
             // New arrays are pinned only after both reads succeed, so a truncated state leaves the
             // old ROM in place.
-            pp = newPrg;
+            prgData = newPrg;
             if (prgMem.IsAllocated)
                 prgMem.Free();
-            prgMem = GCHandle.Alloc(pp, GCHandleType.Pinned);
+            prgMem = GCHandle.Alloc(prgData, GCHandleType.Pinned);
             prg_rom = prgMem.AddrOfPinnedObject();
-            pc = newChr;
+            chrData = newChr;
             if (chrMem.IsAllocated)
                 chrMem.Free();
-            chrMem = GCHandle.Alloc(pc, GCHandleType.Pinned);
+            chrMem = GCHandle.Alloc(chrData, GCHandleType.Pinned);
             chr_rom = chrMem.AddrOfPinnedObject();
         }
     }

@@ -122,18 +122,18 @@ namespace Nes3D.DefaultCore
             videoCallback(ppu.buffer, ppu.tileCount, ppu.palette, ppu.mask.x, ppu.mask.y);
         }
 
-        public void SetInputStateCallback(InputStateCallback t)
+        public void SetInputStateCallback(InputStateCallback callback)
         {
-            inputCallback = t;
+            inputCallback = callback;
         }
-        public void SetRenderVideoCallback(RenderVideoCallback t)
+        public void SetRenderVideoCallback(RenderVideoCallback callback)
         {
-            videoCallback = t;
+            videoCallback = callback;
         }
 
-        public void SetMousePosCallback(MousePosCallback t)
+        public void SetMousePosCallback(MousePosCallback callback)
         {
-            mousePosCallback = t;
+            mousePosCallback = callback;
         }
 
         public void GetVideoInfo(ref VideoInfo info)
@@ -147,7 +147,7 @@ namespace Nes3D.DefaultCore
         public void Init()
         {
             //绑定输入设备接口方法
-            input.mousePosCallback = im;
+            input.mousePosCallback = GetMousePos;
             input.getInput = (int index) =>
             {
                 // Each controller takes one byte of the packed inputs: index 0 uses bits 0-7,
@@ -333,7 +333,7 @@ namespace Nes3D.DefaultCore
 
         public delegate int GetColor(int x, int y);
 
-        private void im(ref int x, ref int y)
+        private void GetMousePos(ref int x, ref int y)
         {
             x = mouseX;
             y = mouseY;

@@ -27,7 +27,7 @@ namespace Nes3D.UI
         /// <summary>
         /// Starts in the folder of the last chosen file, else the home folder; filter holds extensions like "nes|zip".
         /// </summary>
-        public void Show(Type type, string filter, Action<string> onOpen, Action<string> onCancel, bool isOculus)
+        public void Show(Type type, string filter, Action<string> onOpen, Action<string> onCancel, bool isFlatScreen)
         {
             extensions = filter.Split('|').Select(e => "." + e.ToLowerInvariant()).ToArray();
             this.onOpen = onOpen;

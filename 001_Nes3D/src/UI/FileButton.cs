@@ -12,18 +12,18 @@ namespace Nes3D.UI
     {
         public Text label;
 
-        FileBrowser fb;
+        FileBrowser browser;
         string path;
         bool dir;
 
         void Awake()
         {
-            GetComponent<Button>().onClick.AddListener(() => fb?.Choose(path, dir));
+            GetComponent<Button>().onClick.AddListener(() => browser?.Choose(path, dir));
         }
 
-        public void Set(FileBrowser fb, string text, string path, bool dir, int i)
+        public void Set(FileBrowser browser, string text, string path, bool dir, int index)
         {
-            this.fb = fb;
+            this.browser = browser;
             this.path = path;
             this.dir = dir;
             label.text = text;

@@ -3,18 +3,18 @@ namespace Nes3D.UI {
     /// Read-only entry data: every property is set once by the constructor.
     /// </summary>
     public class FileItem : IFileItem {
-        public FileBrowser fb { get; private set; }
+        public FileBrowser browser { get; private set; }
         public string text { get; private set; }
         public string path { get; private set; }
         public bool dir { get; private set; }
-        public int i { get; private set; }
+        public int index { get; private set; }
 
-        public FileItem(FileBrowser _fb, string _text, string _path, bool _dir, int _i) {
-            fb = _fb;
+        public FileItem(FileBrowser _browser, string _text, string _path, bool _dir, int _index) {
+            browser = _browser;
             text = _text;
             path = _path;
             dir = _dir;
-            i = _i;
+            index = _index;
         }
 
         /// <summary>

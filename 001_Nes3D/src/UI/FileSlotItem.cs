@@ -11,7 +11,7 @@ namespace Nes3D.UI {
         /// Copies each entry field into the slot's button whenever the slot is bound.
         /// </summary>
         public void SetData(IFileItem item) {
-            fb.Set(item.fb, item.text, item.path, item.dir, item.i);
+            fb.Set(item.browser, item.text, item.path, item.dir, item.index);
         }
     }
 }

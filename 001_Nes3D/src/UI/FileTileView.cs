@@ -13,12 +13,12 @@ namespace Nes3D.UI {
             if(getData != null) DataSource.AddRange(getData());
             Select();
         }
-        public void SI(int index) {
+        public void SelectItem(int index) {
             // Indices at or past Items.Count are ignored.
             if(index < Items.Count)
                 (Items[index] as FileSlotItem).fb.Select();
         }
-        public void DSI(int index) {
+        public void DeselectItem(int index) {
             if(index < Items.Count)
                 (Items[index] as FileSlotItem).fb.Unselect();
         }

@@ -348,7 +348,7 @@ namespace Nes3D.UI
 
         void FlashAndRunGame()
         {
-            var isOculus = VrRuntime == 0;
+            var isFlatScreen = VrRuntime == 0;
             // Gamepad tab and page switching is turned off while the browser is open and turned
             // back on in both the open and cancel callbacks.
             DisableMenuHotkey();
@@ -361,7 +361,7 @@ namespace Nes3D.UI
             }, (path) =>
             {
                 EnableMenuHotkey();
-            }, isOculus);
+            }, isFlatScreen);
         }
 
         void RunGame()

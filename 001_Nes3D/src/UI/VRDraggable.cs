@@ -38,7 +38,7 @@ namespace Nes3D.UI
             }
             handle = value;
             handleScript = handle.AddComponent<VRDraggableHandle>();
-            handleScript.Drag(gameObject.transform as RectTransform);
+            handleScript.SetTarget(gameObject.transform as RectTransform);
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Nes3D.UI
     /// </summary>
     public class VRDraggableHandle : MonoBehaviour, IDragHandler
     {
-        RectTransform drag;
+        RectTransform target;
         Canvas canvas;
 
         private void Start()
@@ -47,9 +47,9 @@ namespace Nes3D.UI
             }
         }
 
-        public void Drag(RectTransform newDrag)
+        public void SetTarget(RectTransform newTarget)
         {
-            drag = newDrag;
+            target = newTarget;
         }
 
         public virtual void OnDrag(PointerEventData eventData)
@@ -60,14 +60,14 @@ namespace Nes3D.UI
             }
             // Both cursor points are converted into the target's local space so their difference
             // is a local offset. Example: local points 10,20 and 4,18 move the panel by 6,2.
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(drag, CursorManager.Ins.pos, eventData.pressEventCamera, out Vector2 pos);
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(drag, CursorManager.Ins.oldPos, eventData.pressEventCamera, out Vector2 oldPos);
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(target, CursorManager.Ins.pos, eventData.pressEventCamera, out Vector2 pos);
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(target, CursorManager.Ins.oldPos, eventData.pressEventCamera, out Vector2 oldPos);
             // Z is kept so dragging never changes the panel's depth.
             Vector3 newPos = new Vector3(
-                drag.localPosition.x + (pos.x - oldPos.x),
-                drag.localPosition.y + (pos.y - oldPos.y),
-                drag.localPosition.z);
-            drag.localPosition = newPos;
+                target.localPosition.x + (pos.x - oldPos.x),
+                target.localPosition.y + (pos.y - oldPos.y),
+                target.localPosition.z);
+            target.localPosition = newPos;
         }
     }
 }

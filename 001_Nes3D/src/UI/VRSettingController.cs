@@ -582,13 +582,13 @@ namespace Nes3D.UI
         private void OnClick(BaseEventData eventData)
         {
             int player = this.player.value;
-            int buttCfgType = this.inputType.value;
+            int typeIndex = this.inputType.value;
             for (int i = 0; i < inputUIs.Length; i++)
             {
                 if (inputUIs[i].input.gameObject == eventData.selectedObject)
                 {
                     this.inputIndex = i;
-                    Gamepads.Ins.Listen(player, buttCfgType, this.inputIndex);
+                    Gamepads.Ins.Listen(player, typeIndex, this.inputIndex);
                     break;
                 }
             }
@@ -600,10 +600,10 @@ namespace Nes3D.UI
         private void UpdateInputPanel()
         {
             int player = this.player.value;
-            int buttCfgType = this.inputType.value;
+            int typeIndex = this.inputType.value;
             int j;
             string[] inputStrs;
-            if (buttCfgType == 1)
+            if (typeIndex == 1)
             {
                 gamepad.transform.parent.gameObject.SetActive(true);
                 for (j = 0; j < devices.Count; j++)
@@ -626,7 +626,7 @@ namespace Nes3D.UI
                 this.inputIndex = -1;
             }
 
-            if (buttCfgType == 1)
+            if (typeIndex == 1)
             {
                 // With no device selected, blank names are shown instead of asking for controller
                 // bindings.
