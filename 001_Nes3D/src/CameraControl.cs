@@ -149,7 +149,7 @@ namespace Nes3D
 
         public void ResetTracking()
         {
-            if (SettingManager.Ins.VrRuntime > 0)
+            if (SettingManager.Ins.VrRuntime > VrRuntimeType.None)
             {
                 // Recentring is only done with a headset loaded; runtime 0 is the flat screen.
                 XRDevice.SetTrackingSpaceType(TrackingSpaceType.Stationary);
@@ -185,7 +185,7 @@ namespace Nes3D
             {
                 Video3D.Ins.OnSceneScaleChange();
                 SettingManager.Ins.GameSpeed = 0;
-                SettingManager.Ins.SmoothTime = 0.1f;
+                SettingManager.Ins.SmoothTime = SettingManager.DefaultSmoothTime;
                 SetTPV();
                 ResetView(false);
             });
@@ -282,7 +282,7 @@ namespace Nes3D
             }
             
             SettingManager.Ins.SetRuntime(runtimeId);		   
-            if (SettingManager.Ins.VrRuntime > 0)
+            if (SettingManager.Ins.VrRuntime > VrRuntimeType.None)
             {
                 Debug.Log("VR Runtime: " + VrRuntime);
                 Debug.Log("VR Device: " + XRSettings.loadedDeviceName);
@@ -324,7 +324,7 @@ namespace Nes3D
                 rtObj.GetComponent<MeshRenderer>().material.mainTexture = renderTexture;
                 // The quad is shown on a flat screen only; in VR the texture is not put on the
                 // quad.
-                rtObj.SetActive(SettingManager.Ins.VrRuntime == 0);
+                rtObj.SetActive(SettingManager.Ins.VrRuntime == VrRuntimeType.None);
             }
         }
         
@@ -343,7 +343,7 @@ namespace Nes3D
             
             RtCam.gameObject.SetActive(true);
 
-            if (SettingManager.Ins.VrRuntime > 0)
+            if (SettingManager.Ins.VrRuntime > VrRuntimeType.None)
             {
                 // In VR this camera draws every layer, so it can act as a full second view when
                 // mirroring is off.
@@ -371,7 +371,7 @@ namespace Nes3D
         
         private void AdjustMirrorMode()
         {
-            if (SettingManager.Ins.VrRuntime > 0)
+            if (SettingManager.Ins.VrRuntime > VrRuntimeType.None)
             {
                 if (SettingManager.Ins.Mirroring)
                 {
@@ -546,7 +546,7 @@ namespace Nes3D
                 MainCam.backgroundColor = Color.black;
             }
 
-            if (SettingManager.Ins.VrRuntime == 0)
+            if (SettingManager.Ins.VrRuntime == VrRuntimeType.None)
             {
                 // The display quad appears only while the engine runs in render-texture mode.
                 rtObj.SetActive(Engine.Ins.IsRunning && SettingManager.Ins.RenderMethod == 1);
@@ -707,7 +707,7 @@ namespace Nes3D
                         {
                             renderer.GetPropertyBlock(block);
                             renderer.sharedMaterial = Video3D.Ins.tranMal;
-                            block.SetFloat(Video3D.ids[2], 0.5f);
+                            block.SetFloat(Video3D.ids[(int)Video3D.Property.Alpha], 0.5f);
                             renderer.SetPropertyBlock(block);
                         }
                     }

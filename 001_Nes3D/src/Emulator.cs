@@ -82,7 +82,7 @@ namespace Nes3D
         // Open a emulator file, a nes file or a state file.
         public void Open(string path)
         {
-            if (Path.GetExtension(path) == ".sav")
+            if (Path.GetExtension(path) == "." + Info.SavExt)
             {
                 engine.SetCmd(Engine.CMD.LoadState, path);
             }
@@ -109,7 +109,7 @@ namespace Nes3D
         {
             // State files always get the "sav" extension, so Open will later route them to
             // LoadState.
-            path = Path.ChangeExtension(path, "sav");
+            path = Path.ChangeExtension(path, Info.SavExt);
             engine.SetCmd(Engine.CMD.SaveState, path);
         }
 

@@ -41,7 +41,7 @@ namespace Nes3D
         {
             if (this.tex == null)
             {
-                this.tex = new Texture2D(256, 192, TextureFormat.RGB24, false);
+                this.tex = new Texture2D(ScreenRecorder.SizeX, ScreenRecorder.SizeY, TextureFormat.RGB24, false);
             }
             if(newTex != null)
             {

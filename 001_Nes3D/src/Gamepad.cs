@@ -29,12 +29,11 @@ namespace Nes3D
                 actions[i] = CreatePlayerAction(Gamepads.ActionNames[i]);
                 actions[i].StateThreshold = bound;
             }
-            // Action order is 0 left, 1 right, 2 up, 3 down, so the axis takes left, right, down,
-            // up to match InControl's negative/positive argument order; Rot uses 8 to 11 the same
-            // way.
-            Move = CreateTwoAxisPlayerAction(actions[0], actions[1], actions[3], actions[2]);
+            // The axis takes left, right, down, up to match InControl's negative/positive argument
+            // order; Rot the same way.
+            Move = CreateTwoAxisPlayerAction(actions[(int)Gamepads.ActionIdent.Left], actions[(int)Gamepads.ActionIdent.Right], actions[(int)Gamepads.ActionIdent.Down], actions[(int)Gamepads.ActionIdent.Up]);
             Move.StateThreshold = bound;
-            Rot = CreateTwoAxisPlayerAction(actions[8], actions[9], actions[11], actions[10]);
+            Rot = CreateTwoAxisPlayerAction(actions[(int)Gamepads.ActionIdent.RotLeft], actions[(int)Gamepads.ActionIdent.RotRight], actions[(int)Gamepads.ActionIdent.RotDown], actions[(int)Gamepads.ActionIdent.RotUp]);
             Rot.StateThreshold = bound;
             this.State = 0;
         }
@@ -58,27 +57,27 @@ namespace Nes3D
             {
                 s |= (int)NesButton.Right;
             }
-            if (actions[4].IsPressed)
+            if (actions[(int)Gamepads.ActionIdent.A].IsPressed)
             {
                 s |= (int)NesButton.A;
             }
-            if (actions[5].IsPressed)
+            if (actions[(int)Gamepads.ActionIdent.B].IsPressed)
             {
                 s |= (int)NesButton.B;
             }
-            if (actions[6].IsPressed)
+            if (actions[(int)Gamepads.ActionIdent.Select].IsPressed)
             {
                 s |= (int)NesButton.Select;
             }
-            if (actions[7].IsPressed)
+            if (actions[(int)Gamepads.ActionIdent.Start].IsPressed)
             {
                 s |= (int)NesButton.Start;
             }
-            if (actions[12].IsPressed)
+            if (actions[(int)Gamepads.ActionIdent.ZoomIn].IsPressed)
             {
                 s |= (int)NesButton.PlayNext;
             }
-            if (actions[13].IsPressed)
+            if (actions[(int)Gamepads.ActionIdent.ZoomOut].IsPressed)
             {
                 s |= (int)NesButton.Center;
             }
@@ -98,7 +97,7 @@ namespace Nes3D
             {
                 s |= (int)NesButton.Down_Rotate;
             }
-            if (actions[14].IsPressed)
+            if (actions[(int)Gamepads.ActionIdent.Menu].IsPressed)
             {
                 s |= (int)NesButton.Emu_Menu;
             }
@@ -251,28 +250,28 @@ namespace Nes3D
             // otherwise View and Menu are used.
             if (InputManager.EnableXInput || (InputManager.EnableNativeInput && InputManager.NativeInputEnableXInput))
             {
-                this.actions[6].AddBinding(new DeviceBindingSource(InputControlType.Back));
-                this.actions[7].AddBinding(new DeviceBindingSource(InputControlType.Start));
+                this.actions[(int)Gamepads.ActionIdent.Select].AddBinding(new DeviceBindingSource(InputControlType.Back));
+                this.actions[(int)Gamepads.ActionIdent.Start].AddBinding(new DeviceBindingSource(InputControlType.Start));
             }
             else
             {
-                this.actions[6].AddBinding(new DeviceBindingSource(InputControlType.View));
-                this.actions[7].AddBinding(new DeviceBindingSource(InputControlType.Menu));
+                this.actions[(int)Gamepads.ActionIdent.Select].AddBinding(new DeviceBindingSource(InputControlType.View));
+                this.actions[(int)Gamepads.ActionIdent.Start].AddBinding(new DeviceBindingSource(InputControlType.Menu));
             }
             //Device Binding Default
-            this.actions[4].AddBinding(new DeviceBindingSource(InputControlType.Action1));
-            this.actions[5].AddBinding(new DeviceBindingSource(InputControlType.Action3));
-            this.actions[8].AddBinding(new DeviceBindingSource(InputControlType.RightStickLeft));
-            this.actions[9].AddBinding(new DeviceBindingSource(InputControlType.RightStickRight));
-            this.actions[11].AddBinding(new DeviceBindingSource(InputControlType.RightStickDown));
-            this.actions[10].AddBinding(new DeviceBindingSource(InputControlType.RightStickUp));
-            this.actions[2].AddBinding(new DeviceBindingSource(InputControlType.DPadUp));
-            this.actions[3].AddBinding(new DeviceBindingSource(InputControlType.DPadDown));
-            this.actions[0].AddBinding(new DeviceBindingSource(InputControlType.DPadLeft));
-            this.actions[1].AddBinding(new DeviceBindingSource(InputControlType.DPadRight));
-            this.actions[12].AddBinding(new DeviceBindingSource(InputControlType.LeftTrigger));
-            this.actions[13].AddBinding(new DeviceBindingSource(InputControlType.RightTrigger));
-            this.actions[14].AddBinding(new DeviceBindingSource(InputControlType.Action2));
+            this.actions[(int)Gamepads.ActionIdent.A].AddBinding(new DeviceBindingSource(InputControlType.Action1));
+            this.actions[(int)Gamepads.ActionIdent.B].AddBinding(new DeviceBindingSource(InputControlType.Action3));
+            this.actions[(int)Gamepads.ActionIdent.RotLeft].AddBinding(new DeviceBindingSource(InputControlType.RightStickLeft));
+            this.actions[(int)Gamepads.ActionIdent.RotRight].AddBinding(new DeviceBindingSource(InputControlType.RightStickRight));
+            this.actions[(int)Gamepads.ActionIdent.RotDown].AddBinding(new DeviceBindingSource(InputControlType.RightStickDown));
+            this.actions[(int)Gamepads.ActionIdent.RotUp].AddBinding(new DeviceBindingSource(InputControlType.RightStickUp));
+            this.actions[(int)Gamepads.ActionIdent.Up].AddBinding(new DeviceBindingSource(InputControlType.DPadUp));
+            this.actions[(int)Gamepads.ActionIdent.Down].AddBinding(new DeviceBindingSource(InputControlType.DPadDown));
+            this.actions[(int)Gamepads.ActionIdent.Left].AddBinding(new DeviceBindingSource(InputControlType.DPadLeft));
+            this.actions[(int)Gamepads.ActionIdent.Right].AddBinding(new DeviceBindingSource(InputControlType.DPadRight));
+            this.actions[(int)Gamepads.ActionIdent.ZoomIn].AddBinding(new DeviceBindingSource(InputControlType.LeftTrigger));
+            this.actions[(int)Gamepads.ActionIdent.ZoomOut].AddBinding(new DeviceBindingSource(InputControlType.RightTrigger));
+            this.actions[(int)Gamepads.ActionIdent.Menu].AddBinding(new DeviceBindingSource(InputControlType.Action2));
             return this;
         }
 

@@ -85,7 +85,7 @@ namespace Nes3D
             // Created lazily at 256x192 to match ScreenRecorder. SetPixels32 needs newTex to have
             // the same pixel count (49152).
             if (tex == null)
-                tex = new Texture2D(256, 192, TextureFormat.RGB24, false);
+                tex = new Texture2D(ScreenRecorder.SizeX, ScreenRecorder.SizeY, TextureFormat.RGB24, false);
             if (newTex != null)
                 tex.SetPixels32(newTex.GetPixels32());
             tex.Apply();

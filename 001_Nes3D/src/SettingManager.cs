@@ -75,7 +75,7 @@ namespace Nes3D
                 {
                     // Worked example: vSyncCount 2 on a 75 Hz display gives 75 / 2 = 37 by integer
                     // division. Any other vSyncCount except 1 uses the FrameRate setting.
-                    if (VrRuntime > 0)
+                    if (VrRuntime > VrRuntimeType.None)
                         targetFramerate = XRDevice.refreshRate;
                     else
                         targetFramerate = QualitySettings.vSyncCount == 1 ? Screen.currentResolution.refreshRate :
@@ -539,7 +539,7 @@ namespace Nes3D
         public void SetRuntime(int runtime)
         {
             vrRuntime = runtime;
-            if (vrRuntime == 0)
+            if (vrRuntime == VrRuntimeType.None)
                 RootScale = NonVRScale;
             else
                 RootScale = VRScale;
@@ -559,7 +559,7 @@ namespace Nes3D
         /// member, therefore leave the runtime at 0.
         /// </summary>
         [ProtoMember(8)]
-        public int VrRuntime { get => vrRuntime; set => vrRuntime = 0; }
+        public int VrRuntime { get => vrRuntime; set => vrRuntime = VrRuntimeType.None; }
 
         int vSync;
 
@@ -854,7 +854,7 @@ namespace Nes3D
         {
             // Reads as 1 outside VR, while the stored ratio is kept. The setter compares against
             // the stored value, not the one read.
-            get => vrRuntime > 0 ? sceneRatio : 1f;
+            get => vrRuntime > VrRuntimeType.None ? sceneRatio : 1f;
 
             set
             {
@@ -937,10 +937,10 @@ namespace Nes3D
         {
             // In VR this always reads true, and the setter forces the field to true without an
             // event. Outside VR it behaves like the other settings.
-            get => VrRuntime == 0 ? skipFrame : true;
+            get => VrRuntime == VrRuntimeType.None ? skipFrame : true;
             set
             {
-                if (VrRuntime != 0)
+                if (VrRuntime != VrRuntimeType.None)
                 {
                     skipFrame = true;
                     return;
@@ -1003,7 +1003,7 @@ namespace Nes3D
             SaveAnimPattern3D = new List<Engine3D.RecordedPattern3D>();
 
             GraphicQuality = 0;
-            VrRuntime = 0;
+            VrRuntime = VrRuntimeType.None;
             VSync = 0;
 
             FrameRate = 90;
@@ -1051,11 +1051,11 @@ namespace Nes3D
                 Layer[i + 2].RecvShadow = i != 0;
             }
 
-            Clipping[0] = DefaultSmoothTime;    // time
-            // 2.7 * 3 = 8.1 for both near and far.
-            Clipping[1] = 2.7f * 3;               // near
-            Clipping[2] = 2.7f * 3;               // far
-            Clipping[3] = DefaultSmoothTime;    // speed
+            Clipping[0] = 0.1f;                 // left
+            // 2.7 * 3 = 8.1 for both top and right.
+            Clipping[1] = 2.7f * 3;               // top
+            Clipping[2] = 2.7f * 3;               // right
+            Clipping[3] = 0.1f;                 // bottom
 
             MapEnable = false;
 

@@ -25,9 +25,9 @@ namespace Nes3D
         private void Process()
         {
             var scale = Video3D.Ins.SceneScale * 0.5f;
-            // 0.017453292 converts degrees to radians; the distance grows as the field of view
-            // narrows and scales linearly with the scene scale.
-            distance = 120 / Mathf.Atan(0.017453292f * Camera.main.fieldOfView / 2) * scale;
+            // The distance grows as the field of view narrows and scales linearly with the scene
+            // scale.
+            distance = 120 / Mathf.Atan(Mathf.Deg2Rad * Camera.main.fieldOfView / 2) * scale;
             
             transform.localScale = new Vector3(scale,scale,scale);
         }

@@ -81,7 +81,7 @@ namespace Nes3D
                 var s = 0;
 
                 if (!DetectTrigger())
-                    s |= 1 << 4;
+                    s |= (int)NesButton.ZapperTrigger;
 
                 State = s;
             }

@@ -388,7 +388,7 @@ namespace Nes3D.DefaultCore
         public void LoadState(BinaryReader reader)
         {
             State.Load(reader, this);
-            State.Check((uint)line < 262 && (uint)v < 0x8000 && (uint)t < 0x8000 && (uint)fineX < 8);
+            State.Check((uint)line < Core.ScanlinesPerFrame && (uint)v < 0x8000 && (uint)t < 0x8000 && (uint)fineX < 8);
         }
     }
 }

@@ -115,7 +115,7 @@ namespace Nes3D.UI
             screenCapture = FindObjectOfType<ScreenRecorder>();
             // The capture target for Pause and the image written into save states; 256x192 RGB24
             // without mipmaps.
-            screenshot = new Texture2D(256, 192, TextureFormat.RGB24, false);
+            screenshot = new Texture2D(ScreenRecorder.SizeX, ScreenRecorder.SizeY, TextureFormat.RGB24, false);
 
             video = FindObjectOfType<Video3D>();
 
@@ -215,14 +215,14 @@ namespace Nes3D.UI
             {
                 // Runtime 0 means a flat screen: plain raycaster, and the panel placed nearer at z
                 // 1.55 instead of 2.0.
-                normalRaycaster.enabled = (VrRuntime == 0);
+                normalRaycaster.enabled = (VrRuntime == VrRuntimeType.None);
             }
             if (curvedRaycaster != null)
             {
-                curvedRaycaster.enabled = (VrRuntime != 0);
+                curvedRaycaster.enabled = (VrRuntime != VrRuntimeType.None);
             }
 
-            transform.localPosition = (VrRuntime == 0) ? new Vector3(0, 0, 1.55f) : new Vector3(0, 0, 2.0f);
+            transform.localPosition = (VrRuntime == VrRuntimeType.None) ? new Vector3(0, 0, 1.55f) : new Vector3(0, 0, 2.0f);
         }
 
         void OnLongTap(HedgehogTeam.EasyTouch.Gesture ges)
@@ -348,7 +348,7 @@ namespace Nes3D.UI
 
         void FlashAndRunGame()
         {
-            var isFlatScreen = VrRuntime == 0;
+            var isFlatScreen = VrRuntime == VrRuntimeType.None;
             // Gamepad tab and page switching is turned off while the browser is open and turned
             // back on in both the open and cancel callbacks.
             DisableMenuHotkey();

@@ -35,7 +35,7 @@ namespace Nes3D.UI
                 // be touched on the main thread.
                 Utils.Misc.RunInMainThread(() =>
                 {
-                    if (SettingManager.Ins.VrRuntime == 0)
+                    if (SettingManager.Ins.VrRuntime == VrRuntimeType.None)
                     {
                         transform.localPosition = Vector3.zero;
                     }

@@ -219,7 +219,7 @@ namespace Nes3D.UI
             fullscreen.onValueChanged.AddListener(OnFullscreenChanged);
 
             // Shown only when a VR runtime is selected.
-            gamepadLabel.SetActive(SettingManager.Ins.VrRuntime > 0);
+            gamepadLabel.SetActive(SettingManager.Ins.VrRuntime > VrRuntimeType.None);
 
             // Fills the gamepad dropdown; the initial selection is made each frame in
             // UpdateInputPanel.
@@ -233,20 +233,20 @@ namespace Nes3D.UI
         {
             // Runtime 0 is the non-VR mode: VR-only rows are hidden, desktop-only rows shown.
             // Runtime 2 also shows the fixed controller binding form.
-            mirror.gameObject.SetActive(SettingManager.Ins.VrRuntime != 0);
-            controlMethod.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime != 0);
-            scale.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime != 0);
-            player.gameObject.SetActive(SettingManager.Ins.VrRuntime == 0);
+            mirror.gameObject.SetActive(SettingManager.Ins.VrRuntime != VrRuntimeType.None);
+            controlMethod.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime != VrRuntimeType.None);
+            scale.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime != VrRuntimeType.None);
+            player.gameObject.SetActive(SettingManager.Ins.VrRuntime == VrRuntimeType.None);
             oculusHardBinding.SetActive(SettingManager.Ins.VrRuntime == 2);
             steamHardBinding.SetActive(false);
-            helpVR.SetActive(SettingManager.Ins.VrRuntime != 0);
-            helpNoVR.SetActive(SettingManager.Ins.VrRuntime == 0);
+            helpVR.SetActive(SettingManager.Ins.VrRuntime != VrRuntimeType.None);
+            helpNoVR.SetActive(SettingManager.Ins.VrRuntime == VrRuntimeType.None);
 
-            shadow.gameObject.SetActive(SettingManager.Ins.VrRuntime == 0);
-            renderMethod.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime == 0);
-            resScale.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime == 0);
-            frameRate.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime == 0);
-            skipFrame.gameObject.SetActive(SettingManager.Ins.VrRuntime == 0);
+            shadow.gameObject.SetActive(SettingManager.Ins.VrRuntime == VrRuntimeType.None);
+            renderMethod.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime == VrRuntimeType.None);
+            resScale.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime == VrRuntimeType.None);
+            frameRate.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime == VrRuntimeType.None);
+            skipFrame.gameObject.SetActive(SettingManager.Ins.VrRuntime == VrRuntimeType.None);
         }
 
         /// <summary>
