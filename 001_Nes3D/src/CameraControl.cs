@@ -339,7 +339,7 @@ namespace Nes3D
             RtCam.transform.localRotation = Quaternion.identity;
             RtCam.clearFlags = CameraClearFlags.SolidColor;
             RtCam.backgroundColor = Color.black;
-            RtCam.GetComponent<Camera>().fieldOfView = Camera.main.fieldOfView;
+            RtCam.fieldOfView = Camera.main.fieldOfView;
             
             RtCam.gameObject.SetActive(true);
 
@@ -412,7 +412,6 @@ namespace Nes3D
 	        SettingManager.Ins.PropertyChanged += OnSettingChanged;
             Engine.Ins.onEnd += Reset;
             SetTPV();
-            int runtime = VrRuntime;
             for (var i = 0; i < camRigs.Length; i++)
             {
                 camRigs[i].SetActive(false);
@@ -507,8 +506,7 @@ namespace Nes3D
 	        {
 		        // A pinch that spreads (positive delta) reduces the distance, which zooms in; the
 		        // change depends on the frame time.
-		        float change = Time.deltaTime * gesture.deltaPinch;
-		        Distance -= change;
+		        Distance -= Time.deltaTime * gesture.deltaPinch;
 	        }
         }
         
@@ -660,16 +658,15 @@ namespace Nes3D
                 {
                     if (!VRRaycaster.Ins.IsOverUI())
                     {
-                        // The (1f) factor does nothing; the wheel is scaled by frame time and
-                        // scene scale.
-                        Distance -= Time.deltaTime * scroll * 3000f * (1f) * (Video3D.Ins.SceneScale);
+                        // The wheel is scaled by frame time and scene scale.
+                        Distance -= Time.deltaTime * scroll * 3000f * (Video3D.Ins.SceneScale);
                     }
                 }
                 else
                 {
                     if (Engine.Ins.IsRunning)
                     {
-                        Distance -= Time.deltaTime * scroll * 3000f * (1f) * (Video3D.Ins.SceneScale);
+                        Distance -= Time.deltaTime * scroll * 3000f * (Video3D.Ins.SceneScale);
                     }
                 }
             }

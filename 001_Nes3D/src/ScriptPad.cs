@@ -65,9 +65,7 @@ namespace Nes3D
                 return;
             }
 
-            int s = 0;
-            s = ScriptManager.Ins.RunInputProcess(PadIndex);
-            State = s;
+            State = ScriptManager.Ins.RunInputProcess(PadIndex);
         }
 
         public bool Pressed(NesButton button)

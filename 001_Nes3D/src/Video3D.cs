@@ -374,8 +374,8 @@ namespace Nes3D {
             tileCount = 0;
             shapeCount = 0;
             GameContainer.localScale=new Vector3(SceneScale,SceneScale,SceneScale);
-            gameMatrix = GameContainer.transform.localToWorldMatrix;
-            uiMatrix = UIContainer.transform.localToWorldMatrix;
+            gameMatrix = GameContainer.localToWorldMatrix;
+            uiMatrix = UIContainer.localToWorldMatrix;
             gamePos = GameContainer.position;
             MotionVectorGenerationMode mode=SettingManager.Ins.AntiAlias==(int)AntiAlias.SMAA?MotionVectorGenerationMode.Camera:MotionVectorGenerationMode.ForceNoMotion;
             for (int i = 0; i < frame.shape3DCount; i++)

@@ -16,11 +16,11 @@ namespace Nes3D.UI {
         public void SelectItem(int index) {
             // Indices at or past Items.Count are ignored.
             if(index < Items.Count)
-                (Items[index] as FileSlotItem).fb.Select();
+                Items[index].fb.Select();
         }
         public void DeselectItem(int index) {
             if(index < Items.Count)
-                (Items[index] as FileSlotItem).fb.Unselect();
+                Items[index].fb.Unselect();
         }
     }
 }

@@ -151,7 +151,7 @@ namespace Nes3D.UI
             }
             // Number of empty blocks to pad; in the example (8 - 2) / 2 = 3. Integer division
             // drops any partial block.
-            var offset = Mathf.FloorToInt((itemsPerPage - lastItems) / itemPerBlock);
+            var offset = (itemsPerPage - lastItems) / itemPerBlock;
             if (ListView.IsHorizontal())
             {
                 var margin = offset * itemSize.x;

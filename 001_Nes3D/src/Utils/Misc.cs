@@ -72,11 +72,7 @@ namespace Nes3D.Utils
         /// </summary>
         public static Color32 Int2Color(int color)
         {
-            byte pR = (byte)(color >> 16);
-            byte pG = (byte)(color >> 8) ;
-            byte pB = (byte)(color );
-
-            return new Color32(pR, pG, pB, 255);
+            return new Color32((byte)(color >> 16), (byte)(color >> 8), (byte)color, 255);
         }
 
         public static int FlagCount( ColorSet set)
